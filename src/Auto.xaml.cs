@@ -51,11 +51,11 @@ namespace DorreTor
                 MinToNotify();
             }
             //注册表监视
-            var softwareKey = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(@"Software\DorreTor");
+            // Created here when missing (first run), so settings saved later are seen too.
+            var softwareKey = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(@"Software\DorreTor");
             if (softwareKey != null)
             {
-                // Created only when the Software\DorreTor key exists, so OnClosed has to check it
-                // for null.
+                // Null only if the key can't be opened, so OnClosed has to check it for null.
                 _monitor = new RegistryUtils.RegistryMonitor(softwareKey);
                 _monitor.RegChanged += monitor_RegChanged;
                 _monitor.Start();
@@ -73,8 +73,10 @@ namespace DorreTor
         }
         bool hook_DblClick(bool show)
         {
-            // The 30000 ms balloon timeout keeps the tip up long enough to be read.
-            _notify.targetNotifyIcon.ShowBalloonTip(30000, "晴空桌面", "双击桌面可以显示或隐藏桌面图标", ToolTipIcon.Info);
+            // The 30000 ms balloon timeout keeps the tip up long enough to be read. Without the
+            // tray icon there is no balloon.
+            if (_notify != null)
+                _notify.targetNotifyIcon.ShowBalloonTip(30000, "晴空桌面", "双击桌面可以显示或隐藏桌面图标", ToolTipIcon.Info);
             return true;
         }
         /// <summary>
@@ -113,7 +115,7 @@ namespace DorreTor
             var value = ((string)RegistryHelper.Get("DblHide", "True")).ToLower();
             if (value.Equals("change") || value.Equals("true"))
             {
-                _hook.Start(_notify.targetNotifyIcon);
+                _hook.Start(_notify != null ? _notify.targetNotifyIcon : null);
             }
             _mainHandle = new WindowInteropHelper(this).Handle;
             // The window is hidden once the handle has been captured. After that it appears only
@@ -148,6 +150,11 @@ namespace DorreTor
                     _timer.Stop();
                     _timer.Interval = TimeSpan.FromSeconds(Common.CalculateNextTimeTotalSeconds(minute * 60));
                     _timer.Start();
+                }
+                else
+                {
+                    // Turned off: no change is left pending.
+                    _timer.Stop();
                 }
             }
             catch
@@ -369,6 +376,7 @@ namespace DorreTor
         /// <param name="e"></param>
         private void Auto_Click(object sender, EventArgs e)
         {
+            App.exit = true;
             App.CurrentApp.Shutdown();
         }
         protected override void OnClosed(EventArgs e)

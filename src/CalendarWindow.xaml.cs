@@ -4,7 +4,6 @@ using System.Windows.Data;
 using System.Windows.Input;
 using System.Windows.Interop;
 using System.Windows.Threading;
-using DorreTor.Log;
 using DorreTor.Module;
 using Math = System.Math;
 

@@ -301,7 +301,7 @@ namespace DorreTor
             base.OnMouseUp(e);
             if (e.LeftButton == MouseButtonState.Released && e.ChangedButton == MouseButton.Left)
             {
-                var full = this.Data.Full;
+                var full = !this.Data.Full;
                 this.Data.Full = full;
                 if (full)
                 {

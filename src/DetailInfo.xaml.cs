@@ -48,7 +48,7 @@ namespace DorreTor
             ApiTag tag = list.SelectedItem as ApiTag;
             if (tag != null)
             {
-                App.NavigationWindow.Navigate(new ListPage(tag.url,tag.name));
+                App.NavigationWindow.Navigate(new Search(tag.url,tag.name));
             }
 
             // Resetting to -1 lets the same tag be picked again. The reset raises SelectionChanged

@@ -6,7 +6,6 @@ using System.Runtime.Serialization.Json;
 
 using DorreTor.Module;
 using DorreTor.Api;
-using DorreTor.Widget;
 using Microsoft.Win32;
 using DorreTor.Data;
 
@@ -41,7 +40,8 @@ namespace DorreTor
 
         private void CancelClick(object sender, RoutedEventArgs e)
         {
-            
+            // The row's button carries its operation; the queue's Remove event drops the row.
+            HttpDownloader.Current.Cancel((HttpOperation)((FrameworkElement)sender).Tag);
         }
     }
 }

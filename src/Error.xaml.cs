@@ -8,7 +8,6 @@ using System.Windows.Media.Animation;
 using DorreTor.Api;
 using DorreTor.Data;
 using DorreTor.Module;
-using DorreTor.Widget;
 using System.Windows.Resources;
 using System.Windows.Interop;
 using System.Runtime.InteropServices;

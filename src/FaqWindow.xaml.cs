@@ -6,7 +6,6 @@ using System.Windows.Threading;
 using DorreTor.Api;
 using DorreTor.Data;
 using DorreTor.Module;
-using DorreTor.Widget;
 
 namespace DorreTor
 {
@@ -25,7 +24,7 @@ namespace DorreTor
         {
             Web.Visibility = Visibility.Visible;
             // The query carries the app version, a fixed version code and the install channel.
-            string url = string.Format("http://www.wallpaper-vendor.example/windows-faq.html?version={0}&version_code={1}&channel_id={2}", App.version, 33, Common.GetChannel());
+            string url = string.Format(System.Configuration.ConfigurationManager.AppSettings["FaqUrl"] + "?version={0}&version_code={1}&channel_id={2}", App.version, 33, Common.GetChannel());
 
             Web.Navigate(new Uri(url));
         }

@@ -6,7 +6,6 @@ using System.Windows.Threading;
 using DorreTor.Api;
 using DorreTor.Data;
 using DorreTor.Module;
-using DorreTor.Widget;
 
 namespace DorreTor
 {

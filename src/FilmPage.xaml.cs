@@ -88,7 +88,8 @@ namespace DorreTor
             var web = Http.Create(true);
             web.DownloadDataCompleted += (s, args) =>
             {
-                if (args.Error == null)
+                // A page already left does not start the timer again.
+                if (args.Error == null && IsLoaded)
                 {
                     var filepath = Path.Combine(Folder.SettingsFolder, "film.jpg");
                     // WebP data is stored as JPEG at quality 90, so the tick handler can decode
@@ -181,6 +182,7 @@ namespace DorreTor
                 var url = mUrl;
                 JsonParser.ParseUrl<ApiList>(url, (list) =>
                 {
+                    if (list == null) return;
                     if (list.data != null)
                     {
                         foreach (var i in list.data)

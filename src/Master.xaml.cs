@@ -18,7 +18,7 @@ using System.Windows.Input;
 
 namespace DorreTor
 {
-    public partial class Master : CustomPage
+    public partial class MainPage : CustomPage
     {
         private string mNumber;
 
@@ -27,7 +27,7 @@ namespace DorreTor
             get;
             set;
         }
-        public Master(string number = null)
+        public MainPage(string number = null)
         {
             InitializeComponent();
 
@@ -321,7 +321,7 @@ namespace DorreTor
 
             var selectedItem = lb.SelectedItem as ApiCategory;
 
-            App.NavigationWindow.Navigate(new List(selectedItem.url, selectedItem.name));
+            App.NavigationWindow.Navigate(new Search(selectedItem.url, selectedItem.name));
 
             lb.SelectedIndex = -1;
         }
@@ -456,15 +456,18 @@ namespace DorreTor
                 var im = new System.Drawing.Bitmap(file.FileName);
                 if (im.Width * im.Height > 0)
                 {
-                    var incFile = Path.Combine(Module.Folder.ImageIncFolder, DateTime.Now.ToString("yyyyMMddhhmmss") + ".jpg");
+                    var incFile = Path.Combine(Module.Folder.ImageIncFolder, DateTime.Now.ToString("yyyyMMddHHmmss") + ".jpg");
                     im.Save(incFile, System.Drawing.Imaging.ImageFormat.Jpeg);
                 }
                 im.Dispose();
+                this.Data.RequestLocal();
             }
         }
 
         private void TabControl_SelectionChanged_1(object sender, SelectionChangedEventArgs e)
         {
+            // Selection events of the lists and tab controls inside bubble up to here too.
+            if (e.OriginalSource != sender) return;
             var c = sender as TabControl;
             var tag = ((TabItem)c.SelectedItem).Tag;
             if (tag == null)
@@ -591,6 +594,7 @@ namespace DorreTor
 
         private void TabControl_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
+            if (e.OriginalSource != sender) return;
             var c = sender as TabControl;
             var tag = ((TabItem)c.SelectedItem).Tag;
             if (tag == null)
@@ -859,6 +863,7 @@ namespace DorreTor
 
         private void TabUpload_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
+            if (e.OriginalSource != sender) return;
             try
             {
                 var tabControl = ((TabControl)sender);

@@ -45,15 +45,19 @@ namespace DorreTor
         {
             // AdPanel belongs to the root window, so this page's ad is removed on leaving to keep
             // ads from stacking.
-            App.Root.AdPanel.Children.Clear();
+            App.Root.AdPanel.Children.Remove(AdCtrl);
         }
 
         AdControl AdCtrl;
         private void Search_Loaded(object sender, RoutedEventArgs e)
         {
-            // Loaded can fire again when the page is shown after navigating back; detaching here
-            // keeps the ad control and the request from being created twice.
-            this.Loaded -= Search_Loaded;
+            // Loaded fires again when the page is shown after navigating back: the ad control
+            // taken out on Unloaded is put back, and neither it nor the request is created twice.
+            if (AdCtrl != null)
+            {
+                App.Root.AdPanel.Children.Add(AdCtrl);
+                return;
+            }
 
             AdCtrl = new AdControl();
             AdCtrl.HorizontalAlignment = System.Windows.HorizontalAlignment.Right;
@@ -61,8 +65,10 @@ namespace DorreTor
             AdCtrl.Margin = new Thickness(150, 0, 150, 0);
             App.Root.AdPanel.Children.Add(AdCtrl);
 
-            AdCtrl.Loaded += (s, a) =>
+            RoutedEventHandler adLoaded = null;
+            AdCtrl.Loaded += adLoaded = (s, a) =>
             {
+                AdCtrl.Loaded -= adLoaded;
                 // The ad stays hidden until the request returns, and is reset only if that request
                 // brought ads.
                 AdCtrl.AdHide();

@@ -24,23 +24,8 @@ namespace DorreTor {
     /// Settings page bound to SetupData. Auto-change sources are saved on unload and whenever a
     /// source checkbox changes. Leaving through back is refused while no source is active.
     /// </summary>
-    public class Setup : Module.CustomPage, IComponentConnector, IStyleConnector 
+    public partial class Setup : Module.CustomPage
     {
-        internal Setup settings;
-        internal TabControl tabControl1;
-        internal TabItem tabItem1;
-        internal Button btnShort;
-        internal Button btnLink;
-        internal Button btnRestore;
-        internal TabItem tabItem2;
-        internal Button btnTheme;
-        internal TabItem tabItem3;
-        internal Slider slider2;
-        internal TabItem tabItem4;
-        internal CheckBox checkBox;
-        internal TabItem tabItem5;
-        private bool _contentLoaded;
-
         private Data.SetupData Data { get; set; }
 
         /// <summary>
@@ -121,11 +106,12 @@ namespace DorreTor {
 
         /// <summary>
         /// Index 3 is the fourth tab. Categories are requested only when it is shown, so moving
-        /// tabs in the XAML changes what triggers the request.
+        /// tabs in the XAML changes what triggers the request. The categories ListBox's own
+        /// SelectionChanged bubbles up to here and is left out.
         /// </summary>
         private void tabControl1_SelectionChanged(object sender, SelectionChangedEventArgs e) 
         {
-            if (this.tabControl1.SelectedIndex == 3)
+            if ((e.OriginalSource == this.tabControl1) && (this.tabControl1.SelectedIndex == 3))
             {
                 this.Data.RequestCategories();
             }
@@ -386,146 +372,6 @@ namespace DorreTor {
             Process.Start("http://apps.microsoft.com/windows/app/hd/YOUR_STORE_APP_ID");
         }
 
-
-        [DebuggerNonUserCode, GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
-        public void InitializeComponent()
-        {
-            if (!this._contentLoaded)
-            {
-                this._contentLoaded = true;
-                Uri resourceLocater = new Uri("/DorreTor(Setup);component/setup.xaml", UriKind.Relative);
-                Application.LoadComponent(this, resourceLocater);
-            }
-        }
-
-        [DebuggerNonUserCode, GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
-        internal Delegate _CreateDelegate(Type delegateType, string handler)
-        {
-            return Delegate.CreateDelegate(delegateType, this, handler);
-        }
-
-        [DebuggerNonUserCode, GeneratedCode("PresentationBuildTasks", "4.0.0.0"), EditorBrowsable(EditorBrowsableState.Never)]
-        void IComponentConnector.Connect(int connectionId, object target)
-        {
-            // Ids follow the order of connected elements in setup.xaml, so reordering or adding
-            // named elements renumbers them.
-            switch (connectionId)
-            {
-                case 1:
-                    this.settings = (Setup)target;
-                    return;
-
-                case 2:
-                    this.tabControl1 = (TabControl)target;
-                    this.tabControl1.SelectionChanged += new SelectionChangedEventHandler(this.tabControl1_SelectionChanged);
-                    return;
-
-                case 3:
-                    this.tabItem1 = (TabItem)target;
-                    return;
-
-                case 4:
-                    ((Button)target).Click += new RoutedEventHandler(this.btnGoWindows8_Click);
-                    return;
-
-                case 5:
-                    ((Button)target).Click += new RoutedEventHandler(this.btnPath_Click);
-                    return;
-
-                case 6:
-                    ((Button)target).Click += new RoutedEventHandler(this.btnPathChange_Click);
-                    return;
-
-                case 7:
-                    this.btnShort = (Button)target;
-                    this.btnShort.Click += new RoutedEventHandler(this.btnLink_Click);
-                    return;
-
-                case 8:
-                    this.btnLink = (Button)target;
-                    this.btnLink.Click += new RoutedEventHandler(this.btnShort_Click);
-                    return;
-
-                case 9:
-                    ((Button)target).Click += new RoutedEventHandler(this.btnClear_Click);
-                    return;
-
-                case 10:
-                    this.btnRestore = (Button)target;
-                    this.btnRestore.Click += new RoutedEventHandler(this.btnRestore_Click);
-                    return;
-
-                case 11:
-                    this.tabItem2 = (TabItem)target;
-                    return;
-
-                case 12:
-                    this.btnTheme = (Button)target;
-                    this.btnTheme.Click += new RoutedEventHandler(this.btnTheme_Click);
-                    return;
-
-                case 13:
-                    this.tabItem3 = (TabItem)target;
-                    return;
-
-                case 14:
-                    this.slider2 = (Slider)target;
-                    return;
-
-                case 15:
-                    this.tabItem4 = (TabItem)target;
-                    return;
-
-                case 0x10:
-                    ((CheckBox)target).Checked += new RoutedEventHandler(this.CbChanged);
-                    ((CheckBox)target).Unchecked += new RoutedEventHandler(this.CbChanged);
-                    return;
-
-                case 0x11:
-                    ((CheckBox)target).Checked += new RoutedEventHandler(this.CbChanged);
-                    ((CheckBox)target).Unchecked += new RoutedEventHandler(this.CbChanged);
-                    return;
-
-                case 0x12:
-                    this.checkBox = (CheckBox)target;
-                    this.checkBox.Checked += new RoutedEventHandler(this.CbChanged);
-                    this.checkBox.Unchecked += new RoutedEventHandler(this.CbChanged);
-                    return;
-
-                case 0x13:
-                    ((ListBox)target).SelectionChanged += new SelectionChangedEventHandler(this.ListBox_SelectionChanged);
-                    return;
-
-                case 0x15:
-                    ((Button)target).Click += new RoutedEventHandler(this.Upload);
-                    return;
-
-                case 0x16:
-                    ((Button)target).Click += new RoutedEventHandler(this.Download);
-                    return;
-
-                case 0x17:
-                    ((Underline)target).MouseUp += new MouseButtonEventHandler(this.HistoryClick);
-                    return;
-
-                case 0x18:
-                    this.tabItem5 = (TabItem)target;
-                    return;
-            }
-            this._contentLoaded = true;
-        }
-
-        [DebuggerNonUserCode, EditorBrowsable(EditorBrowsableState.Never), GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
-        void IStyleConnector.Connect(int connectionId, object target)
-        {
-            // Id 20 (0x14) belongs to a checkbox inside a style or template. It is therefore wired
-            // here, once per generated checkbox, and is absent from the switch above.
-            if (connectionId == 20)
-            {
-                ((CheckBox)target).Checked += new RoutedEventHandler(this.CbChanged);
-                ((CheckBox)target).Unchecked += new RoutedEventHandler(this.CbChanged);
-            }
-        }
 
         /// <summary>
         /// GoTab maps these values to the Tag strings "common", "theme" and "auto".

@@ -5,17 +5,11 @@ namespace DorreTor {
     using DorreTor.Module;
     using DorreTor.OAuth;
     using System;
-    using System.CodeDom.Compiler;
-    using System.ComponentModel;
-    using System.Diagnostics;
     using System.IO;
-    using System.Runtime.CompilerServices;
     using System.Windows;
     using System.Windows.Controls;
-    using System.Windows.Markup;
-    using System.Windows.Shapes;
 
-    public class Specials : CustomPage, IComponentConnector 
+    public partial class Specials : CustomPage
     {
 
         private string mUrl;
@@ -23,12 +17,6 @@ namespace DorreTor {
         private AdControl AdCtrl;
 
         private bool flag;
-
-        internal Rectangle Rect;
-
-        internal ListBox listbox;
-
-        private bool _contentLoaded;
 
         private Data.SpecialsData Data { get; set; }
 
@@ -54,18 +42,25 @@ namespace DorreTor {
 
         private void Specials_Unloaded(object sender, RoutedEventArgs e) 
         {
-            App.Root.AdPanel.Children.Clear();
+            App.Root.AdPanel.Children.Remove(this.AdCtrl);
         }
 
         private void Specials_Loaded(object sender, RoutedEventArgs a) 
         {
-            this.Loaded -= new RoutedEventHandler(this.Specials_Loaded);
+            // Back from another page: the ad taken out on Unloaded goes back in, nothing is requested again.
+            if (this.AdCtrl != null)
+            {
+                App.Root.AdPanel.Children.Add(this.AdCtrl);
+                return;
+            }
             this.AdCtrl = new AdControl();
             this.AdCtrl.HorizontalAlignment = HorizontalAlignment.Right;
             this.AdCtrl.VerticalAlignment = VerticalAlignment.Top;
             this.AdCtrl.Margin = new Thickness(150.0, 0.0, 150.0, 0.0);
             App.Root.AdPanel.Children.Add(this.AdCtrl);
-            this.AdCtrl.Loaded += delegate(object s, RoutedEventArgs e) {
+            RoutedEventHandler adLoaded = null;
+            this.AdCtrl.Loaded += adLoaded = delegate(object s, RoutedEventArgs e) {
+                this.AdCtrl.Loaded -= adLoaded;
                 this.AdCtrl.AdHide();
                 this.Data.request(this.mUrl, delegate {
                     if ((this.Data.Ad != null) && (this.Data.Ad.Count > 0))
@@ -129,7 +124,7 @@ namespace DorreTor {
             if (!string.IsNullOrEmpty(url))
             {
                 JsonParser.ParseUrl<ApiList>(url, delegate(ApiList list) {
-                    if (list != null)
+                    if (list != null && list.data != null)
                     {
                         HttpDownloader instance = HttpDownloader.Current;
                         string imageFolder = Folder.ImageFolder;
@@ -141,7 +136,7 @@ namespace DorreTor {
                                 instance.Create(new Uri(item.image.original), fileName, HttpOperation.HttpOperationType.Wallpaper);
                             }
                         }
-                        if (string.IsNullOrEmpty(list.link.next))
+                        if (list.link == null || string.IsNullOrEmpty(list.link.next))
                         {
                             Toast.Show("下载任务增加到下载队列中了。");
                         }
@@ -168,44 +163,6 @@ namespace DorreTor {
             {
                 return false;
             }
-        }
-
-        [GeneratedCode("PresentationBuildTasks", "4.0.0.0"), DebuggerNonUserCode]
-        public void InitializeComponent()
-        {
-            if (!this._contentLoaded)
-            {
-                this._contentLoaded = true;
-                Uri resourceLocater = new Uri("/DorreTor(Setup);component/specials.xaml", UriKind.Relative);
-                Application.LoadComponent(this, resourceLocater);
-            }
-        }
-
-        [GeneratedCode("PresentationBuildTasks", "4.0.0.0"), DebuggerNonUserCode]
-        internal Delegate _CreateDelegate(Type delegateType, string handler)
-        {
-            return Delegate.CreateDelegate(delegateType, this, handler);
-        }
-
-        [GeneratedCode("PresentationBuildTasks", "4.0.0.0"), DebuggerNonUserCode, EditorBrowsable(EditorBrowsableState.Never)]
-        void IComponentConnector.Connect(int connectionId, object target)
-        {
-            switch (connectionId)
-            {
-                case 1:
-                    ((Button)target).Click += new RoutedEventHandler(this.Download);
-                    return;
-
-                case 2:
-                    this.Rect = (Rectangle)target;
-                    return;
-
-                case 3:
-                    this.listbox = (ListBox)target;
-                    this.listbox.SelectionChanged += new SelectionChangedEventHandler(this.ListBox_SelectionChanged);
-                    return;
-            }
-            this._contentLoaded = true;
         }
     }
 }

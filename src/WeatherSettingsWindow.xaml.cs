@@ -25,7 +25,7 @@ namespace DorreTor {
         void WeatherSettingsWindow_Loaded(object sender,RoutedEventArgs e) {
             // The list arrives asynchronously, so the saved selection can only be restored in the
             // callback, after Cities is filled.
-            JsonParser.ParseUrl<ApiCity[]>("http://m.weatherfeed.example/bing.php?a=area",cities => {
+            JsonParser.ParseUrl<ApiCity[]>(System.Configuration.ConfigurationManager.AppSettings["WeatherUrl"] + "?a=area",cities => {
                                                                                         if (cities != null)
                                                                                             cities.Each(Cities.Add);
                                                                                         // Runs even when the download returns null, in which

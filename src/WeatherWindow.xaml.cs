@@ -3,7 +3,7 @@ using System.Windows;
 using System.Windows.Data;
 using DorreTor.Api;
 using DorreTor.Module;
-using DorreTor.Properties;
+using Settings = DorreTor.Properties.Settings;
 using System.Windows.Input;
 using System.Windows.Interop;
 using System.Windows.Threading;
@@ -92,10 +92,10 @@ namespace DorreTor {
             // The extended styles need the window handle, which exists only once the window is
             // loaded. TOOLWINDOW keeps it out of Alt+Tab and NOACTIVATE stops it taking focus when
             // clicked.
-            var exStyle = (int)(IntPtr)Win32Api.GetWindowLong(interop.Handle,(int)GetWindowLongs.GWL_EXSTYLE);
-            exStyle |= (int)ExtendedWindowStyles.WS_EX_TOOLWINDOW;
-            exStyle |= (int)ExtendedWindowStyles.WS_EX_NOACTIVATE;
-            Win32Api.SetWindowLong(interop.Handle,(int)GetWindowLongs.GWL_EXSTYLE,(IntPtr)exStyle);
+            var exStyle = (int)(IntPtr)Win32Api.GetWindowLong(interop.Handle,(int)Win32Api.GetWindowLongFields.GWL_EXSTYLE);
+            exStyle |= (int)Win32Api.ExtendedWindowStyles.WS_EX_TOOLWINDOW;
+            exStyle |= (int)Win32Api.ExtendedWindowStyles.WS_EX_NOACTIVATE;
+            Win32Api.SetWindowLong(interop.Handle,(int)Win32Api.GetWindowLongFields.GWL_EXSTYLE,(IntPtr)exStyle);
             this.Refresh();
             this.RefreshInfo();
             _timer.Start();
@@ -123,7 +123,7 @@ namespace DorreTor {
             // one.
             var city = RegistryHelper.WeatherArea.Split('|');
             if (city.Length != 3) {
-                Http.GetAsync("http://m.weatherfeed.example/bing.php?a=location&ip=",s => {
+                Http.GetAsync(System.Configuration.ConfigurationManager.AppSettings["WeatherUrl"] + "?a=location&ip=",s => {
                                                                                    if ((s != null) && (s.Split('|').Length == 3)) {
                                                                                        RegistryHelper.WeatherArea = s;
                                                                                        this.RefreshInfo();
@@ -133,7 +133,7 @@ namespace DorreTor {
                                                                                });
                 return;
             }
-            var uri = "http://m.weatherfeed.example/bing.php?a=weather2";
+            var uri = System.Configuration.ConfigurationManager.AppSettings["WeatherUrl"] + "?a=weather2";
             // Only the third-level id is sent to the weather service.
             var code = city[2];
             if (!string.IsNullOrEmpty(uri) && !string.IsNullOrEmpty(code)) {

@@ -63,7 +63,7 @@ namespace DorreTor {
                 // Wrap back to the first tip after the last.
                 if (this.tipindex >= this.tips.Length) this.tipindex = 0;
                 this.txMessage.Text = this.tips[this.tipindex];
-            }, TimeSpan.FromSeconds(waitSecond));
+            }, TimeSpan.FromSeconds(waitSecond), false);
             // File names here have five comma-separated fields: [0] start and [1] end in seconds
             // since 1970, [3] "w" for WebP, and [4] the number later passed to MainPage.
             DirectoryInfo di = new DirectoryInfo(System.IO.Path.Combine(Folder.SettingsFolder, "welcome"));
@@ -98,7 +98,7 @@ namespace DorreTor {
                                     }
                                     else
                                     {
-                                        using (MemoryStream ms = DorreTor.Module.Common.ConvertStreamToMemory(fs))
+                                        using (Stream ms = DorreTor.Module.Common.ConvertStreamToMemory(fs))
                                         {
                                             BitmapImage img = new BitmapImage();
                                             img.BeginInit();
@@ -251,9 +251,14 @@ namespace DorreTor {
                     }
                     break;
                 case KHome:
-                    // Navigation continues even if this parses to null; Tap checks ApiHome before
-                    // it acts.
+                    // A home answer that doesn't parse restarts the chain like the other steps;
+                    // MainPage needs it.
                     App.CurrentApp.ApiHome = Module.JsonParser.Parse<DorreTor.Api.ApiHome>(json);
+                    if (App.CurrentApp.ApiHome == null)
+                    {
+                        this.Retry("请求首页数据失败");
+                        break;
+                    }
                     this.Dispatcher.BeginInvoke(new Action(delegate() {
                         if (String.IsNullOrEmpty(this.mNumber)) {
                             // Calling Set without a panel only checks for an active ad (and prunes

@@ -80,7 +80,7 @@ namespace DorreTor {
                                     }
                                     else
                                     {
-                                        using (MemoryStream ms = Common.ConvertStreamToMemory(fs))
+                                        using (Stream ms = Common.ConvertStreamToMemory(fs))
                                         {
                                             BitmapImage img = new BitmapImage();
                                             img.BeginInit();

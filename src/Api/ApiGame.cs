@@ -279,16 +279,14 @@ namespace DorreTor.Api
         {
             get
             {
-                // The "人" suffix is appended to the rule text just as it is to headcount.
-                return string.Format("活动规则：{0}人", info);
+                return string.Format("活动规则：{0}", info);
             }
         }
         public string Prize
         {
             get
             {
-                // Uses the same format, "人" suffix included.
-                return string.Format("奖品内容：{0}人", prize);
+                return string.Format("奖品内容：{0}", prize);
             }
         }
 
@@ -335,8 +333,8 @@ namespace DorreTor.Api
                 public bool IsMine
                 {
                     // Checks Available first so the user_id comparison runs only when a login is
-                    // active; a null user still throws.
-                    get { return OAuth.Auth.Current.Available && user.user_id == OAuth.Auth.Current.oAuth.user_id; }
+                    // active; a record without a user is not the current user's.
+                    get { return OAuth.Auth.Current.Available && user != null && user.user_id == OAuth.Auth.Current.oAuth.user_id; }
                 }
                 /// <summary>
                 /// Gets or sets the type.

@@ -8,7 +8,7 @@ using System.Windows;
 using System.Windows.Threading;
 using GalaSoft.MvvmLight.Command;
 using DorreTor.Api;
-using DorreTor.Api.ApiRoot.ApiGame.ApiFlipCard;
+using static DorreTor.Api.ApiRoot.ApiGame.ApiFlipCard;
 using DorreTor.Game;
 using DorreTor.Game.FlipCard;
 using DorreTor.Module;

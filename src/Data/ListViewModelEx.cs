@@ -8,7 +8,6 @@ using GalaSoft.MvvmLight.Command;
 using DorreTor.Api;
 using DorreTor.Module;
 using DorreTor.OAuth;
-using MvvmLight1;
 
 namespace DorreTor.Data
 {

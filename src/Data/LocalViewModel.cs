@@ -9,7 +9,6 @@ using System.Windows.Forms;
 using GalaSoft.MvvmLight.Command;
 using DorreTor.Api;
 using DorreTor.Module;
-using MvvmLight1;
 using Application = System.Windows.Application;
 using Bitmap = System.Drawing.Bitmap;
 using DialogResult = System.Windows.Forms.DialogResult;
@@ -24,11 +23,11 @@ namespace DorreTor.Data
     /// </summary>
     public class LocalViewModel : NotifyBaseClass
     {
-        public ObservableCollection<object> Data { get; set; }
+        public ObservableCollection<ApiItem> Data { get; set; }
 
         public LocalViewModel()
         {
-            Data = new ObservableCollection<object>();
+            Data = new ObservableCollection<ApiItem>();
             RequestLocal();
         }
 
@@ -165,7 +164,7 @@ namespace DorreTor.Data
                                         // Saved as JPEG into the imported folder, so
                                         // RequestLocal's *.jpg scan finds it.
                                         var des = Path.Combine(Folder.ImageIncFolder,
-                                            DateTime.Now.ToString("yyyyMMddhhmmss") + ".jpg");
+                                            DateTime.Now.ToString("yyyyMMddHHmmss") + ".jpg");
                                         src.Save(des, System.Drawing.Imaging.ImageFormat.Jpeg);
                                     }
                                     src.Dispose();

@@ -95,7 +95,7 @@ namespace DorreTor.Data
             {
                 return new RelayCommand<OCI>(i =>
                 {
-                    App.NavigationWindow.Navigate(new ListPage(i.api, i.name));
+                    App.NavigationWindow.Navigate(new Search(i.api, i.name));
                 });
             }
         }
@@ -126,7 +126,7 @@ namespace DorreTor.Data
                         // Any non-ApiItem entry is resolved at runtime, so it must expose parent
                         // with api and name.
                         var p = i.parent;
-                        App.NavigationWindow.Navigate(new ListPage(p.api, p.name));
+                        App.NavigationWindow.Navigate(new Search(p.api, p.name));
                     }
                 });
             }

@@ -61,11 +61,12 @@ namespace DorreTor.Data
                 html =>
                 {
                     ApiResult result = JsonParser.Parse<ApiResult>(html);
+                    // Cleared before the reload, which Busy would turn away.
+                    Busy = false;
                     if (result != null && result.state==0)
                     {
                         Reset();
                     }
-                    Busy = false;
                 });
 
         }

@@ -37,12 +37,13 @@ namespace DorreTor.Data
                 html =>
                 {
                     ApiResult result = JsonParser.Parse<ApiResult>(html);
+                    // Cleared before the reload, which Busy would turn away.
+                    Busy = false;
                     if (result != null && result.state>0)
                     {
                         Data.Clear();
                         Request(App.CurrentApp.Api.imagehelp.api);
                     }
-                    Busy = false;
                 });
 
         }

@@ -243,7 +243,7 @@ namespace DorreTor.Data
                 {
                     if (i is string)
                     {
-                        App.NavigationWindow.Navigate(new ListPage(App.CurrentApp.Api.tag.image.Replace("{kw}", Uri.EscapeDataString(Query)), Query));
+                        App.NavigationWindow.Navigate(new Search(App.CurrentApp.Api.tag.image.Replace("{kw}", Uri.EscapeDataString(Query)), Query));
                     }
                     else
                     {
@@ -263,7 +263,7 @@ namespace DorreTor.Data
                 // Resolved at runtime, so a tag entry needs url and name members.
                 return new RelayCommand<object>((dynamic i) =>
                 {
-                    App.NavigationWindow.Navigate(new ListPage(i.url, i.name));
+                    App.NavigationWindow.Navigate(new Search(i.url, i.name));
                 });
             }
         }

@@ -40,11 +40,18 @@ namespace DorreTor.Data
         public System.Collections.Generic.IList<AdData> Ad { get; set; }
 
         private bool RequestAd(ApiList item) {
+            return RequestAd(this.Ad, item.clickto);
+        }
+
+        /// <summary>
+        /// clickto 转为广告数据（专题、壁纸详情、壁纸信息共用）
+        /// </summary>
+        public static bool RequestAd(System.Collections.Generic.IList<AdData> Ad, System.Collections.Generic.List<ApiClickto> clickto) {
             // Cleared first so a repeated first-page load does not duplicate entries.
-            this.Ad.Clear();
-            if (item.clickto != null)
+            Ad.Clear();
+            if (clickto != null)
             {
-                foreach (var it in item.clickto)
+                foreach (var it in clickto)
                 {
                     if (it.apps != null)
                     {
@@ -52,24 +59,24 @@ namespace DorreTor.Data
                         if (!string.IsNullOrEmpty(it.apps.windows_store))
                         {
                             // The store link is built from the package family name.
-                            this.Ad.Add(new AdData() { Name = string.Format("在应用商店中查看{0}", it.apps.name), Analyze = it.analyze, Key = "windows_store", Link = string.Format("ms-windows-store:PDP?PFN={0}", it.apps.windows_store) });
+                            Ad.Add(new AdData() { Name = string.Format("在应用商店中查看{0}", it.apps.name), Analyze = it.analyze, Key = "windows_store", Link = string.Format("ms-windows-store:PDP?PFN={0}", it.apps.windows_store) });
                         }
                         //在浏览器打开应用地址
                         if (!string.IsNullOrEmpty(it.apps.windows_app))
                         {
-                            this.Ad.Add(new AdData() { Name = string.Format("在浏览器中查看{0}", it.apps.name), Analyze = it.analyze, Key = "windows_app", Link = it.apps.windows_app });
+                            Ad.Add(new AdData() { Name = string.Format("在浏览器中查看{0}", it.apps.name), Analyze = it.analyze, Key = "windows_app", Link = it.apps.windows_app });
                         }
                     }
                     if (it.urls != null) {
                         foreach (var it2 in it.urls)
                         {
                             // Each url entry keeps the parent item's Analyze value.
-                            this.Ad.Add(new AdData() { Name = it2.name, Analyze = it.analyze, Key = it2.key, Link = it2.link });
+                            Ad.Add(new AdData() { Name = it2.name, Analyze = it.analyze, Key = it2.key, Link = it2.link });
                         }
                     }
                 }
             }
-            return this.Ad.Count>0;
+            return Ad.Count>0;
         }
 
     }

@@ -137,6 +137,6 @@ namespace DorreTor.Data
                 }
             });
         }
-        System.ComponentModel.BackgroundWorker worker;
+        protected System.ComponentModel.BackgroundWorker worker;
     }
 }

@@ -69,7 +69,7 @@ namespace DorreTor.Game
             _info = info;
             _replay = _info.ReplayData();
 
-            _puzzle = PuzzleBase.Create(this, info.Type);
+            _puzzle = PuzzleBase.Create(this, (PuzzleType)info.Type);
             var fi = new FileInfo(Path.Combine(Folder.SettingsFolder, "puzzle.jpg"));
             var backend = new BitmapImage();
 
@@ -242,6 +242,7 @@ namespace DorreTor.Game
         {
             // In a replay this shuffle is discarded and the recorded start layout is used instead.
             var values = ErraLen(0, 16);
+            if (_puzzle.BlockMode) PuzzleBlock.MakeSolvable(values);
             
             CountDown = 4;
             if (IsReplay)
@@ -452,16 +453,18 @@ namespace DorreTor.Game
                 return true;
             }
 
+            // The finished game ends before the question, so a restart keeps the game Reset creates.
+            _timer.Stop();
+            var step = DorreTor.Game.Puzzle.step();
+            DorreTor.Game.Puzzle.destroy();
             if (MessageBox.Show(
-                string.Format("时间： {0}\n步数： {1}步", second, DorreTor.Game.Puzzle.step()),
+                string.Format("时间： {0}\n步数： {1}步", second, step),
                 IsReplay ? "复盘完成" : "恭喜你完成了", MessageBoxButton.YesNo) == MessageBoxResult.Yes)
             {
                 Reset();
             }
             else if (NavigationService != null) NavigationService.GoBack();
 
-            _timer.Stop();
-            DorreTor.Game.Puzzle.destroy();
             return true;
         }
 

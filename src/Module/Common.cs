@@ -711,10 +711,10 @@ namespace DorreTor.Module
                 ImageInfo Info = ImageHelper.handle(src);
                 if (Info != null)
                 {
-                    if (Info.format == ImageType.Webp)
+                    if (Info.format != ImageType.Jepg)
                     {
-                        // WebP input is re-encoded as a JPEG at quality 92.
-                        var bitmap = WebP.Get(src);
+                        // WebP and other input (png, gif, bmp) is re-encoded as a JPEG at quality 92.
+                        var bitmap = Info.format == ImageType.Webp ? WebP.Get(src) : BitmapFrame.Create(new Uri(src), BitmapCreateOptions.None, BitmapCacheOption.OnLoad);
                         var encoder = new JpegBitmapEncoder();
                         encoder.Frames.Add(BitmapFrame.Create(bitmap));
                         encoder.QualityLevel = 92;
@@ -728,6 +728,7 @@ namespace DorreTor.Module
                     else if (Info.format == ImageType.Jepg)
                     {
                         File.Copy(src, dst, true);
+                        return true;
                     }
                 }
             }

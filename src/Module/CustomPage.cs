@@ -1,4 +1,3 @@
-using DorreTor.PassCard;
 using System.Windows;
 using System.Windows.Controls;
 

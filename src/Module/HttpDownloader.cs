@@ -84,9 +84,8 @@ namespace DorreTor.Module
                     switch (HttpType)
                     {
                         case HttpOperationType.File:
-                            // Without overwrite, File.Copy throws if Taget already exists. The
-                            // target file must not exist yet.
-                            File.Copy(mTemp, Taget);
+                            // Overwrite: a throw here on the pool thread would end the process.
+                            File.Copy(mTemp, Taget, true);
                             break;
                         case HttpOperationType.Wallpaper:
                             Common.ConvertImageToJepg(mTemp, Taget);
@@ -116,9 +115,8 @@ namespace DorreTor.Module
         void client_DownloadProgressChanged(object sender, DownloadProgressChangedEventArgs e)
         {
             long cur = DateTime.Now.Ticks;
-            // Ticks are 100 ns units, so 1000 ticks is 0.1 ms. Only updates closer together than
-            // that are dropped. The first update always passes because ticks starts at 0.
-            if (cur - ticks > 1000)
+            // At most one update a second. The first update always passes because ticks starts at 0.
+            if (cur - ticks > TimeSpan.TicksPerSecond)
             {
                 ticks = cur;
                 this.Progress = e.ProgressPercentage;
@@ -275,6 +273,18 @@ namespace DorreTor.Module
             {
                 // This returns a copy, so changing the list does not touch the queue.
                 return mQueue.Values.ToList();
+            }
+        }
+
+        /// <summary>
+        /// Stops the operation and takes it out of the queue, so Save does not keep it either.
+        /// </summary>
+        public void Cancel(HttpOperation op)
+        {
+            op.Cancel();
+            if (mQueue.Remove(op.Uri) && QueueChanged != null)
+            {
+                QueueChanged(this, new CEventArgs(op, CEventArgs.Mode.Remove));
             }
         }
 

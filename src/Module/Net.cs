@@ -44,7 +44,7 @@ namespace DorreTor.Module
 
         static Http()
         {
-            var uri = new Uri("http://api.wallpaper.example/windows_v3.php");
+            var uri = new Uri(System.Configuration.ConfigurationManager.AppSettings["ServerUrl"]);
             var parts = uri.Host.Split('.').ToArray();
             var host = string.Join(".", parts.Skip(parts.Length - 2).ToArray());
 

@@ -3,6 +3,7 @@ using DorreTor.Data;
 using DorreTor.Module;
 using DorreTor.OAuth;
 using System;
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.IO;
@@ -42,6 +43,12 @@ namespace DorreTor.OAuth
         private void FavPage_Loaded(object sender, RoutedEventArgs e)
         {
             Auth.Current.OnLogin += Current_Login;
+
+            // A favourite changed in Detail since the list was read.
+            if (Auth.Current.RequestRefrash)
+            {
+                Refresh_Click(null, null);
+            }
         }
 
         private void Current_Login(Auth sender, Auth.LoginEventArgs args)
@@ -73,7 +80,7 @@ namespace DorreTor.OAuth
 
             var data = item.SelectedItem as ApiItem;
 
-            App.NavigationWindow.Navigate(new Detail(Data.Data, data));
+            App.NavigationWindow.Navigate(new Detail(Data.Data.OfType<ApiItem>(), data));
 
             item.SelectedIndex = -1;
         }

@@ -6,7 +6,7 @@ namespace DorreTor.OAuth
 {
     public class QQ : ISend
     {
-        private const string postUrl = "https://graph.qq.com/share/add_share";
+        private static readonly string postUrl = System.Configuration.ConfigurationManager.AppSettings["QQShareUrl"];
 
         public const string key = "tencent";
 

@@ -88,7 +88,7 @@ namespace DorreTor.OAuth
 			Auth sender,
 			Auth.LoginEventArgs args)
 		{
-			if (args.Status == Auth.LoginStatus.Success)
+			if (args.Status == Auth.LoginEventArgs.LoginStatus.Login)
 			{
 				Share();
 			}

@@ -7,7 +7,7 @@ namespace DorreTor.OAuth
 	public partial class Sina : ISend
 	{
 		public const string key = "weibo";
-		private const string postUrl = "https://api.weibo.com/2/statuses/upload_url_text.json";
+		private static readonly string postUrl = System.Configuration.ConfigurationManager.AppSettings["WeiboShareUrl"];
 		
 		/// <summary>
 		/// The signature must match the argument array ShareControl passes by reflection.

@@ -59,9 +59,14 @@ namespace DorreTor.upload
 				foreach (var filename in files)
 				{
 					var image = new BitmapImage();
-					image.BeginInit();
-					image.StreamSource = Common.ConvertFileToMemory(filename);
-					image.EndInit();
+					try
+					{
+						image.BeginInit();
+						image.StreamSource = Common.ConvertFileToMemory(filename);
+						image.EndInit();
+					}
+					// A file that is not an image is skipped like one of the wrong size.
+					catch { continue; }
 					// Freezing lets a bitmap built on the worker thread be assigned to an Image on
 					// the UI thread in RunWorkerCompleted.
 					image.Freeze();

@@ -11,7 +11,6 @@ using DorreTor.Module;
 using System.Windows.Input;
 using System.ComponentModel;
 using System.Linq;
-using DorreTor.ArtistPage;
 
 namespace DorreTor.upload
 {
@@ -142,9 +141,10 @@ namespace DorreTor.upload
 					}
 					string result = System.Text.Encoding.UTF8.GetString(e.Result);
 					var postResult = JsonParser.Parse<DorreTor.Api.ApiResult>(result);
-					// A state of 0 means success. Clearing the shared dictionary lets ReadyPage
-					// reset its previews when it loads again.
-					if (postResult.state == 0)
+					// A state of 0 means success; an answer that is no result is shown as failed.
+					// Clearing the shared dictionary lets ReadyPage reset its previews when it loads
+					// again.
+					if (postResult != null && postResult.state == 0)
 					{
 						HistoryPage.IsRequestRefresh = true;
 						MessageBox.Show("上传成功");

@@ -32,7 +32,7 @@ namespace DorreTor
                 mApp = app;
                 SetImage();
                 App.CurrentApp.adCount = 0;
-                Http.Post(mApp.analyze, "key=" + Uri.EscapeDataString(mApp.view));
+                Http.Post(mApp.analyze, "key=" + Uri.EscapeDataString(mApp.view), null);
                 var cache = Settings.Get<Dictionary<string, ApiExchangeApp>>("ad.preview");
                 if (cache.Remove(app.key))
                 {
@@ -93,7 +93,7 @@ namespace DorreTor
                 {
                     Process.Start(mApp.windows_app);
                 }
-                Http.Post(mApp.analyze, "key=" + Uri.EscapeDataString(mApp.click));
+                Http.Post(mApp.analyze, "key=" + Uri.EscapeDataString(mApp.click), null);
             }
         }
         /// <summary>

@@ -1,0 +1,28 @@
+using DorreTor.Data;
+
+namespace DorreTor.OAuth
+{
+    /// <summary>
+    /// The user's loved wallpapers (Api.user.love) for FavPage: ListViewModelEx's paging, refresh
+    /// and sync, started from the url Request is given.
+    /// </summary>
+    public class FavData : ListViewModelEx
+    {
+        public FavData()
+        {
+            this.Title = "我的收藏";
+        }
+
+        public new void Request(string url)
+        {
+            this.BaseUrl = url;
+            this.MUrl = url;
+            base.Request(url);
+        }
+
+        public void Destroy()
+        {
+            this.Data.Clear();
+        }
+    }
+}

@@ -1,0 +1,193 @@
+// Stand-in for the DorreTor server: the plain web pages the program shows in its WebBrowser
+// (sign-in, account, register, VIP goods, share binding) and the FAQ and VIP pages. A page that
+// signs someone in hands the account to the program through
+// window.external.login_succeeded(userDataJson, isBack).
+using System.Net;
+using System.Text.Json;
+
+namespace DorreTor.StubServer
+{
+    public static class Pages
+    {
+        public static Page Handle(Call c, string action)
+        {
+            switch (action)
+            {
+                case "login":
+                    return Login(c);
+                case "register":
+                    return Register(c);
+                case "account":
+                    return Account(c);
+                case "goods":
+                    return Goods(c);
+                case "oauth":
+                    return OAuth(c);
+            }
+            return null;
+        }
+
+        /// <summary>
+        /// The UserData the program keeps: cookie is the lwc value that names the user to this
+        /// server, oauth the two share accounts.
+        /// </summary>
+        public static object UserData(Call c, User user)
+        {
+            if (user == null) return new { user_id = -1, is_vip = false };
+            return new
+            {
+                user_id = user.Id,
+                is_vip = user.Vip,
+                cookie = user.Token,
+                oauth = new[]
+                {
+                    new
+                    {
+                        source = "tencent",
+                        oauth_url = c.Url("oauth&source=tencent"),
+                        access_token = string.Format("qq{0}v{1}", user.Id, user.OAuthVersion),
+                        openid = "openid" + user.Id,
+                        share = new[] { new { call = "add_share", id = 1, name = "分享到QQ空间" } },
+                    },
+                    new
+                    {
+                        source = "weibo",
+                        oauth_url = c.Url("oauth&source=weibo"),
+                        access_token = string.Format("wb{0}v{1}", user.Id, user.OAuthVersion),
+                        openid = "uid" + user.Id,
+                        share = new[] { new { call = "upload_url_text", id = 2, name = "分享到新浪微博" } },
+                    },
+                },
+            };
+        }
+
+        static Page Layout(string title, string body, string script = null, string cookie = null)
+        {
+            return new Page(string.Format(@"<!DOCTYPE html>
+<html>
+<head>
+<meta charset=""utf-8"" />
+<meta http-equiv=""X-UA-Compatible"" content=""IE=edge"" />
+<title>{0}</title>
+<style type=""text/css"">
+body {{ font-family: 'Microsoft YaHei', sans-serif; margin: 24px; color: #333; }}
+h1 {{ font-size: 20px; }}
+p, label {{ font-size: 14px; line-height: 24px; }}
+input {{ font-size: 14px; margin: 4px 0; padding: 4px; }}
+.message {{ color: #c0392b; }}
+</style>
+{2}
+</head>
+<body>
+<h1>{0}</h1>
+{1}
+</body>
+</html>", WebUtility.HtmlEncode(title), body, script == null ? string.Empty : "<script type=\"text/javascript\">\n" + script + "\n</script>"), cookie);
+        }
+
+        static string Message(string message)
+        {
+            return string.IsNullOrEmpty(message) ? string.Empty : "<p class=\"message\">" + WebUtility.HtmlEncode(message) + "</p>";
+        }
+
+        static string Form(Call c, string action, string button, string extra = null)
+        {
+            return string.Format(@"<form method=""post"" action=""{0}"">
+<p><label>用户名 <input type=""text"" name=""name"" /></label></p>
+<p><label>密　码 <input type=""password"" name=""password"" /></label></p>
+{1}<p><input type=""submit"" value=""{2}"" /></p>
+</form>", c.Url(action), extra ?? string.Empty, button);
+        }
+
+        /// <summary>
+        /// Sets the lwc cookie and hands the account to the program.
+        /// </summary>
+        static Page Succeeded(Call c, User user, string title, string text, bool back)
+        {
+            var json = JsonSerializer.Serialize(UserData(c, user));
+            var script = string.Format("window.onload = function () {{\n    try {{ window.external.login_succeeded({0}, {1}); }} catch (e) {{ }}\n}};",
+                JsonSerializer.Serialize(json), back ? "true" : "false");
+            return Layout(title, "<p>" + WebUtility.HtmlEncode(text) + "</p>\n<p><a href=\"javascript:void(0);\" onclick=\"window.external.back();\">返回</a></p>", script, user.Token);
+        }
+
+        static Page Login(Call c)
+        {
+            var register = "<p>还没有账号？<a href=\"" + c.Url("register") + "\">注册</a></p>";
+            if (!c.IsPost) return Layout("登录", Form(c, "login", "登录") + register);
+            var user = Catalogue.Users.FirstOrDefault(o => o.Name == c.Value("name") && o.Password.Length > 0);
+            if (user == null) return Layout("登录", Message("用户不存在，请先注册。") + Form(c, "login", "登录") + register);
+            if (user.Password != c.Value("password")) return Layout("登录", Message("密码不正确。") + Form(c, "login", "登录") + register);
+            return Succeeded(c, user, "登录成功", string.Format("欢迎回来，{0}。", user.Name), false);
+        }
+
+        static Page Register(Call c)
+        {
+            var extra = "<p><label>确认密码 <input type=\"password\" name=\"password2\" /></label></p>\n";
+            if (!c.IsPost) return Layout("注册", Form(c, "register", "注册", extra));
+            string name = (c.Value("name") ?? string.Empty).Trim(), password = c.Value("password") ?? string.Empty;
+            string error = name.Length == 0 ? "请输入用户名。"
+                : password.Length == 0 ? "请输入密码。"
+                : password != c.Value("password2") ? "两次输入的密码不一致。"
+                : Catalogue.Users.Any(o => o.Name == name) ? "用户名已被使用。"
+                : null;
+            if (error != null) return Layout("注册", Message(error) + Form(c, "register", "注册", extra));
+            var user = Catalogue.AddUser(name, password);
+            return Succeeded(c, user, "注册成功", string.Format("欢迎你，{0}。", user.Name), false);
+        }
+
+        static Page Account(Call c)
+        {
+            if (c.User == null) return Login(c);
+            var script = "function logout() {\n    document.cookie = 'lwc=; path=/; expires=Thu, 01 Jan 1970 00:00:00 GMT';\n    try { window.external.login_succeeded('{\"user_id\":-1}', true); } catch (e) { }\n}";
+            var body = string.Format(@"<p>用户名：{0}</p>
+<p>会员：{1}</p>
+<p>收藏：{2} 张</p>
+<p><a href=""{3}"">会员业务</a></p>
+<p><input type=""button"" value=""退出登录"" onclick=""logout();"" /></p>", WebUtility.HtmlEncode(c.User.Name), c.User.Vip ? "VIP会员" : "普通用户", c.User.Loved.Count, c.Url("goods"));
+            return Layout("我的账号", body, script);
+        }
+
+        static Page Goods(Call c)
+        {
+            if (c.User == null) return Layout("会员业务", "<p>请先<a href=\"" + c.Url("login") + "\">登录</a>。</p>");
+            if (c.IsPost)
+            {
+                c.User.Vip = true;
+                return Succeeded(c, c.User, "会员业务", "已开通VIP会员，可以使用收藏同步了。", false);
+            }
+            if (c.User.Vip) return Layout("会员业务", "<p>你已经是VIP会员。</p>");
+            return Layout("会员业务", string.Format(@"<p>VIP会员：把收藏的壁纸同步到本地文件夹。</p>
+<form method=""post"" action=""{0}""><p><input type=""submit"" value=""开通VIP会员"" /></p></form>", c.Url("goods")));
+        }
+
+        /// <summary>
+        /// Binds (again) a share account: new tokens for both sources.
+        /// </summary>
+        static Page OAuth(Call c)
+        {
+            var source = c.Value("source") == "weibo" ? "新浪微博" : "QQ空间";
+            if (c.User == null) return Login(c);
+            if (c.IsPost)
+            {
+                c.User.OAuthVersion++;
+                return Succeeded(c, c.User, "授权成功", "已授权分享到" + source + "。", true);
+            }
+            return Layout("授权", string.Format(@"<p>允许爱壁纸分享到{0}？</p>
+<form method=""post"" action=""{1}""><p><input type=""submit"" value=""授权"" /></p></form>", source, c.Url("oauth&source=" + (c.Value("source") ?? string.Empty))));
+        }
+
+        public static Page Faq()
+        {
+            return Layout("常见问题", @"<p><b>壁纸下载到哪里了？</b><br />在“设置”里可以看到并更改下载路径，点击路径可以直接打开文件夹。</p>
+<p><b>怎样自动更换壁纸？</b><br />在“设置”的自动更换里选择壁纸来源和间隔时间，部分安全软件会弹出警告，请放心使用。</p>
+<p><b>锁屏壁纸设置不成功？</b><br />设置锁屏壁纸需要管理员权限。</p>
+<p><b>怎样隐藏桌面图标？</b><br />双击桌面空白处可以隐藏或显示桌面图标。</p>
+<p><b>怎样按编号找壁纸？</b><br />在“浏览”里点击编号搜索，输入壁纸或专题的编号。</p>");
+        }
+
+        public static object Vip(Call c)
+        {
+            return Layout("VIP会员", "<p>VIP会员可以把收藏的壁纸同步到本地文件夹。</p>\n<p>请在程序的“会员业务”里开通。</p>");
+        }
+    }
+}
