@@ -126,9 +126,6 @@ namespace DorreTor
             // 上传上次的出错报告，完成后自己关闭
             new Error();
 
-            // 托盘
-            new Auto().Show();
-
             if (RegistryHelper.IsShowWeather)
             {
                 this.ToggleWeather();
@@ -137,6 +134,9 @@ namespace DorreTor
             {
                 this.ToggleCalendar();
             }
+
+            // 托盘（在挂件之后：菜单的“显示日历/天气”按挂件是否已打开来勾选）
+            new Auto().Show();
         }
 
         /// <summary>

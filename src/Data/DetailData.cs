@@ -90,8 +90,6 @@ namespace DorreTor.Data
         private void Changed()
         {
             this.Notify("Current");
-            this.Notify("HasNext");
-            this.Notify("HasPrev");
             this.LoadImage();
             this.RequestNext();
             if (this.IndexChanged != null)
@@ -125,31 +123,18 @@ namespace DorreTor.Data
                     }
                 }
                 this.NextUrl = list.link != null ? list.link.next : null;
-                this.Notify("HasNext");
             });
         }
-
-        private bool full;
 
         /// <summary>
         /// 全屏查看
         /// </summary>
-        public bool Full
-        {
-            get { return this.full; }
-            set { this.Set<DetailData, bool>(ref this.full, value, p => p.Full); }
-        }
-
-        private bool isLoadBig;
+        public bool Full { get; set; }
 
         /// <summary>
         /// 大图加载中
         /// </summary>
-        public bool IsLoadBig
-        {
-            get { return this.isLoadBig; }
-            private set { this.Set<DetailData, bool>(ref this.isLoadBig, value, p => p.IsLoadBig); }
-        }
+        public bool IsLoadBig { get; private set; }
 
         /// <summary>
         /// 先显示小图，再换成大图

@@ -145,10 +145,6 @@ namespace DorreTor.Data
                 {
                     this.TagData.Add(tag);
                 }
-                if (isSearch && list.Count == 0)
-                {
-                    Toast.Show("没有找到相关的标签。");
-                }
             });
         }
 
@@ -210,26 +206,11 @@ namespace DorreTor.Data
         /// </summary>
         public void Updata(string downloadUrl)
         {
-            if (Downloading) return;
-            DownloadTitle = "正在下载新版本，请稍候...";
-            Downloading = true;
-            worker = App.CurrentApp.DownloadExe(downloadUrl,
-            (s, e) =>
+            Download(downloadUrl, "正在下载新版本，请稍候...", (s, e) =>
             {
-                Progress = e.ProgressPercentage;
-            }, (s, e) =>
-            {
-                Downloading = false;
-                if (e.Error == null && !e.Cancelled && e.Result != null)
-                {
-                    Process.Start((string)e.Result);
-                    App.exit = true;
-                    App.CurrentApp.Shutdown();
-                }
-                else if (e.Error != null)
-                {
-                    Toast.Show("新版本下载失败，请稍后重试。");
-                }
+                Process.Start((string)e.Result);
+                App.exit = true;
+                App.CurrentApp.Shutdown();
             });
         }
 

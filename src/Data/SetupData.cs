@@ -12,7 +12,7 @@ namespace DorreTor.Data
     /// <summary>
     /// Data of the settings page: the wallpaper folder, the auto-change sources saved as
     /// "autochange.source" and the categories they may name, and the registry settings the tray
-    /// window and the desktop widgets read.
+    /// window reads.
     /// </summary>
     public class SetupData : NotifyBaseClass
     {
@@ -86,32 +86,6 @@ namespace DorreTor.Data
         {
             get { return RegistryHelper.Minute; }
             set { RegistryHelper.Minute = value; }
-        }
-
-        public bool IsShowCalendarTopmost
-        {
-            get { return RegistryHelper.IsShowCalendarTopmost; }
-            set
-            {
-                RegistryHelper.IsShowCalendarTopmost = value;
-                if (App.CurrentApp.Calendar != null)
-                {
-                    App.CurrentApp.Calendar.Refresh();
-                }
-            }
-        }
-
-        public bool IsShowWeatherTopmost
-        {
-            get { return RegistryHelper.IsShowWeatherTopmost; }
-            set
-            {
-                RegistryHelper.IsShowWeatherTopmost = value;
-                if (App.CurrentApp.Weather != null)
-                {
-                    App.CurrentApp.Weather.Refresh();
-                }
-            }
         }
 
         /// <summary>

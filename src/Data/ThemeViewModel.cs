@@ -106,17 +106,7 @@ namespace DorreTor.Data
         public void DownloadTheme(string url, string taget = null)
         {
             if (string.IsNullOrEmpty(url)) return;
-            if (Downloading) return;
-            DownloadTitle = "正在下载主题，请稍候...";
-            Downloading = true;
-            worker = App.CurrentApp.DownloadExe(url,
-            (s, e) =>
-            {
-                Progress = e.ProgressPercentage;
-            }, (s, e) =>
-            {
-                Downloading = false;
-                if (e.Error == null && !e.Cancelled && e.Result != null)
+            Download(url, "正在下载主题，请稍候...", (s, e) =>
                 {
                     if (string.IsNullOrEmpty(taget))
                     {
@@ -134,6 +124,28 @@ namespace DorreTor.Data
                         File.Copy((string)e.Result, taget, true);
                         Process.Start("explorer", "/select,\"" + taget.Replace("\"", string.Empty) + "\"");
                     }
+                });
+        }
+
+        /// <summary>
+        /// Downloads url with its progress shown (one download at a time); done runs when the
+        /// file is in, with its path in e.Result.
+        /// </summary>
+        protected void Download(string url, string title, RunWorkerCompletedEventHandler done)
+        {
+            if (Downloading) return;
+            DownloadTitle = title;
+            Downloading = true;
+            worker = App.CurrentApp.DownloadExe(url,
+            (s, e) =>
+            {
+                Progress = e.ProgressPercentage;
+            }, (s, e) =>
+            {
+                Downloading = false;
+                if (e.Error == null && !e.Cancelled && e.Result != null)
+                {
+                    done(s, e);
                 }
             });
         }

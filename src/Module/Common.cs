@@ -424,6 +424,8 @@ namespace DorreTor.Module
             try
             {
                 var byteVbs = new UnicodeEncoding().GetBytes(vbs);
+                // The script host reads a script as UTF-16 only after its byte order mark.
+                fs.Write(new UnicodeEncoding().GetPreamble(), 0, 2);
                 fs.Write(byteVbs, 0, byteVbs.Length);
                 fs.Flush();
                 fs.Close();

@@ -66,11 +66,10 @@ namespace DorreTor.Module
                     // requested again.
                     mQueue.Remove(item.key);
 
-                    if (obj.succeeded)
+                    // A download that is no picture fails in SetWallpaper.
+                    if (obj.succeeded && Wallpaper.SetWallpaper(obj.file,mid))
                     {
                         //Download完成后要做什么
-                        Wallpaper.SetWallpaper(obj.file,mid);
-
                         History.Add(obj.item);
                         Toast.Show("爱壁纸", "设置壁纸成功");
                     }
@@ -82,10 +81,16 @@ namespace DorreTor.Module
             }
             else
             {
-                // With no original URL the small image is used as is, and mid is not passed on.
-                Wallpaper.SetWallpaper(item.image.small);
-                History.Add(item.image.small);
-                Toast.Show("爱壁纸", "设置壁纸成功");
+                // With no original URL the small image (a local file) is used as is.
+                if (Wallpaper.SetWallpaper(item.image.small, mid))
+                {
+                    History.Add(item.image.small);
+                    Toast.Show("爱壁纸", "设置壁纸成功");
+                }
+                else
+                {
+                    Toast.Show("爱壁纸", "设置壁纸失败");
+                }
             }
         }
 

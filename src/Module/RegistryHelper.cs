@@ -84,7 +84,6 @@ namespace DorreTor.Module
         public static bool ShowNotifyIcon
         {
             get { return (bool)Get("ShowNotifyIcon", true); }
-            set { Set("ShowNotifyIcon", value); }
         }
 
         /// <summary>
@@ -111,13 +110,11 @@ namespace DorreTor.Module
         public static bool IsShowWeatherTopmost
         {
             get { return (bool)Get("IsShowWeatherTopmost", false); }
-            set { Set("IsShowWeatherTopmost", value); }
         }
 
         public static bool IsShowCalendarTopmost
         {
             get { return (bool)Get("IsShowCalendarTopmost", false); }
-            set { Set("IsShowCalendarTopmost", value); }
         }
 
         /// <summary>
@@ -136,7 +133,6 @@ namespace DorreTor.Module
         public static bool AutoService
         {
             get { return (bool)Get("AutoService", false); }
-            set { Set("AutoService", value); }
         }
     }
 }

@@ -16,7 +16,8 @@ namespace DorreTor.Module
         }
 
         /// <summary>
-        /// The stored value, or def when the key was never set or its file can't be read.
+        /// The stored value, or def when the key was never set or its file can't be read (for a
+        /// value type, an unreadable file gives default(T)).
         /// </summary>
         public static T Get<T>(string key, T def)
         {

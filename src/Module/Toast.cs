@@ -19,10 +19,6 @@ namespace DorreTor.Module
         /// </summary>
         public static void Show(string title, string msg)
         {
-            if (Application.Current == null)
-            {
-                return;
-            }
             Application.Current.Dispatcher.BeginInvoke(new Action(() =>
             {
                 if (App.Root != null)

@@ -24,7 +24,7 @@ namespace DorreTor.Module
         /// </summary>
         private static DependencyObject GetParent(DependencyObject child)
         {
-            if (child is Visual || child is System.Windows.Media.Media3D.Visual3D)
+            if (child is Visual)
             {
                 return VisualTreeHelper.GetParent(child) ?? LogicalTreeHelper.GetParent(child);
             }

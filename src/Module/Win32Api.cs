@@ -10,23 +10,13 @@ namespace DorreTor.Module
     {
         public enum GetWindowLongFields
         {
-            GWL_USERDATA = -21,
-            GWL_EXSTYLE = -20,
-            GWL_STYLE = -16,
-            GWL_ID = -12,
-            GWL_HWNDPARENT = -8,
-            GWL_HINSTANCE = -6,
-            GWL_WNDPROC = -4
+            GWL_EXSTYLE = -20
         }
 
         [Flags]
         public enum ExtendedWindowStyles
         {
-            WS_EX_TOPMOST = 0x00000008,
-            WS_EX_TRANSPARENT = 0x00000020,
             WS_EX_TOOLWINDOW = 0x00000080,
-            WS_EX_APPWINDOW = 0x00040000,
-            WS_EX_LAYERED = 0x00080000,
             WS_EX_NOACTIVATE = 0x08000000
         }
 

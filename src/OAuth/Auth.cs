@@ -179,6 +179,7 @@ namespace DorreTor.OAuth
                 if (oAuth.oauth != null)
                 {
                     methods.Clear();
+                    ShareMenu = null;
 
                     foreach (var o in oAuth.oauth)
                     {
@@ -235,7 +236,7 @@ namespace DorreTor.OAuth
                 {
                     if (MessageBox.Show(string.Format("VIP会员才能{0}，\n你还不是VIP会员，去了解一下VIP会员吧！", name ?? "访问此功能"), "VIP会员", MessageBoxButton.YesNo) == MessageBoxResult.Yes)
                     {
-                        string url = "http://www.wallpaper-vendor.example/vip.html";
+                        string url = System.Configuration.ConfigurationManager.AppSettings["VipUrl"];
                         Dictionary<string, string> elements = new Dictionary<string, string>();
                         elements["lwc"] = Current.Available ? Uri.UnescapeDataString(Current.Cookie) : string.Empty;
                         Common.GoDefaultWebBrowserByPost(url, elements);
@@ -327,8 +328,10 @@ namespace DorreTor.OAuth
                     url = item.user.love.remove;
                 }
 
+                FavQueue[item.key] = item;
                 Http.Post(url, dictionary, (string json) =>
                 {
+                    FavQueue.Remove(item.key);
                     string info = string.Empty;
                     bool check = false;
                     ApiResult result = JsonParser.Parse<ApiResult>(json);

@@ -8,34 +8,16 @@ namespace DorreTor.OAuth
     /// </summary>
     public class UserInfoData : NotifyBaseClass
     {
-        private bool isLogin;
-
-        private bool isVip;
-
         public UserInfoData()
         {
             this.Refresh();
         }
 
-        public bool IsLogin
-        {
-            set { this.Set(ref this.isLogin, value, p => p.IsLogin); }
-            get { return this.isLogin; }
-        }
-
-        public bool IsVip
-        {
-            set { this.Set(ref this.isVip, value, p => p.IsVip); }
-            get { return this.isVip; }
-        }
-
         public void Refresh()
         {
-            this.IsLogin = Auth.Current.Available;
-            this.IsVip = Auth.Current.IsVip;
-            if (this.IsLogin)
+            if (Auth.Current.Available)
             {
-                this.Title = string.Format(this.IsVip ? "VIP会员 {0}" : "用户 {0}", Auth.Current.oAuth.user_id);
+                this.Title = string.Format(Auth.Current.IsVip ? "VIP会员 {0}" : "用户 {0}", Auth.Current.oAuth.user_id);
             }
             else
             {

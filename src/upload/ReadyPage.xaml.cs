@@ -140,6 +140,8 @@ namespace DorreTor.upload
 		void Grid_Drop(object sender, DragEventArgs e)
 		{
 			string[] files = (string[])e.Data.GetData(DataFormats.FileDrop);
+			// A drop of text or other data has no files: there is nothing to parse.
+			if (files == null) return;
 			Parse(files);
 		}
 

@@ -1,6 +1,5 @@
 // Stand-in for the DorreTor server: the JSON answers of <script>.php?a=<action>, in the shapes
 // the client's Api models read (see shared/server-api.md), and the weather feed's bing.php.
-using System.Collections.Concurrent;
 using System.Text;
 using System.Text.Json;
 
@@ -8,20 +7,17 @@ namespace DorreTor.StubServer
 {
     public static class Api
     {
-        static readonly ConcurrentDictionary<string, byte[]> Cache = new ConcurrentDictionary<string, byte[]>();
         static readonly Random Random = new Random();
 
         public static object Handle(Call c, string action)
         {
             switch (action)
             {
-                case "init":
                 case "initparam":
                     return Init(c);
                 case "index":
                     return Index(c);
                 case "analyze":
-                    Catalogue.Analyzed++;
                     return Result(0);
                 case "home":
                     return Home(c);
@@ -46,8 +42,6 @@ namespace DorreTor.StubServer
                     return c.Value("kw") == null
                         ? Catalogue.AllTags().OrderBy(o => Random.Next()).Take(10).Select(o => Tag(c, o)).ToList()
                         : Catalogue.AllTags().Where(o => o.Contains(c.Value("kw"))).Select(o => Tag(c, o)).ToList();
-                case "tag":
-                    return WithWord(List(c, "tag&kw=" + Uri.EscapeDataString(c.Value("kw") ?? string.Empty), Catalogue.Items.Where(o => o.Tags.Contains(c.Value("kw"))), c.Value("kw")), c, c.Value("kw"));
                 case "search":
                     return Search(c);
                 case "themes":
@@ -56,8 +50,6 @@ namespace DorreTor.StubServer
                     return Number(c);
                 case "showinfo":
                     return Detail(c, Catalogue.Items.FirstOrDefault(o => o.Key == c.Value("key")));
-                case "detail":
-                    return Detail(c, Catalogue.ItemById(c.Int("id")));
                 case "love_create":
                 case "love_remove":
                     return Love(c, Catalogue.ItemById(c.Int("id")), action == "love_create");
@@ -90,28 +82,28 @@ namespace DorreTor.StubServer
                 case "board_new":
                 case "board_posts":
                 case "board_reply":
-                case "board_top":
                     return Board(c, action);
                 case "artist_upload":
                 case "artist_history":
                 case "artist_delete":
                     return Artist(c, action);
                 case "flipcard_ranking":
-                    return Ranking("flipcard", c.Int("type")).Select((o, i) => new { type = o.Type, rank = i + 1, time = o.Time, click = o.Step, user = UserJson(c, o.User) }).ToList();
+                    return Ranking("flipcard", c.Int("type")).Select((o, i) => new { type = o.Type, rank = i + 1, time = o.Time, click = o.Step, user = new { user_id = o.User.Id, name = o.User.Name } }).ToList();
                 case "flipcard_images":
-                    return Enumerable.Range(1, 20).Select(o => c.Image(200, 200, Hue(o * 18), o.ToString())).ToList();
+                    return Catalogue.Items.Select(o => Small(c, o)).ToList();
+                case "puzzle_home":
+                    // No prize event runs on the stand-in: no notice, no events, nothing won.
+                    return new { };
+                case "puzzle_hot":
+                    return new { swap = Catalogue.Items.Take(Catalogue.PageSize).Select(o => Item(c, o)).ToList() };
+                case "puzzle_user":
+                    return new object[0];
                 case "flipcard_score":
-                    return Played(c, "flipcard", c.Int("type"), c.Int("time"), c.Int("click"), null);
+                    return Played(c, "flipcard", c.Int("type"), c.Int("time"), c.Int("click"));
                 case "puzzle_score":
                     return PuzzleBest(c);
                 case "puzzle_play":
                     return PuzzlePlayed(c);
-                case "puzzle_home":
-                    return new { data = new object[0] };
-                case "puzzle_hot":
-                    return new { swap = new object[0], road = new object[0], magic = new object[0], urls = new { swap = c.Url("home"), road = c.Url("home"), magic = c.Url("home") } };
-                case "puzzle_user":
-                    return new object[0];
             }
             return null;
         }
@@ -121,64 +113,38 @@ namespace DorreTor.StubServer
             return new { state, info = info ?? string.Empty, count };
         }
 
-        public static byte[] Picture(int width, int height, int color, string text)
-        {
-            return Cache.GetOrAdd(string.Format("{0}x{1}/{2}/{3}", width, height, color, text), _ => Media.Picture(width, height, color, text));
-        }
-
         public static byte[] Wallpaper(Item item)
         {
-            return Picture(1920, 1080, item.Color, item.Number);
+            return Media.Picture(1920, 1080, item.Color);
         }
 
         /// <summary>
-        /// c{tid}: every wallpaper of a category as a slide show; i{id}: one wallpaper.
+        /// Every wallpaper of a category as a slide show.
         /// </summary>
-        public static byte[] ThemePack(string name)
+        public static byte[] ThemePack(int tid)
         {
-            var items = name.StartsWith('c') ? Catalogue.Items.Where(o => "c" + o.Tid == name).ToList() : Catalogue.Items.Where(o => "i" + o.Id == name).ToList();
+            var items = Catalogue.Items.Where(o => o.Tid == tid).ToList();
             if (items.Count == 0) return null;
-            return Cache.GetOrAdd("theme/" + name, _ =>
-            {
-                var title = items.Count == 1 ? items[0].Name : Catalogue.Categories[items[0].Tid] + "合集";
-                var theme = new StringBuilder()
-                    .AppendLine("[Theme]").AppendLine("DisplayName=" + title).AppendLine()
-                    .AppendLine("[Control Panel\\Desktop]").AppendLine(string.Format("Wallpaper=%ThemeDir%DesktopBackground\\{0}.jpg", items[0].Number))
-                    .AppendLine("TileWallpaper=0").AppendLine("WallpaperStyle=10").AppendLine()
-                    .AppendLine("[Slideshow]").AppendLine("Interval=1800000").AppendLine("Shuffle=0").AppendLine("ImagesRootPath=%ThemeDir%DesktopBackground").AppendLine()
-                    .AppendLine("[VisualStyles]").AppendLine("Path=%ResourceDir%\\Themes\\Aero\\Aero.msstyles").AppendLine("ColorStyle=NormalColor").AppendLine("Size=NormalSize").AppendLine()
-                    .AppendLine("[MasterThemeSelector]").AppendLine("MTSM=DABJDKT").ToString();
-                var files = new List<(string, byte[])> { ("DorreTor.theme", Encoding.Unicode.GetPreamble().Concat(Encoding.Unicode.GetBytes(theme)).ToArray()) };
-                files.AddRange(items.Select(o => ("DesktopBackground\\" + o.Number + ".jpg", Wallpaper(o))));
-                return Media.Cabinet(files);
-            });
-        }
-
-        static int Hue(int degrees)
-        {
-            double h = (degrees % 360) / 60.0, x = 1 - Math.Abs(h % 2 - 1);
-            (double, double, double) rgb = h < 1 ? (1, x, 0) : h < 2 ? (x, 1, 0) : h < 3 ? (0, 1, x) : h < 4 ? (0, x, 1) : h < 5 ? (x, 0, 1) : (1, 0, x);
-            return ((int)(40 + 170 * rgb.Item1) << 16) | ((int)(40 + 170 * rgb.Item2) << 8) | (int)(40 + 170 * rgb.Item3);
+            var theme = new StringBuilder()
+                .AppendLine("[Theme]").AppendLine("DisplayName=" + Catalogue.Categories[tid] + "合集").AppendLine()
+                .AppendLine("[Control Panel\\Desktop]").AppendLine(string.Format("Wallpaper=%ThemeDir%DesktopBackground\\{0}.jpg", items[0].Number))
+                .AppendLine("TileWallpaper=0").AppendLine("WallpaperStyle=10").AppendLine()
+                .AppendLine("[Slideshow]").AppendLine("Interval=1800000").AppendLine("Shuffle=0").AppendLine("ImagesRootPath=%ThemeDir%DesktopBackground").AppendLine()
+                .AppendLine("[VisualStyles]").AppendLine("Path=%ResourceDir%\\Themes\\Aero\\Aero.msstyles").AppendLine("ColorStyle=NormalColor").AppendLine("Size=NormalSize").AppendLine()
+                .AppendLine("[MasterThemeSelector]").AppendLine("MTSM=DABJDKT").ToString();
+            var files = new List<(string, byte[])> { ("DorreTor.theme", Encoding.Unicode.GetPreamble().Concat(Encoding.Unicode.GetBytes(theme)).ToArray()) };
+            files.AddRange(items.Select(o => ("DesktopBackground\\" + o.Number + ".jpg", Wallpaper(o))));
+            return Media.Cabinet(files);
         }
 
         static string Small(Call c, Item item)
         {
-            return c.Image(320, 180, item.Color, item.Number);
-        }
-
-        static string Face(Call c, User user)
-        {
-            return c.Image(64, 64, Hue(user.Id * 47), null);
-        }
-
-        static object UserJson(Call c, User user)
-        {
-            return new { user_id = user.Id, name = user.Name, face = Face(c, user), sex = 0, loved_limit = 0 };
+            return c.Image(320, 180, item.Color);
         }
 
         static object Tag(Call c, string name)
         {
-            return new { name, url = c.Url("tag&kw=" + Uri.EscapeDataString(name)) };
+            return new { name, url = c.Url("search&kw=" + Uri.EscapeDataString(name)) };
         }
 
         static Dictionary<string, object> Item(Call c, Item item)
@@ -188,17 +154,15 @@ namespace DorreTor.StubServer
                 ["group_id"] = item.Id,
                 ["number"] = item.Number,
                 ["key"] = item.Key,
-                ["name"] = item.Name,
-                ["detail"] = c.Url("detail&id=" + item.Id),
-                ["image"] = new { big = c.Image(1280, 720, item.Color, item.Number), original = c.Base + "/down/" + item.Key + ".jpg", small = Small(c, item) },
-                ["share"] = new { url = c.Base + "/down/" + item.Key + ".jpg", pic = c.Image(1280, 720, item.Color, item.Number), api = c.Url("share&id=" + item.Id) },
+                ["detail"] = c.Url("showinfo&key=" + item.Key),
+                ["image"] = new { big = c.Image(1280, 720, item.Color), original = c.Base + "/down/" + item.Key + ".jpg", small = Small(c, item) },
+                ["share"] = new { url = c.Base + "/down/" + item.Key + ".jpg", pic = c.Image(1280, 720, item.Color), api = c.Url("share&id=" + item.Id) },
                 ["user"] = new
                 {
                     love = new { status = c.User != null && c.User.Loved.Contains(item.Id), create = c.Url("love_create&id=" + item.Id), remove = c.Url("love_remove&id=" + item.Id) },
                     addtag = c.Url("addtag&id=" + item.Id),
                 },
                 ["counts"] = new { loved = item.Loved.ToString(), share = item.Share.ToString(), down = item.Down.ToString(), puzzle = item.Puzzle.ToString() },
-                ["clickto"] = new object[0],
             };
         }
 
@@ -217,11 +181,9 @@ namespace DorreTor.StubServer
                 ["data"] = page.Select(o => Item(c, o)).ToList(),
                 ["link"] = new
                 {
-                    prev = p > 0 ? c.Url(action + "&p=" + (p - 1)) : null,
                     self = c.Url(action + (paged ? "&p=" + p : string.Empty)),
                     next = !paged ? c.Url(action) : (p + 1) * Catalogue.PageSize < all.Count ? c.Url(action + "&p=" + (p + 1)) : null,
                 },
-                ["clickto"] = new object[0],
             };
         }
 
@@ -237,17 +199,16 @@ namespace DorreTor.StubServer
             long device;
             if (!long.TryParse(c.Value("device_id"), out device) || device <= 0) device = ++Catalogue.Devices;
             int width = c.Int("bizhi_width"), height = c.Int("bizhi_height");
-            return new { device_id = device, rotate = 0, expires = 86400, model_id = 1, bizhi_width = width > 0 ? width : 1920, bizhi_height = height > 0 ? height : 1080 };
+            return new { device_id = device, model_id = 1, bizhi_width = width > 0 ? width : 1920, bizhi_height = height > 0 ? height : 1080 };
         }
 
         static object Index(Call c)
         {
             return new
             {
-                echo_message = new { data = string.Empty, type = 0 },
                 home = c.Url("home"),
                 tryluck = c.Url("lucky"),
-                theme = Catalogue.Categories.Select(o => new { name = o.Value + "主题", api = c.Url("themes&tid=" + o.Key), pic = Small(c, Catalogue.Items.First(i => i.Tid == o.Key)), url = string.Empty, size = 0 }).ToList(),
+                theme = Catalogue.Categories.Select(o => new { name = o.Value + "主题", api = c.Url("themes&tid=" + o.Key) }).ToList(),
                 imagehelp = new { api = c.Url("board") },
                 tag = new { cloud = c.Url("tags"), search = c.Url("tags&kw={kw}"), image = c.Url("search&kw={kw}"), image2 = c.Url("search&kw={kw}") },
                 more = new
@@ -280,7 +241,12 @@ namespace DorreTor.StubServer
                 game = new
                 {
                     flipcard = new { ranking = c.Url("flipcard_ranking&type={type}"), images = c.Url("flipcard_images"), set_score = c.Url("flipcard_score") },
-                    puzzle = new { @event = new { home = c.Url("puzzle_home"), hot = c.Url("puzzle_hot"), user = c.Url("puzzle_user") } },
+                    puzzle = new
+                    {
+                        @event = new { home = c.Url("puzzle_home"), hot = c.Url("puzzle_hot"), user = c.Url("puzzle_user"), get_score = c.Url("puzzle_score"), set_score = c.Url("puzzle_play") },
+                        get_score = c.Url("puzzle_score"),
+                        set_score = c.Url("puzzle_play"),
+                    },
                 },
                 browse = new[]
                 {
@@ -295,7 +261,6 @@ namespace DorreTor.StubServer
         static object Home(Call c)
         {
             var list = List(c, "home", Catalogue.Items.AsEnumerable().Reverse(), "最新");
-            list["echo_message"] = new { data = string.Empty, type = 0 };
             list["special"] = Catalogue.Topics.Select(o => new { name = o.Name, detail = c.Url("special&id=" + o.Number) }).ToList();
             return list;
         }
@@ -315,8 +280,6 @@ namespace DorreTor.StubServer
             if (topic == null) return new { };
             var list = List(c, "special&id=" + topic.Number, topic.Items.Select(o => Catalogue.ItemById(11800000 + o)), topic.Name, "list");
             list["description"] = topic.Description;
-            list["image"] = c.Image(1280, 720, Catalogue.ItemById(11800000 + topic.Items[0]).Color);
-            list["color"] = "#2C3E50";
             return list;
         }
 
@@ -330,16 +293,9 @@ namespace DorreTor.StubServer
         static object Themes(Call c)
         {
             int tid = c.Int("tid");
-            var themes = new List<object>();
-            foreach (var name in new[] { "c" + tid }.Concat(Catalogue.Items.Where(o => o.Tid == tid).Select(o => "i" + o.Id)))
-            {
-                var pack = ThemePack(name);
-                if (pack == null) continue;
-                var first = name.StartsWith('c') ? Catalogue.Items.First(o => o.Tid == tid) : Catalogue.ItemById(int.Parse(name.Substring(1)));
-                var title = name.StartsWith('c') ? Catalogue.Categories[tid] + "合集" : first.Name;
-                themes.Add(new { name = title, api = string.Empty, pic = Small(c, first), url = c.Base + "/theme/" + name + ".themepack", size = pack.Length });
-            }
-            return new { name = Catalogue.Categories.GetValueOrDefault(tid), data = themes };
+            var first = Catalogue.Items.FirstOrDefault(o => o.Tid == tid);
+            if (first == null) return new { };
+            return new { name = Catalogue.Categories[tid], data = new[] { new { name = Catalogue.Categories[tid] + "合集", pic = Small(c, first), url = c.Base + "/theme/" + tid + ".themepack" } } };
         }
 
         /// <summary>
@@ -357,6 +313,7 @@ namespace DorreTor.StubServer
         {
             if (item == null) return new { };
             var detail = Item(c, item);
+            detail["name"] = item.Name;
             detail["love_count"] = item.Loved;
             detail["tags"] = item.Tags.Select(o => Tag(c, o)).ToList();
             return detail;
@@ -483,25 +440,24 @@ namespace DorreTor.StubServer
 
         static object PostJson(Call c, Post post)
         {
-            var replies = Catalogue.Posts.Where(o => o.Parent == post.Id).ToList();
             return new
             {
                 user_id = post.User == null ? 0 : post.User.Id,
                 content = post.Content,
                 created = post.Created.ToString("yyyy-MM-dd HH:mm"),
                 posts = c.Url("board_posts&id=" + (post.Parent == 0 ? post.Id : post.Parent)),
-                top = c.Url("board_top&id=" + post.Id),
+                top = c.Url("board_reply&id=" + post.Id),
                 nick_name = post.User == null ? "游客" : post.User.Name,
-                face = post.User == null ? c.Image(64, 64, 0x888888) : Face(c, post.User),
+                face = c.Image(64, 64, 0x888888),
                 top_hits = post.Tops,
-                reply_num = replies.Count,
-                is_top = 0,
+                reply_num = Catalogue.Posts.Count(o => o.Parent == post.Id),
             };
         }
 
         /// <summary>
-        /// The request board: board (the requests), board_new (post one), board_posts (a request
-        /// and its replies), board_reply (reply, or top=1 for the request), board_top (top=1).
+        /// The request board: board (the requests), board_new (post one: state 1 when posted, as
+        /// the client reads more.imagehelp), board_posts (a request and its replies), board_reply
+        /// (reply, or top=1 for the post it names: state 0 when done).
         /// </summary>
         static object Board(Call c, string action)
         {
@@ -518,23 +474,21 @@ namespace DorreTor.StubServer
                     };
                 case "board_new":
                     var content = (c.Value("content") ?? string.Empty).Trim();
-                    if (content.Length == 0) return Result(1, "内容不能为空");
+                    if (content.Length == 0) return Result(0, "内容不能为空");
                     Catalogue.AddPost(0, c.User, content);
-                    return Result(0, "发布成功");
+                    return Result(1, "发布成功");
                 case "board_posts":
                     if (post == null) return new { };
                     var replies = Catalogue.Posts.Where(o => o.Parent == post.Id).ToList();
                     var page = replies.Skip(p * Catalogue.PageSize).Take(Catalogue.PageSize).Select(o => PostJson(c, o)).ToList();
                     if (p == 0) page.Insert(0, PostJson(c, post));
-                    var tops = replies.Where(o => o.Tops > 0).OrderByDescending(o => o.Tops).Take(3).Select(o => PostJson(c, o)).ToList();
                     return new
                     {
                         api = c.Url("board_reply&id=" + post.Id),
-                        tops = tops.Count > 0 ? tops : null,
                         link = new { self = c.Url("board_posts&id=" + post.Id + "&p=" + p), next = (p + 1) * Catalogue.PageSize < replies.Count ? c.Url("board_posts&id=" + post.Id + "&p=" + (p + 1)) : null },
                         data = page,
                     };
-                case "board_reply":
+                default:
                     if (post == null) return Result(1, "帖子不存在");
                     if (c.Value("top") == "1")
                     {
@@ -545,10 +499,6 @@ namespace DorreTor.StubServer
                     if (reply.Length == 0) return Result(1, "内容不能为空");
                     Catalogue.AddPost(post.Id, c.User, reply);
                     return Result(0, "回复成功");
-                default:
-                    if (post == null) return Result(1, "帖子不存在");
-                    post.Tops++;
-                    return Result(0, string.Empty, post.Tops);
             }
         }
 
@@ -597,9 +547,9 @@ namespace DorreTor.StubServer
         /// Keeps a play and answers the ApiGame standing: plays so far, and for a signed-in player
         /// the rank and best.
         /// </summary>
-        static object Played(Call c, string game, int type, int time, int step, string replay)
+        static object Played(Call c, string game, int type, int time, int step)
         {
-            var score = new Score { User = c.User, Game = game, Type = type, Time = time, Step = step, Replay = replay };
+            var score = new Score { User = c.User, Game = game, Type = type, Time = time, Step = step };
             Catalogue.Scores.Add(score);
             int headcount = Catalogue.Scores.Count(o => o.Game == game && o.Type == type);
             if (c.User == null)
@@ -632,11 +582,11 @@ namespace DorreTor.StubServer
         }
 
         /// <summary>
-        /// play is the engine's score: {key, type, time (ms), step, replay}.
+        /// play is the engine's score: {key, type, time (ms), step, replay}; the replay is not kept.
         /// </summary>
         static object PuzzlePlayed(Call c)
         {
-            string key = c.Value("image_id"), replay = null;
+            string key = c.Value("image_id");
             int type = c.Int("play_type"), time = 0, step = 0;
             try
             {
@@ -645,7 +595,6 @@ namespace DorreTor.StubServer
                 if (play.TryGetProperty("type", out var t)) type = t.GetInt32();
                 if (play.TryGetProperty("time", out var ms)) time = ms.GetInt32() / 1000;
                 if (play.TryGetProperty("step", out var s)) step = s.GetInt32();
-                if (play.TryGetProperty("replay", out var r)) replay = r.GetString();
             }
             catch (Exception e) when (e is JsonException || e is InvalidOperationException || e is FormatException)
             {
@@ -653,7 +602,7 @@ namespace DorreTor.StubServer
             }
             var item = Catalogue.Items.FirstOrDefault(o => o.Key == key);
             if (item != null) item.Puzzle++;
-            return Played(c, "puzzle:" + key, type, time, step, replay);
+            return Played(c, "puzzle:" + key, type, time, step);
         }
 
         /// <summary>
@@ -676,8 +625,6 @@ namespace DorreTor.StubServer
                     return new
                     {
                         city = city == null ? code : city.Name,
-                        gmt_date = DateTime.UtcNow.ToString("R"),
-                        pub_date = DateTime.Now.ToString("yyyy-MM-dd HH:00"),
                         condition = new
                         {
                             image = c.Image(64, 64, text == "晴" ? 0xF2B134 : text == "小雨" ? 0x4A7FB5 : 0x9AA5B1),
@@ -688,8 +635,7 @@ namespace DorreTor.StubServer
                             wind = new[] { "北风", "东风", "南风", "西风" }[seed.Next(4)] + seed.Next(1, 5) + "级",
                             humidity = seed.Next(20, 90) + "%",
                         },
-                        sun = new { sunrise = "06:45", sunset = "17:30" },
-                        aqi = new { aqi = aqi.ToString(), pm2_5 = (aqi * 2 / 3).ToString(), quality = aqi <= 50 ? "优" : aqi <= 100 ? "良" : "轻度污染", info = aqi <= 50 ? "优" : aqi <= 100 ? "良" : "轻度污染", time = DateTime.Now.ToString("HH:00") },
+                        aqi = new { aqi = aqi.ToString(), pm2_5 = (aqi * 2 / 3).ToString(), info = aqi <= 50 ? "优" : aqi <= 100 ? "良" : "轻度污染" },
                     };
             }
             return null;

@@ -34,10 +34,8 @@ namespace DorreTor.StubServer
     {
         public int Id;
         public string Name;
-        public string Password;
         public string Token;
         public bool Vip;
-        public int OAuthVersion;
         public List<int> Loved = new List<int>();
         public Dictionary<int, List<string>> Tags = new Dictionary<int, List<string>>();
         public string Options;
@@ -69,7 +67,6 @@ namespace DorreTor.StubServer
         public int Type;
         public int Time;
         public int Step;
-        public string Replay;
     }
 
     public class City
@@ -114,8 +111,7 @@ namespace DorreTor.StubServer
         {
             NewCity("10101", "北京", NewCity("1010101", "北京", NewCity("101010100", "北京"), NewCity("101010200", "海淀"), NewCity("101010300", "朝阳"))),
             NewCity("10102", "上海", NewCity("1010201", "上海", NewCity("101020100", "上海"), NewCity("101020600", "浦东"))),
-            NewCity("10119", "江苏", NewCity("1011901", "南京", NewCity("101190101", "南京")), NewCity("1011904", "苏州", NewCity("101190401", "苏州"))),
-            NewCity("10128", "广东", NewCity("1012801", "广州", NewCity("101280101", "广州"), NewCity("101280102", "番禺")), NewCity("1012806", "深圳", NewCity("101280601", "深圳"))),
+            NewCity("10128", "广东", NewCity("1012801", "广州", NewCity("101280101", "广州")), NewCity("1012806", "深圳", NewCity("101280601", "深圳"))),
         };
 
         public static readonly object Lock = new object();
@@ -125,12 +121,11 @@ namespace DorreTor.StubServer
         public static readonly List<Score> Scores = new List<Score>();
         public static readonly List<string> Feedback = new List<string>();
         public static long Devices = 100000;
-        public static int Analyzed;
         static int ids = 1;
 
         static Catalogue()
         {
-            var editor = AddUser("小编", string.Empty);
+            var editor = AddUser("小编");
             var post = AddPost(0, editor, "求一张雪山日出的壁纸，要高清的！");
             AddPost(post.Id, editor, "编号 1001 的《雪山晨光》就很合适。");
         }
@@ -155,9 +150,9 @@ namespace DorreTor.StubServer
             return Items.FirstOrDefault(o => o.Id == id);
         }
 
-        public static User AddUser(string name, string password)
+        public static User AddUser(string name)
         {
-            var user = new User { Id = Users.Count + 1, Name = name, Password = password, Token = Guid.NewGuid().ToString("N") };
+            var user = new User { Id = Users.Count + 1, Name = name, Token = Guid.NewGuid().ToString("N") };
             Users.Add(user);
             return user;
         }

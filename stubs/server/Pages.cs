@@ -14,9 +14,8 @@ namespace DorreTor.StubServer
             switch (action)
             {
                 case "login":
-                    return Login(c);
                 case "register":
-                    return Register(c);
+                    return Login(c, action);
                 case "account":
                     return Account(c);
                 case "goods":
@@ -45,7 +44,7 @@ namespace DorreTor.StubServer
                     {
                         source = "tencent",
                         oauth_url = c.Url("oauth&source=tencent"),
-                        access_token = string.Format("qq{0}v{1}", user.Id, user.OAuthVersion),
+                        access_token = "qq" + user.Id,
                         openid = "openid" + user.Id,
                         share = new[] { new { call = "add_share", id = 1, name = "分享到QQ空间" } },
                     },
@@ -53,7 +52,7 @@ namespace DorreTor.StubServer
                     {
                         source = "weibo",
                         oauth_url = c.Url("oauth&source=weibo"),
-                        access_token = string.Format("wb{0}v{1}", user.Id, user.OAuthVersion),
+                        access_token = "wb" + user.Id,
                         openid = "uid" + user.Id,
                         share = new[] { new { call = "upload_url_text", id = 2, name = "分享到新浪微博" } },
                     },
@@ -69,13 +68,6 @@ namespace DorreTor.StubServer
 <meta charset=""utf-8"" />
 <meta http-equiv=""X-UA-Compatible"" content=""IE=edge"" />
 <title>{0}</title>
-<style type=""text/css"">
-body {{ font-family: 'Microsoft YaHei', sans-serif; margin: 24px; color: #333; }}
-h1 {{ font-size: 20px; }}
-p, label {{ font-size: 14px; line-height: 24px; }}
-input {{ font-size: 14px; margin: 4px 0; padding: 4px; }}
-.message {{ color: #c0392b; }}
-</style>
 {2}
 </head>
 <body>
@@ -85,19 +77,6 @@ input {{ font-size: 14px; margin: 4px 0; padding: 4px; }}
 </html>", WebUtility.HtmlEncode(title), body, script == null ? string.Empty : "<script type=\"text/javascript\">\n" + script + "\n</script>"), cookie);
         }
 
-        static string Message(string message)
-        {
-            return string.IsNullOrEmpty(message) ? string.Empty : "<p class=\"message\">" + WebUtility.HtmlEncode(message) + "</p>";
-        }
-
-        static string Form(Call c, string action, string button, string extra = null)
-        {
-            return string.Format(@"<form method=""post"" action=""{0}"">
-<p><label>用户名 <input type=""text"" name=""name"" /></label></p>
-<p><label>密　码 <input type=""password"" name=""password"" /></label></p>
-{1}<p><input type=""submit"" value=""{2}"" /></p>
-</form>", c.Url(action), extra ?? string.Empty, button);
-        }
 
         /// <summary>
         /// Sets the lwc cookie and hands the account to the program.
@@ -110,34 +89,28 @@ input {{ font-size: 14px; margin: 4px 0; padding: 4px; }}
             return Layout(title, "<p>" + WebUtility.HtmlEncode(text) + "</p>\n<p><a href=\"javascript:void(0);\" onclick=\"window.external.back();\">返回</a></p>", script, user.Token);
         }
 
-        static Page Login(Call c)
+        /// <summary>
+        /// A plain sign-in: the name is the account and a new name makes a new one, so login and
+        /// register are the same page.
+        /// </summary>
+        static Page Login(Call c, string action)
         {
-            var register = "<p>还没有账号？<a href=\"" + c.Url("register") + "\">注册</a></p>";
-            if (!c.IsPost) return Layout("登录", Form(c, "login", "登录") + register);
-            var user = Catalogue.Users.FirstOrDefault(o => o.Name == c.Value("name") && o.Password.Length > 0);
-            if (user == null) return Layout("登录", Message("用户不存在，请先注册。") + Form(c, "login", "登录") + register);
-            if (user.Password != c.Value("password")) return Layout("登录", Message("密码不正确。") + Form(c, "login", "登录") + register);
-            return Succeeded(c, user, "登录成功", string.Format("欢迎回来，{0}。", user.Name), false);
-        }
-
-        static Page Register(Call c)
-        {
-            var extra = "<p><label>确认密码 <input type=\"password\" name=\"password2\" /></label></p>\n";
-            if (!c.IsPost) return Layout("注册", Form(c, "register", "注册", extra));
-            string name = (c.Value("name") ?? string.Empty).Trim(), password = c.Value("password") ?? string.Empty;
-            string error = name.Length == 0 ? "请输入用户名。"
-                : password.Length == 0 ? "请输入密码。"
-                : password != c.Value("password2") ? "两次输入的密码不一致。"
-                : Catalogue.Users.Any(o => o.Name == name) ? "用户名已被使用。"
-                : null;
-            if (error != null) return Layout("注册", Message(error) + Form(c, "register", "注册", extra));
-            var user = Catalogue.AddUser(name, password);
-            return Succeeded(c, user, "注册成功", string.Format("欢迎你，{0}。", user.Name), false);
+            var title = action == "register" ? "注册" : "登录";
+            var name = (c.Value("name") ?? string.Empty).Trim();
+            if (!c.IsPost || name.Length == 0)
+            {
+                return Layout(title, string.Format(@"<form method=""post"" action=""{0}"">
+<p><label>用户名 <input type=""text"" name=""name"" /></label></p>
+<p><input type=""submit"" value=""{1}"" /></p>
+</form>", c.Url(action), title));
+            }
+            var user = Catalogue.Users.FirstOrDefault(o => o.Name == name) ?? Catalogue.AddUser(name);
+            return Succeeded(c, user, title + "成功", string.Format("欢迎你，{0}。", user.Name), false);
         }
 
         static Page Account(Call c)
         {
-            if (c.User == null) return Login(c);
+            if (c.User == null) return Login(c, "login");
             var script = "function logout() {\n    document.cookie = 'lwc=; path=/; expires=Thu, 01 Jan 1970 00:00:00 GMT';\n    try { window.external.login_succeeded('{\"user_id\":-1}', true); } catch (e) { }\n}";
             var body = string.Format(@"<p>用户名：{0}</p>
 <p>会员：{1}</p>
@@ -161,18 +134,17 @@ input {{ font-size: 14px; margin: 4px 0; padding: 4px; }}
         }
 
         /// <summary>
-        /// Binds (again) a share account: new tokens for both sources.
+        /// Binds (again) a share account: hands the account with its tokens back to the program.
         /// </summary>
         static Page OAuth(Call c)
         {
             var source = c.Value("source") == "weibo" ? "新浪微博" : "QQ空间";
-            if (c.User == null) return Login(c);
+            if (c.User == null) return Login(c, "login");
             if (c.IsPost)
             {
-                c.User.OAuthVersion++;
                 return Succeeded(c, c.User, "授权成功", "已授权分享到" + source + "。", true);
             }
-            return Layout("授权", string.Format(@"<p>允许爱壁纸分享到{0}？</p>
+            return Layout("授权", string.Format(@"<p>允许 DorreTor 分享到{0}？</p>
 <form method=""post"" action=""{1}""><p><input type=""submit"" value=""授权"" /></p></form>", source, c.Url("oauth&source=" + (c.Value("source") ?? string.Empty))));
         }
 

@@ -11,12 +11,8 @@ using DorreTor.StubServer;
 
 var app = WebApplication.CreateBuilder(args).Build();
 
-app.MapGet("/img/{size}/{color}/{text}.jpg", (string size, string color, string text) =>
-{
-    var wh = size.Split('x');
-    int width = Math.Clamp(int.Parse(wh[0]), 8, 4096), height = Math.Clamp(int.Parse(wh[1]), 8, 4096);
-    return Results.Bytes(Api.Picture(width, height, Convert.ToInt32(color, 16), text), "image/jpeg");
-});
+app.MapGet("/img/{width:int}x{height:int}/{color}.jpg", (int width, int height, string color) =>
+    Results.Bytes(Media.Picture(Math.Clamp(width, 8, 4096), Math.Clamp(height, 8, 4096), Convert.ToInt32(color, 16)), "image/jpeg"));
 
 app.MapGet("/down/{key}.jpg", (string key) =>
 {
@@ -39,9 +35,9 @@ app.MapGet("/upload/{id}.jpg", (int id) =>
     }
 });
 
-app.MapGet("/theme/{name}.themepack", (string name) =>
+app.MapGet("/theme/{tid:int}.themepack", (int tid) =>
 {
-    var bytes = Api.ThemePack(name);
+    var bytes = Api.ThemePack(tid);
     return bytes == null ? Results.NotFound() : Results.Bytes(bytes, "application/vnd.ms-cab-compressed");
 });
 
@@ -55,11 +51,11 @@ app.MapPost("/share/add_share", async (HttpContext context) => await Call.Answer
         ? new { ret = 100014, msg = "access token expired" }
         : new { ret = 0, msg = "ok" }));
 
-// Weibo: the posted status, or {error_code, error}.
+// Weibo: {error_code, error}, or no error_code when the share went out.
 app.MapPost("/2/statuses/upload_url_text.json", async (HttpContext context) => await Call.Answer(context, c =>
     string.IsNullOrEmpty(c.Value("access_token"))
-        ? new { error_code = "21332", error = "invalid_access_token" } as object
-        : new { id = DateTime.Now.Ticks, text = c.Value("status"), created_at = DateTime.Now.ToString("R") }));
+        ? new { error_code = "21332", error = "invalid_access_token" }
+        : new { error_code = (string)null, error = (string)null }));
 
 app.Map("/{script}.php", async (HttpContext context, string script) => await Call.Answer(context, c =>
 {
@@ -115,9 +111,9 @@ namespace DorreTor.StubServer
             return this.Base + "/windows_v3.php?a=" + action;
         }
 
-        public string Image(int width, int height, int color, string text = null)
+        public string Image(int width, int height, int color)
         {
-            return string.Format("{0}/img/{1}x{2}/{3:x6}/{4}.jpg", this.Base, width, height, color, string.IsNullOrEmpty(text) ? "_" : text);
+            return string.Format("{0}/img/{1}x{2}/{3:x6}.jpg", this.Base, width, height, color);
         }
 
         public static async Task Answer(HttpContext context, Func<Call, object> handler)

@@ -1,0 +1,85 @@
+using System;
+using DorreTor.Api;
+using DorreTor.Module;
+using Xunit;
+
+namespace DorreTor.Tests
+{
+    /// <summary>
+    /// The auto-change timing, the sources the settings page saves and uploads, and the weather feed's answers.
+    /// </summary>
+    public class SettingsTests
+    {
+        [Fact]
+        public void NextChangeIsTheFirstSlotFromMidnightNotBeforeNow()
+        {
+            var day = new DateTime(2024, 5, 6);
+            Assert.Equal(day.AddHours(10).AddMinutes(15), Common.CalculateNextTime(day.AddHours(10).AddMinutes(7).AddSeconds(30), 900));
+            Assert.Equal(day.AddHours(10), Common.CalculateNextTime(day.AddHours(10), 900));
+            Assert.Equal(day.AddDays(1), Common.CalculateNextTime(day.AddHours(23).AddMinutes(30), 7200));
+        }
+
+        [Fact]
+        public void TimerCountsHourlyIntervalsFromTheLastChangeAndWaitsFiveSecondsWhenOverdue()
+        {
+            long saved = RegistryHelper.LastAutoChangedTime;
+            try
+            {
+                RegistryHelper.LastAutoChangedTime = DateTime.Now.AddDays(-2).Ticks;
+                Assert.Equal(5, Common.CalculateNextTimeTotalSeconds(3600));
+                var wait = Common.CalculateNextTimeTotalSeconds(900);
+                Assert.InRange(wait, 0.001, 900);
+
+                RegistryHelper.LastAutoChangedTime = DateTime.Now.Ticks;
+                Assert.InRange(Common.CalculateNextTimeTotalSeconds(3600), 0.001, 3600);
+            }
+            finally
+            {
+                RegistryHelper.LastAutoChangedTime = saved;
+            }
+        }
+
+        [Fact]
+        public void SourcesAreSavedAndUploadedInTheServersShape()
+        {
+            // What Setup.GetSettings builds and saves as "autochange.source" (and posts as options).
+            var sources = new ApiSources();
+            sources.local.open = false;
+            sources.loved.open = true;
+            sources.category.open = true;
+            sources.category.data = new[] { 3, 5 };
+            var json = JsonParser.Encode(sources);
+            Assert.Contains(@"""category"":{", json);
+            Assert.Contains(@"""data"":[3,5]", json);
+            Assert.Contains(@"""loved"":{", json);
+
+            var back = JsonParser.Parse<ApiSources>(json);
+            Assert.False(back.local.open);
+            Assert.True(back.loved.open);
+            Assert.Equal(new[] { 3, 5 }, back.category.data);
+
+            // The server's answer to auto_wallpaper_options, as Setup's Download reads it.
+            var answer = JsonParser.Parse<ApiSources>(@"{""local"":{""open"":true,""data"":null},""loved"":{""open"":false,""data"":[]},""category"":{""open"":true,""data"":[2,7]}}");
+            Assert.True(answer.local.open);
+            Assert.Contains(7, answer.category.data);
+        }
+
+        [Fact]
+        public void WeatherAnswersParseWithAndWithoutAirQuality()
+        {
+            const string condition = @"""condition"":{""image"":""http://w/1.png"",""temp"":""25"",""low"":""18"",""high"":""28"",""text"":""晴"",""wind"":""北风3级"",""humidity"":""40%""}";
+            var weather = JsonParser.Parse<ApiWeather>(@"{""city"":""北京""," + condition + @",""aqi"":{""aqi"":""80"",""info"":""良"",""pm2_5"":""55""}}");
+            Assert.Equal("北京", weather.city);
+            Assert.Equal("http://w/1.png", weather.condition.image);
+            Assert.Equal("18", weather.condition.low);
+            Assert.Equal("55", weather.aqi.pm2_5);
+            // WeatherWindow leaves the air-quality lines out when there is no aqi.
+            Assert.Null(JsonParser.Parse<ApiWeather>(@"{""city"":""北京""," + condition + "}").aqi);
+
+            var cities = JsonParser.Parse<ApiCity[]>(@"[{""id"":""101"",""name"":""北京"",""childs"":[{""id"":""10101"",""name"":""北京"",""childs"":[{""id"":""1010101"",""name"":""海淀""}]}]}]");
+            Assert.Equal("1010101", cities[0].childs[0].childs[0].id);
+            Assert.Equal("海淀", cities[0].childs[0].childs[0].name);
+            Assert.Null(cities[0].childs[0].childs[0].childs);
+        }
+    }
+}
