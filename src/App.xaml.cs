@@ -126,6 +126,9 @@ namespace DorreTor
             // 上传上次的出错报告，完成后自己关闭
             new Error();
 
+            // 上次退出时没下完的接着下载
+            HttpDownloader.Current.Load();
+
             if (RegistryHelper.IsShowWeather)
             {
                 this.ToggleWeather();
@@ -137,6 +140,16 @@ namespace DorreTor
 
             // 托盘（在挂件之后：菜单的“显示日历/天气”按挂件是否已打开来勾选）
             new Auto().Show();
+        }
+
+        protected override void OnExit(ExitEventArgs e)
+        {
+            // 没下完的保存起来，下次启动接着下载（只换壁纸的 rand 启动没有下载队列）
+            if (this.MainWindow != null)
+            {
+                HttpDownloader.Current.Save();
+            }
+            base.OnExit(e);
         }
 
         /// <summary>
