@@ -120,17 +120,14 @@ namespace DorreTor.StubServer
             return Layout("我的账号", body, script);
         }
 
+        /// <summary>
+        /// The VIP goods page stands in for a payment service: nothing can be paid here, so nobody
+        /// becomes a VIP member through it.
+        /// </summary>
         static Page Goods(Call c)
         {
             if (c.User == null) return Layout("会员业务", "<p>请先<a href=\"" + c.Url("login") + "\">登录</a>。</p>");
-            if (c.IsPost)
-            {
-                c.User.Vip = true;
-                return Succeeded(c, c.User, "会员业务", "已开通VIP会员，可以使用收藏同步了。", false);
-            }
-            if (c.User.Vip) return Layout("会员业务", "<p>你已经是VIP会员。</p>");
-            return Layout("会员业务", string.Format(@"<p>VIP会员：把收藏的壁纸同步到本地文件夹。</p>
-<form method=""post"" action=""{0}""><p><input type=""submit"" value=""开通VIP会员"" /></p></form>", c.Url("goods")));
+            return Layout("会员业务", "<p>VIP会员：把收藏的壁纸同步到本地文件夹。</p>\n<p>支付服务暂不可用，未开通VIP会员。</p>");
         }
 
         /// <summary>
