@@ -25,6 +25,9 @@ namespace DorreTor.Game
             this.BackBorder = new Border();
             this.Image = new Image { Stretch = Stretch.Fill };
             this.Canvas = new Canvas { ClipToBounds = true };
+            // Canvas.Left/Top default to NaN, an origin DoubleAnimation refuses (it throws).
+            Canvas.SetLeft(this.Canvas, 0);
+            Canvas.SetTop(this.Canvas, 0);
             this.Canvas.Children.Add(this.BackBorder);
             this.Canvas.Children.Add(this.Image);
 
