@@ -144,8 +144,8 @@ namespace DorreTor
 
         protected override void OnExit(ExitEventArgs e)
         {
-            // 没下完的保存起来，下次启动接着下载（只换壁纸的 rand 启动没有下载队列）
-            if (this.MainWindow != null)
+            // 没下完的保存起来，下次启动接着下载（窗口此时已关闭；只换壁纸的 rand 启动没有下载队列，不覆盖保存的队列）
+            if (HttpDownloader.Current.IsTasking)
             {
                 HttpDownloader.Current.Save();
             }

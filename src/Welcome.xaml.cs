@@ -274,7 +274,7 @@ namespace DorreTor {
                             this.progress.Visibility = Visibility.Collapsed;
                             this.txMessage.Visibility = Visibility.Collapsed;
                             Storyboard sb = (Storyboard)this.root.FindResource("ShowNumber");
-                            sb.Begin();
+                            sb.Begin(this.root);
                             this.mTimer = Common.RunDelay(delegate() {
                                 this.Go(new DorreTor.MainPage());
                             }, TimeSpan.FromSeconds(2), true);

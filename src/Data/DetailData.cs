@@ -242,7 +242,14 @@ namespace DorreTor.Data
             var file = Path.Combine(Folder.ImageFolder, string.Format("{0}.jpg", item.key));
             var op = HttpDownloader.Current.Create(new Uri(item.image.original), file, HttpOperation.HttpOperationType.Wallpaper);
             op.Thumb = item.image.small;
-            op.Complate += (s, a) => this.Complate(ComplateState.Download);
+            // A second click while the picture downloads gets the same operation: one handler.
+            op.Complate -= this.op_Complate;
+            op.Complate += this.op_Complate;
+        }
+
+        private void op_Complate(object sender, EventArgs e)
+        {
+            this.Complate(ComplateState.Download);
         }
 
         /// <summary>
