@@ -119,9 +119,7 @@ namespace DorreTor
             }
 
             // 其他窗口之前先设主窗口
-            this.MainWindow = new MainWindow();
-            this.MainWindow.Show();
-            this.MainWindow.frame1.Navigate(new Welcome());
+            this.ShowMain();
 
             // 上传上次的出错报告，完成后自己关闭
             new Error();

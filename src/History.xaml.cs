@@ -59,7 +59,7 @@ namespace DorreTor
 
         private static List<ApiItem> Load()
         {
-            return Settings.Get<List<ApiItem>>(CONFIG_HISTORY, null) ?? new List<ApiItem>();
+            return Settings.Get(CONFIG_HISTORY, new List<ApiItem>());
         }
 
         /// <summary>

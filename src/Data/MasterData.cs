@@ -31,12 +31,7 @@ namespace DorreTor.Data
         public DelegateCommand StartMoreCommand { get; private set; }
         public DelegateCommand TagMoreCommand { get; private set; }
 
-        private bool isLogin;
-        public bool IsLogin
-        {
-            set { this.Set<MasterData, bool>(ref this.isLogin, value, p => p.IsLogin); }
-            get { return this.isLogin; }
-        }
+        public bool IsLogin { get; set; }
 
         public MasterData()
         {

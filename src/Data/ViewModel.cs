@@ -6,10 +6,6 @@ namespace DorreTor.Data
     /// </summary>
     public class ViewModel : NotifyBaseClass
     {
-        public ViewModel()
-        {
-        }
-
         /// <summary>
         /// The page arrived; create is true when it was navigated to anew, false when it came back
         /// through the journal.

@@ -282,10 +282,7 @@ namespace DorreTor.Module
         public void Cancel(HttpOperation op)
         {
             op.Cancel();
-            if (mQueue.Remove(op.Uri) && QueueChanged != null)
-            {
-                QueueChanged(this, new CEventArgs(op, CEventArgs.Mode.Remove));
-            }
+            op_Complate(op, EventArgs.Empty);
         }
 
         public bool IsTasking

@@ -8,11 +8,6 @@ namespace DorreTor.OAuth
     /// </summary>
     public class FavData : ListViewModelEx
     {
-        public FavData()
-        {
-            this.Title = "我的收藏";
-        }
-
         public new void Request(string url)
         {
             this.BaseUrl = url;

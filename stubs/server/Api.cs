@@ -60,7 +60,7 @@ namespace DorreTor.StubServer
                 case "addtag":
                     return AddTag(c, Catalogue.ItemById(c.Int("id")));
                 case "share":
-                    return Shared(c, Catalogue.ItemById(c.Int("id")));
+                    return Result(0);
                 case "sync_state":
                 case "sync":
                     return Sync(c, action == "sync");
@@ -73,10 +73,8 @@ namespace DorreTor.StubServer
                 case "exchange_apps":
                     return new object[0];
                 case "feedback":
-                    Catalogue.Feedback.Add(string.Format("{0} {1} {2}", c.Value("uuid"), c.Value("contact"), c.Value("content")));
                     return Result(0, "谢谢您的反馈。");
                 case "error":
-                    Catalogue.Feedback.Add(string.Format("{0} {1} {2}", c.Value("uuid"), c.Value("version"), c.Value("content")));
                     return Result(1, "已收到出错报告");
                 case "board":
                 case "board_new":
@@ -87,6 +85,8 @@ namespace DorreTor.StubServer
                 case "artist_history":
                 case "artist_delete":
                     return Artist(c, action);
+                // The flip-card ranking and images and the puzzle events are served as server-api.md
+                // has them; only the game hubs left out of the build read them.
                 case "flipcard_ranking":
                     return Ranking("flipcard", c.Int("type")).Select((o, i) => new { type = o.Type, rank = i + 1, time = o.Time, click = o.Step, user = new { user_id = o.User.Id, name = o.User.Name } }).ToList();
                 case "flipcard_images":
@@ -156,13 +156,13 @@ namespace DorreTor.StubServer
                 ["key"] = item.Key,
                 ["detail"] = c.Url("showinfo&key=" + item.Key),
                 ["image"] = new { big = c.Image(1280, 720, item.Color), original = c.Base + "/down/" + item.Key + ".jpg", small = Small(c, item) },
-                ["share"] = new { url = c.Base + "/down/" + item.Key + ".jpg", pic = c.Image(1280, 720, item.Color), api = c.Url("share&id=" + item.Id) },
+                ["share"] = new { url = c.Base + "/down/" + item.Key + ".jpg", pic = c.Image(1280, 720, item.Color), api = c.Url("share") },
                 ["user"] = new
                 {
                     love = new { status = c.User != null && c.User.Loved.Contains(item.Id), create = c.Url("love_create&id=" + item.Id), remove = c.Url("love_remove&id=" + item.Id) },
                     addtag = c.Url("addtag&id=" + item.Id),
                 },
-                ["counts"] = new { loved = item.Loved.ToString(), share = item.Share.ToString(), down = item.Down.ToString(), puzzle = item.Puzzle.ToString() },
+                ["counts"] = new { loved = item.Loved.ToString() },
             };
         }
 
@@ -313,8 +313,6 @@ namespace DorreTor.StubServer
         {
             if (item == null) return new { };
             var detail = Item(c, item);
-            detail["name"] = item.Name;
-            detail["love_count"] = item.Loved;
             detail["tags"] = item.Tags.Select(o => Tag(c, o)).ToList();
             return detail;
         }
@@ -355,13 +353,6 @@ namespace DorreTor.StubServer
                 c.User.Tags[item.Id] = mine;
             }
             return Result(0, "添加成功", item.Tags.Count);
-        }
-
-        static object Shared(Call c, Item item)
-        {
-            if (item == null) return Result(1, "没有这张壁纸");
-            item.Share++;
-            return Result(0, string.Empty, item.Share);
         }
 
         static object Sync(Call c, bool items)
@@ -545,7 +536,7 @@ namespace DorreTor.StubServer
 
         /// <summary>
         /// Keeps a play and answers the ApiGame standing: plays so far, and for a signed-in player
-        /// the rank and best.
+        /// the rank.
         /// </summary>
         static object Played(Call c, string game, int type, int time, int step)
         {
@@ -554,31 +545,18 @@ namespace DorreTor.StubServer
             int headcount = Catalogue.Scores.Count(o => o.Game == game && o.Type == type);
             if (c.User == null)
             {
-                return new { state = 0, count = 0, headcount, notice = "登录后成绩才会计入排名。" };
+                return new { headcount, notice = "登录后成绩才会计入排名。" };
             }
             var ranking = Ranking(game, type);
             var best = ranking.First(o => o.User == c.User);
-            return new
-            {
-                state = 0,
-                count = 0,
-                headcount,
-                rank = (ranking.IndexOf(best) + 1).ToString(),
-                nickname = c.User.Name,
-                best_time = best.Time.ToString(),
-                best_step = best.Step.ToString(),
-                notice = best == score ? "新纪录！" : string.Empty,
-            };
+            return new { headcount, rank = (ranking.IndexOf(best) + 1).ToString(), notice = best == score ? "新纪录！" : string.Empty };
         }
 
         static object PuzzleBest(Call c)
         {
-            var game = "puzzle:" + c.Value("image_id");
-            int type = c.Int("play_type");
-            var best = Ranking(game, type).FirstOrDefault();
-            int headcount = Catalogue.Scores.Count(o => o.Game == game && o.Type == type);
-            if (best == null) return new { state = 0, count = 0, headcount };
-            return new { state = 0, count = 0, headcount, nickname = best.User.Name, best_time = best.Time.ToString(), best_step = best.Step.ToString() };
+            var best = Ranking("puzzle:" + c.Value("image_id"), c.Int("play_type")).FirstOrDefault();
+            if (best == null) return new { };
+            return new { nickname = best.User.Name, best_time = best.Time.ToString(), best_step = best.Step.ToString() };
         }
 
         /// <summary>
@@ -586,8 +564,8 @@ namespace DorreTor.StubServer
         /// </summary>
         static object PuzzlePlayed(Call c)
         {
-            string key = c.Value("image_id");
-            int type = c.Int("play_type"), time = 0, step = 0;
+            string key = null;
+            int type = 0, time = 0, step = 0;
             try
             {
                 var play = JsonDocument.Parse(c.Value("play") ?? "{}").RootElement;
@@ -600,8 +578,6 @@ namespace DorreTor.StubServer
             {
                 return Result(1, "成绩无法识别");
             }
-            var item = Catalogue.Items.FirstOrDefault(o => o.Key == key);
-            if (item != null) item.Puzzle++;
             return Played(c, "puzzle:" + key, type, time, step);
         }
 

@@ -1,6 +1,6 @@
 // Stand-in for the DorreTor server: the small catalogue it ships (wallpapers, categories, tags,
 // topics, themes, cities) and what it keeps in memory for the life of the process (users,
-// favourites, added tags, feedback, the request board, uploads, game scores).
+// favourites, added tags, the request board, uploads, game scores).
 namespace DorreTor.StubServer
 {
     public class Item
@@ -13,8 +13,6 @@ namespace DorreTor.StubServer
         public List<string> Tags;
         public int Loved;
         public int Down;
-        public int Share;
-        public int Puzzle;
 
         public string Key
         {
@@ -119,7 +117,6 @@ namespace DorreTor.StubServer
         public static readonly List<Post> Posts = new List<Post>();
         public static readonly List<Upload> Uploads = new List<Upload>();
         public static readonly List<Score> Scores = new List<Score>();
-        public static readonly List<string> Feedback = new List<string>();
         public static long Devices = 100000;
         static int ids = 1;
 

@@ -101,9 +101,9 @@ namespace DorreTor.StubServer
             return this.Form.TryGetValue(name, out var value) ? value : null;
         }
 
-        public int Int(string name, int fallback = 0)
+        public int Int(string name)
         {
-            return int.TryParse(this.Value(name), out var value) ? value : fallback;
+            return int.TryParse(this.Value(name), out var value) ? value : 0;
         }
 
         public string Url(string action)
