@@ -12,6 +12,9 @@ namespace DorreTor.Tests
     /// <summary>
     /// The Module pieces the start rests on: kept settings, registry values, picture addresses.
     /// </summary>
+    // Mono keeps a registry key in one file that each open handle rewrites: tests that write
+    // HKCU\Software\DorreTor run one at a time.
+    [Collection("Registry")]
     public class ModuleTests
     {
         [Fact]

@@ -8,6 +8,9 @@ namespace DorreTor.Tests
     /// <summary>
     /// The auto-change timing, the sources the settings page saves and uploads, and the weather feed's answers.
     /// </summary>
+    // Mono keeps a registry key in one file that each open handle rewrites: tests that write
+    // HKCU\Software\DorreTor run one at a time.
+    [Collection("Registry")]
     public class SettingsTests
     {
         [Fact]
