@@ -25,6 +25,9 @@ namespace DorreTor.OAuth
 			this.DataContext = this.Data;
 
 			LoginMenu = new ContextMenu();
+			MenuItem miFav = new MenuItem() { Header = "我的收藏" };
+			miFav.Click += (s, e) => { App.NavigationWindow.Navigate(new FavPage()); };
+			LoginMenu.Items.Add(miFav);
 			LoginMenu.Items.Add(new Separator());
 			MenuItem miSetting = new MenuItem() { Header = "帐户设置" };
 			// Account settings and register open Login with a URL from the app API. Plain login
