@@ -48,6 +48,12 @@ namespace DorreTor
             Data.IndexChanged -= Data_IndexChanged;
             App.Root.KeyDown -= Root_KeyDown;
             App.Root.MouseWheel -= Root_MouseWheel;
+            // The next page opens with the bars shown, and Detail comes back out of full view.
+            if (this.Data.Full)
+            {
+                this.Data.Full = false;
+                App.CurrentApp.MainWindow.IsShowBar = true;
+            }
         }
 
         private void Detail_Loaded(object sender, RoutedEventArgs e)
