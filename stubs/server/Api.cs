@@ -60,22 +60,25 @@ namespace DorreTor.StubServer
                 case "addtag":
                     return AddTag(c, Catalogue.ItemById(c.Int("id")));
                 case "share":
-                    return Result(0);
+                    return Share(c, Catalogue.ItemById(c.Int("id")));
                 case "sync_state":
                 case "sync":
-                    return Sync(c, action == "sync");
+                    // Nobody is a VIP member here (the goods page answers unpaid): the sync is refused.
+                    return new { sync = false, info = c.User == null ? "请先登录" : "本功能只有VIP会员才能使用。", data = new object[0] };
                 case "auto_options":
                     return AutoOptions(c);
                 case "version":
                     return new { version_code = 33, version_name = "3.3", client_id = 1004, descripation = "当前已是最新版本。", download = string.Empty };
                 case "loadimage":
+                    return Splash(c, 0);
                 case "advert_welcome":
+                    return Splash(c, Catalogue.Items.Count / 2);
                 case "exchange_apps":
                     return new object[0];
                 case "feedback":
-                    return Result(0, "谢谢您的反馈。");
+                    return Keep(c, Catalogue.Feedback, Result(1, "请输入反馈内容"), Result(0, "谢谢您的反馈。"));
                 case "error":
-                    return Result(1, "已收到出错报告");
+                    return Keep(c, Catalogue.Reports, Result(0, "出错报告为空"), Result(1, "已收到出错报告"));
                 case "board":
                 case "board_new":
                 case "board_posts":
@@ -85,21 +88,6 @@ namespace DorreTor.StubServer
                 case "artist_history":
                 case "artist_delete":
                     return Artist(c, action);
-                // The flip-card ranking and images and the puzzle events are served as server-api.md
-                // has them; only the game hubs left out of the build read them.
-                case "flipcard_ranking":
-                    return Ranking("flipcard", c.Int("type")).Select((o, i) => new { type = o.Type, rank = i + 1, time = o.Time, click = o.Step, user = new { user_id = o.User.Id, name = o.User.Name } }).ToList();
-                case "flipcard_images":
-                    return Catalogue.Items.Select(o => Small(c, o)).ToList();
-                case "puzzle_home":
-                    // No prize event runs on the stand-in: no notice, no events, nothing won.
-                    return new { };
-                case "puzzle_hot":
-                    return new { swap = Catalogue.Items.Take(Catalogue.PageSize).Select(o => Item(c, o)).ToList() };
-                case "puzzle_user":
-                    return new object[0];
-                case "flipcard_score":
-                    return Played(c, "flipcard", c.Int("type"), c.Int("time"), c.Int("click"));
                 case "puzzle_score":
                     return PuzzleBest(c);
                 case "puzzle_play":
@@ -156,13 +144,13 @@ namespace DorreTor.StubServer
                 ["key"] = item.Key,
                 ["detail"] = c.Url("showinfo&key=" + item.Key),
                 ["image"] = new { big = c.Image(1280, 720, item.Color), original = c.Base + "/down/" + item.Key + ".jpg", small = Small(c, item) },
-                ["share"] = new { url = c.Base + "/down/" + item.Key + ".jpg", pic = c.Image(1280, 720, item.Color), api = c.Url("share") },
+                ["share"] = new { url = c.Base + "/down/" + item.Key + ".jpg", pic = c.Image(1280, 720, item.Color), api = c.Url("share&id=" + item.Id) },
                 ["user"] = new
                 {
                     love = new { status = c.User != null && c.User.Loved.Contains(item.Id), create = c.Url("love_create&id=" + item.Id), remove = c.Url("love_remove&id=" + item.Id) },
                     addtag = c.Url("addtag&id=" + item.Id),
                 },
-                ["counts"] = new { loved = item.Loved.ToString() },
+                ["counts"] = new { loved = item.Loved.ToString(), share = item.Share.ToString() },
             };
         }
 
@@ -240,10 +228,9 @@ namespace DorreTor.StubServer
                 },
                 game = new
                 {
-                    flipcard = new { ranking = c.Url("flipcard_ranking&type={type}"), images = c.Url("flipcard_images"), set_score = c.Url("flipcard_score") },
                     puzzle = new
                     {
-                        @event = new { home = c.Url("puzzle_home"), hot = c.Url("puzzle_hot"), user = c.Url("puzzle_user"), get_score = c.Url("puzzle_score"), set_score = c.Url("puzzle_play") },
+                        @event = new { get_score = c.Url("puzzle_score"), set_score = c.Url("puzzle_play") },
                         get_score = c.Url("puzzle_score"),
                         set_score = c.Url("puzzle_play"),
                     },
@@ -355,16 +342,50 @@ namespace DorreTor.StubServer
             return Result(0, "添加成功", item.Tags.Count);
         }
 
-        static object Sync(Call c, bool items)
+        /// <summary>
+        /// share.api: counts a share of the item through one of the share targets user_init hands out.
+        /// </summary>
+        static object Share(Call c, Item item)
         {
-            if (c.User == null) return new { sync = false, info = "请先登录", data = new object[0] };
-            if (!c.User.Vip) return new { sync = false, info = "本功能只有VIP会员才能使用。", data = new object[0] };
-            return new
+            if (item == null) return Result(1, "没有这张壁纸");
+            if (c.Int("source_id") != Pages.QQ && c.Int("source_id") != Pages.Weibo) return Result(1, "不支持的分享方式");
+            item.Share++;
+            return Result(0, "分享成功", item.Share);
+        }
+
+        /// <summary>
+        /// Keeps a posted content (feedback, crash reports); a blank one is refused.
+        /// </summary>
+        static object Keep(Call c, List<string> kept, object refused, object done)
+        {
+            var content = (c.Value("content") ?? string.Empty).Trim();
+            if (content.Length == 0) return refused;
+            kept.Add(content);
+            return done;
+        }
+
+        /// <summary>
+        /// Splash pictures and welcome ads: today's catalogue picture and tomorrow's (the first one
+        /// first days into the year), each shown for its day in the client's seconds since 1970.
+        /// </summary>
+        static List<object> Splash(Call c, int first)
+        {
+            long today = (long)(DateTime.Today - DateTime.UnixEpoch).TotalSeconds;
+            return Enumerable.Range(0, 2).Select(day =>
             {
-                sync = true,
-                info = string.Format("共有 {0} 张收藏的壁纸", c.User.Loved.Count),
-                data = items ? c.User.Loved.Select(Catalogue.ItemById).Select(o => new { key = o.Key, url = c.Base + "/down/" + o.Key + ".jpg" }).ToArray() : new object[0],
-            };
+                var item = Catalogue.Items[(DateTime.Today.DayOfYear + first + day) % Catalogue.Items.Count];
+                object Image(int width, int height) => new { url = c.Image(width, height, item.Color), size = Media.Picture(width, height, item.Color).Length };
+                return (object)new
+                {
+                    stime = today + day * 86400,
+                    etime = today + (day + 1) * 86400,
+                    link = c.Base + "/down/" + item.Key + ".jpg",
+                    view = c.Url("analyze"),
+                    number = item.Number,
+                    heng = Image(1920, 1080),
+                    shu = Image(1080, 1920),
+                };
+            }).ToList();
         }
 
         class Source
@@ -591,16 +612,20 @@ namespace DorreTor.StubServer
                 case "area":
                     return Catalogue.Cities.Select(CityJson).ToList();
                 case "location":
-                    return "10101|1010101|101010100";
+                    // Province, city and district ids are the district's first 5, 7 and 9 digits.
+                    var ip = c.Value("ip") ?? string.Empty;
+                    var leaf = Catalogue.Locations.FirstOrDefault(o => ip.StartsWith(o.Prefix)).City ?? Catalogue.DefaultCity;
+                    return string.Join("|", leaf.Substring(0, 5), leaf.Substring(0, 7), leaf);
                 case "weather2":
                     var code = c.Value("code") ?? string.Empty;
                     var city = Catalogue.FindCity(Catalogue.Cities, code);
+                    if (city == null) return null;
                     var seed = new Random(code.Sum(o => o) + DateTime.Today.DayOfYear);
                     int low = seed.Next(-5, 20), high = low + seed.Next(4, 12), aqi = seed.Next(20, 180);
                     var text = new[] { "晴", "多云", "阴", "小雨" }[seed.Next(4)];
                     return new
                     {
-                        city = city == null ? code : city.Name,
+                        city = city.Name,
                         condition = new
                         {
                             image = c.Image(64, 64, text == "晴" ? 0xF2B134 : text == "小雨" ? 0x4A7FB5 : 0x9AA5B1),

@@ -1,6 +1,6 @@
 // Stand-in for the DorreTor server: the small catalogue it ships (wallpapers, categories, tags,
 // topics, themes, cities) and what it keeps in memory for the life of the process (users,
-// favourites, added tags, the request board, uploads, game scores).
+// favourites, added tags, the request board, uploads, game scores, feedback, crash reports).
 namespace DorreTor.StubServer
 {
     public class Item
@@ -13,6 +13,7 @@ namespace DorreTor.StubServer
         public List<string> Tags;
         public int Loved;
         public int Down;
+        public int Share;
 
         public string Key
         {
@@ -33,7 +34,6 @@ namespace DorreTor.StubServer
         public int Id;
         public string Name;
         public string Token;
-        public bool Vip;
         public List<int> Loved = new List<int>();
         public Dictionary<int, List<string>> Tags = new Dictionary<int, List<string>>();
         public string Options;
@@ -112,11 +112,22 @@ namespace DorreTor.StubServer
             NewCity("10128", "广东", NewCity("1012801", "广州", NewCity("101280101", "广州")), NewCity("1012806", "深圳", NewCity("101280601", "深圳"))),
         };
 
+        /// <summary>
+        /// The district an address is in: the first prefix it starts with, else DefaultCity.
+        /// </summary>
+        public static readonly (string Prefix, string City)[] Locations =
+        {
+            ("202.106.", "101010200"), ("202.96.209.", "101020100"), ("202.96.128.", "101280101"), ("202.96.134.", "101280601"),
+        };
+        public const string DefaultCity = "101010100";
+
         public static readonly object Lock = new object();
         public static readonly List<User> Users = new List<User>();
         public static readonly List<Post> Posts = new List<Post>();
         public static readonly List<Upload> Uploads = new List<Upload>();
         public static readonly List<Score> Scores = new List<Score>();
+        public static readonly List<string> Feedback = new List<string>();
+        public static readonly List<string> Reports = new List<string>();
         public static long Devices = 100000;
         static int ids = 1;
 

@@ -9,6 +9,11 @@ namespace DorreTor.StubServer
 {
     public static class Pages
     {
+        /// <summary>
+        /// The share targets' ids: the client reports them to share.api as source_id.
+        /// </summary>
+        public const int QQ = 1, Weibo = 2;
+
         public static Page Handle(Call c, string action)
         {
             switch (action)
@@ -36,7 +41,7 @@ namespace DorreTor.StubServer
             return new
             {
                 user_id = user.Id,
-                is_vip = user.Vip,
+                is_vip = false,
                 cookie = user.Token,
                 oauth = new[]
                 {
@@ -46,7 +51,7 @@ namespace DorreTor.StubServer
                         oauth_url = c.Url("oauth&source=tencent"),
                         access_token = "qq" + user.Id,
                         openid = "openid" + user.Id,
-                        share = new[] { new { call = "add_share", id = 1, name = "分享到QQ空间" } },
+                        share = new[] { new { call = "add_share", id = QQ, name = "分享到QQ空间" } },
                     },
                     new
                     {
@@ -54,7 +59,7 @@ namespace DorreTor.StubServer
                         oauth_url = c.Url("oauth&source=weibo"),
                         access_token = "wb" + user.Id,
                         openid = "uid" + user.Id,
-                        share = new[] { new { call = "upload_url_text", id = 2, name = "分享到新浪微博" } },
+                        share = new[] { new { call = "upload_url_text", id = Weibo, name = "分享到新浪微博" } },
                     },
                 },
             };
@@ -113,10 +118,10 @@ namespace DorreTor.StubServer
             if (c.User == null) return Login(c, "login");
             var script = "function logout() {\n    document.cookie = 'lwc=; path=/; expires=Thu, 01 Jan 1970 00:00:00 GMT';\n    try { window.external.login_succeeded('{\"user_id\":-1}', true); } catch (e) { }\n}";
             var body = string.Format(@"<p>用户名：{0}</p>
-<p>会员：{1}</p>
-<p>收藏：{2} 张</p>
-<p><a href=""{3}"">会员业务</a></p>
-<p><input type=""button"" value=""退出登录"" onclick=""logout();"" /></p>", WebUtility.HtmlEncode(c.User.Name), c.User.Vip ? "VIP会员" : "普通用户", c.User.Loved.Count, c.Url("goods"));
+<p>会员：普通用户</p>
+<p>收藏：{1} 张</p>
+<p><a href=""{2}"">会员业务</a></p>
+<p><input type=""button"" value=""退出登录"" onclick=""logout();"" /></p>", WebUtility.HtmlEncode(c.User.Name), c.User.Loved.Count, c.Url("goods"));
             return Layout("我的账号", body, script);
         }
 

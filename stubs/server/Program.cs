@@ -73,8 +73,8 @@ namespace DorreTor.StubServer
     public record Page(string Html, string Cookie = null);
 
     /// <summary>
-    /// One request: its query and url-encoded or multipart body, the user its lwc cookie (or its
-    /// user_id) names, and the builders of the absolute URLs put into answers.
+    /// One request: its query and url-encoded or multipart body, the user its lwc cookie (or the
+    /// lwc the VIP page is posted) names, and the builders of the absolute URLs put into answers.
     /// </summary>
     public class Call
     {
@@ -142,8 +142,7 @@ namespace DorreTor.StubServer
             lock (Catalogue.Lock)
             {
                 var token = context.Request.Cookies["lwc"] ?? call.Value("lwc");
-                call.User = Catalogue.Users.FirstOrDefault(o => !string.IsNullOrEmpty(token) && o.Token == token)
-                    ?? Catalogue.Users.FirstOrDefault(o => o.Id.ToString() == call.Value("user_id"));
+                call.User = Catalogue.Users.FirstOrDefault(o => !string.IsNullOrEmpty(token) && o.Token == token);
                 answer = handler(call);
             }
 
