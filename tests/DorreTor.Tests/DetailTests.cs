@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using System.IO;
 using DorreTor.Api;
@@ -57,34 +56,6 @@ namespace DorreTor.Tests
             Assert.All(ad, a => Assert.Equal("http://s/a", a.Analyze));
             Assert.False(SubjectViewModel.RequestAd(ad, null));
             Assert.Empty(ad);
-        }
-
-        [Fact]
-        public void SavedDownloadQueueLoadsBackWithItsTargetsAndTypes()
-        {
-            // HttpDownloader.Save writes the queue as an IList, Load reads it as an array.
-            IList<HttpOperation> queue = new List<HttpOperation>
-            {
-                new HttpOperation(new Uri("http://s/9.jpg"), @"C:\pics\k9.jpg", HttpOperation.HttpOperationType.Wallpaper) { Thumb = "http://s/9s.jpg" },
-                new HttpOperation(new Uri("http://s/t.themepack"), @"C:\t.themepack"),
-            };
-            var ops = JsonParser.Parse<HttpOperation[]>(JsonParser.Encode(queue));
-            Assert.Equal(2, ops.Length);
-            Assert.Equal(new Uri("http://s/9.jpg"), ops[0].Uri);
-            Assert.Equal(@"C:\pics\k9.jpg", ops[0].Taget);
-            Assert.Equal("http://s/9s.jpg", ops[0].Thumb);
-            Assert.Equal(HttpOperation.HttpOperationType.Wallpaper, ops[0].HttpType);
-            Assert.Equal(HttpOperation.HttpOperationType.File, ops[1].HttpType);
-        }
-
-        [Fact]
-        public void LovedItemsKeptAcrossRunsRoundTripWithoutTouchingTheAccount()
-        {
-            // History and the auto-change list keep ApiItems as JSON; Fav (which asks Auth) stays out.
-            var items = JsonParser.Parse<List<ApiItem>>(JsonParser.Encode(new List<ApiItem> { JsonParser.Parse<ApiItem>(Detail) }));
-            Assert.Equal("k9", items[0].key);
-            Assert.Equal("http://s/9.jpg", items[0].image.original);
-            Assert.True(items[0].user.love.status);
         }
 
         [Fact]

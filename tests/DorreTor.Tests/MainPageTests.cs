@@ -84,5 +84,26 @@ namespace DorreTor.Tests
             HttpDownloader.Current.Cancel(added);
             HttpDownloader.Current.Cancel(after);
         }
+
+        [Fact]
+        public void UnfinishedDownloadsAreSavedAtExitAndRestartedOnceAtTheNextStart()
+        {
+            // App saves the queue on exit and loads it at the next start (same class: one queue at a time).
+            var op = HttpDownloader.Current.Create(new Uri("http://127.0.0.1:1/" + Guid.NewGuid() + ".jpg"), Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".jpg"), HttpOperation.HttpOperationType.Wallpaper);
+            op.Thumb = "http://s/9s.jpg";
+            HttpDownloader.Current.Save();
+            Assert.False(HttpDownloader.Current.IsTasking);
+
+            HttpDownloader.Current.Load();
+            var back = Assert.Single(HttpDownloader.Current.Queue);
+            Assert.Equal(op.Uri, back.Uri);
+            Assert.Equal(op.Taget, back.Taget);
+            Assert.Equal("http://s/9s.jpg", back.Thumb);
+            Assert.Equal(HttpOperation.HttpOperationType.Wallpaper, back.HttpType);
+
+            HttpDownloader.Current.Cancel(back);
+            HttpDownloader.Current.Load();
+            Assert.False(HttpDownloader.Current.IsTasking);
+        }
     }
 }

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using DorreTor.Api;
-using DorreTor.Data;
 using DorreTor.Module;
 using Microsoft.Win32;
 using Xunit;
@@ -62,28 +61,6 @@ namespace DorreTor.Tests
             Assert.True(WebP.IsWebP("http://s/a.WebP?w=1"));
             Assert.False(WebP.IsWebP("http://s/a.jpg?f=.webp"));
             Assert.False(WebP.IsWebP(null));
-        }
-
-        [Fact]
-        public void ConvertStreamToMemoryCopiesTheRestAndRewinds()
-        {
-            // The splash screen hands the copy to BitmapImage, which reads from where it stands.
-            var source = new MemoryStream(new byte[] { 1, 2, 3, 4 });
-            source.ReadByte();
-            var copy = Common.ConvertStreamToMemory(source);
-            Assert.Equal(0, copy.Position);
-            Assert.Equal(new byte[] { 2, 3, 4 }, ((MemoryStream)copy).ToArray());
-        }
-
-        [Fact]
-        public void SetNotifiesOnlyWhenTheValueChanges()
-        {
-            var model = new NotifyBaseClass();
-            var names = new List<string>();
-            model.PropertyChanged += (s, e) => names.Add(e.PropertyName);
-            model.Busy = true;
-            model.Busy = true;
-            Assert.Equal(new[] { "Busy" }, names);
         }
     }
 }

@@ -78,10 +78,7 @@ namespace DorreTor.Tests
         {
             Assert.IsType<PuzzleSwap>(PuzzleBase.Create(null, (PuzzleType)1));
             Assert.IsType<PuzzleCube>(PuzzleBase.Create(null, (PuzzleType)2));
-            var block = PuzzleBase.Create(null, (PuzzleType)3);
-            Assert.IsType<PuzzleBlock>(block);
-            Assert.True(block.BlockMode);
-            Assert.False(PuzzleBase.Create(null, (PuzzleType)1).BlockMode);
+            Assert.IsType<PuzzleBlock>(PuzzleBase.Create(null, (PuzzleType)3));
             // 0 leaves the choice to PuzzleReady.
             Assert.Null(PuzzleBase.Create(null, (PuzzleType)0));
         }

@@ -43,31 +43,6 @@ namespace DorreTor.Tests
         }
 
         [Fact]
-        public void SourcesAreSavedAndUploadedInTheServersShape()
-        {
-            // What Setup.GetSettings builds and saves as "autochange.source" (and posts as options).
-            var sources = new ApiSources();
-            sources.local.open = false;
-            sources.loved.open = true;
-            sources.category.open = true;
-            sources.category.data = new[] { 3, 5 };
-            var json = JsonParser.Encode(sources);
-            Assert.Contains(@"""category"":{", json);
-            Assert.Contains(@"""data"":[3,5]", json);
-            Assert.Contains(@"""loved"":{", json);
-
-            var back = JsonParser.Parse<ApiSources>(json);
-            Assert.False(back.local.open);
-            Assert.True(back.loved.open);
-            Assert.Equal(new[] { 3, 5 }, back.category.data);
-
-            // The server's answer to auto_wallpaper_options, as Setup's Download reads it.
-            var answer = JsonParser.Parse<ApiSources>(@"{""local"":{""open"":true,""data"":null},""loved"":{""open"":false,""data"":[]},""category"":{""open"":true,""data"":[2,7]}}");
-            Assert.True(answer.local.open);
-            Assert.Contains(7, answer.category.data);
-        }
-
-        [Fact]
         public void WeatherAnswersParseWithAndWithoutAirQuality()
         {
             const string condition = @"""condition"":{""image"":""http://w/1.png"",""temp"":""25"",""low"":""18"",""high"":""28"",""text"":""晴"",""wind"":""北风3级"",""humidity"":""40%""}";

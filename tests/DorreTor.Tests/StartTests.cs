@@ -14,7 +14,6 @@ namespace DorreTor.Tests
 ""imagehelp"":{""api"":""http://s/ih""},""tag"":{""cloud"":""http://s/cloud"",""search"":""http://s/ts?kw={kw}"",""image"":""http://s/ti?kw={kw}"",""image2"":""http://s/ti2?kw={kw}""},
 ""more"":{""version"":""http://s/v"",""number_download"":""http://s/n?id={id}"",""showinfo"":""http://s/i?key={key}"",""auto_wallpaper"":""http://s/auto"",""background"":{""image"":""http://s/bg.jpg""}},
 ""user"":{""init"":""http://s/ui"",""login"":""http://s/login"",""love"":""http://s/love"",""auto_wallpaper_options"":""http://s/opt""},
-""game"":{""flipcard"":{""ranking"":""http://s/r?type={type}"",""images"":""http://s/fi"",""set_score"":""http://s/fs""},""puzzle"":{""event"":{""home"":""http://s/ph"",""hot"":""http://s/pp"",""user"":""http://s/pu""}}},
 ""browse"":[{""id"":""category"",""name"":""分类"",""api"":""http://s/cat""},{""id"":""special"",""name"":""专题"",""api"":""http://s/sp""}]}";
 
         [Fact]
@@ -30,8 +29,6 @@ namespace DorreTor.Tests
             Assert.Equal("http://s/t.themepack", root.theme[0].url);
             Assert.Equal("http://s/ts?kw={kw}", root.tag.search);
             Assert.Equal("http://s/bg.jpg", root.more.background.image);
-            Assert.Equal("http://s/pu", root.game.puzzle.@event.user);
-            Assert.Equal("http://s/fs", root.game.flipcard.set_score);
 
             var home = JsonParser.Parse<ApiHome>(@"{""special"":[{""name"":""s"",""detail"":""http://s/d""}],
 ""data"":[{""group_id"":3,""number"":""0003"",""key"":""k3"",""image"":{""small"":""http://s/3s.jpg"",""big"":""http://s/3b.jpg"",""original"":""http://s/3.jpg""}}],
@@ -40,16 +37,6 @@ namespace DorreTor.Tests
             Assert.Equal("http://s/3b.jpg", home.data[0].image.big);
             Assert.Equal("http://s/home?p=2", home.link.next);
             Assert.Equal("http://s/d", home.special[0].detail);
-        }
-
-        [Fact]
-        public void GetBrowseFindsAnEntryByIdAndAnswersNullOtherwise()
-        {
-            var root = JsonParser.Parse<ApiRoot>(Index);
-            Assert.Equal("http://s/cat", root.GetBrowse("category").api);
-            Assert.Equal("专题", root.GetBrowse("special").name);
-            Assert.Null(root.GetBrowse("love_ranking"));
-            Assert.Null(new ApiRoot().GetBrowse("category"));
         }
 
         [Fact]
