@@ -130,6 +130,14 @@ namespace DorreTor.StubServer
             return c.Image(320, 180, item.Color);
         }
 
+        /// <summary>
+        /// The full-size picture, counted as a download when fetched.
+        /// </summary>
+        static string Down(Call c, Item item)
+        {
+            return c.Base + "/down/" + item.Key + ".jpg";
+        }
+
         static object Tag(Call c, string name)
         {
             return new { name, url = c.Url("search&kw=" + Uri.EscapeDataString(name)) };
@@ -143,8 +151,8 @@ namespace DorreTor.StubServer
                 ["number"] = item.Number,
                 ["key"] = item.Key,
                 ["detail"] = c.Url("showinfo&key=" + item.Key),
-                ["image"] = new { big = c.Image(1280, 720, item.Color), original = c.Base + "/down/" + item.Key + ".jpg", small = Small(c, item) },
-                ["share"] = new { url = c.Base + "/down/" + item.Key + ".jpg", pic = c.Image(1280, 720, item.Color), api = c.Url("share&id=" + item.Id) },
+                ["image"] = new { big = c.Image(1280, 720, item.Color), original = Down(c, item), small = Small(c, item) },
+                ["share"] = new { url = Down(c, item), pic = c.Image(1280, 720, item.Color), api = c.Url("share&id=" + item.Id) },
                 ["user"] = new
                 {
                     love = new { status = c.User != null && c.User.Loved.Contains(item.Id), create = c.Url("love_create&id=" + item.Id), remove = c.Url("love_remove&id=" + item.Id) },
@@ -379,7 +387,7 @@ namespace DorreTor.StubServer
                 {
                     stime = today + day * 86400,
                     etime = today + (day + 1) * 86400,
-                    link = c.Base + "/down/" + item.Key + ".jpg",
+                    link = Down(c, item),
                     view = c.Url("analyze"),
                     number = item.Number,
                     heng = Image(1920, 1080),
