@@ -431,7 +431,7 @@ namespace DorreTor.OAuth
         public CookieContainer GetCookieContainer(string url)
         {
             Uri t = new Uri(url);
-            if (t.Host.LastIndexOf(Http.Host.Host) == t.Host.Length - Http.Host.Host.Length)
+            if (t.Host == Http.Host.Host || t.Host.EndsWith("." + Http.Host.Host, StringComparison.Ordinal))
             {
                 CookieJar.SetCookies(new Uri(string.Format("{0}://{1}", t.Scheme, t.Host)), string.Format("lwc={0}", Cookie));
             }
@@ -466,9 +466,9 @@ namespace DorreTor.OAuth
             }
 
             string[] queryCols = query.Split(new[] { '&' }, StringSplitOptions.RemoveEmptyEntries);
-            Dictionary<string, string> dic = queryCols.Select(o => o.Split('=')).ToDictionary(k => k[0], v => v.Length > 1 ? v[1] : string.Empty);
+            List<KeyValuePair<string, string>> dic = queryCols.Select(o => o.Split(new[] { '=' }, 2)).Where(k => k[0] != "lwc").Select(v => new KeyValuePair<string, string>(v[0], v.Length > 1 ? v[1] : string.Empty)).ToList();
 
-            dic["lwc"] = Cookie;
+            dic.Add(new KeyValuePair<string, string>("lwc", Cookie));
 
             var map = dic.Select(o => string.Format("{0}={1}", o.Key, o.Value));
 
