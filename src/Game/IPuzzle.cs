@@ -13,7 +13,7 @@ namespace DorreTor.Game
         public bool BlockMode = false;
         public PuzzleType PuzzleMode { get; protected set; }
 
-        public static IPuzzle Create(IPuzzleRoot root, PuzzleType type)
+        public static PuzzleBase Create(IPuzzleRoot root, PuzzleType type)
         {
             switch(type)
             {

@@ -71,14 +71,12 @@ namespace DorreTor.Game
         /// </summary>
         public int CalculateIndex(Point pos)
         {
-            // A point past the right or bottom edge yields a column or row of 4 or more, which
-            // this check does not reject.
             var x = (int)(pos.X / (Root.PuzzleWidth / Mode));
             var y = (int)(pos.Y / (Root.PuzzleHeight / Mode));
 
-            // Only negative columns or rows give -1; casting to int truncates toward zero, so -0.5
-            // still becomes 0.
-            if (x >= 0 && y >= 0)
+            // A point outside the board gives -1; the point itself is checked for negatives, since
+            // casting to int truncates toward zero and -0.5 would become 0.
+            if (pos.X >= 0 && pos.Y >= 0 && x < Mode && y < Mode)
             {
                 return x + y * Mode;
             }

@@ -121,6 +121,7 @@ namespace DorreTor.Game
             // With the token cleared, the next Replay call returns at once, so the chain of
             // delayed moves ends after this page leaves.
             _replay_token = false;
+            _timer.Stop();
             DorreTor.Game.Puzzle.destroy();
 
             App.Root.IsMove = true;
@@ -178,6 +179,7 @@ namespace DorreTor.Game
 
         int _replayIndex;
         bool _replay_token;
+        bool _finished;
 
         /// <summary>
         /// 乱数交换
@@ -244,6 +246,7 @@ namespace DorreTor.Game
             var values = ErraLen(0, 16);
             if (_puzzle.BlockMode) PuzzleBlock.MakeSolvable(values);
             
+            _finished = false;
             CountDown = 4;
             if (IsReplay)
             {
@@ -401,7 +404,10 @@ namespace DorreTor.Game
 
         bool CheckSucceeded()
         {
-            if (!DorreTor.Game.Puzzle.succeed()) return false;
+            // A won game stays succeeded until Reset, so a later animation (e.g. after a resize) does
+            // not finish it again.
+            if (_finished || !DorreTor.Game.Puzzle.succeed()) return false;
+            _finished = true;
 
             DorreTor.Game.Puzzle.pause();
 
@@ -489,7 +495,7 @@ namespace DorreTor.Game
             // Each part prints when the total reaches that unit; e.g. 3605 s gives "1小时0分5秒", and
             // under one second gives "0秒".
             if (span.TotalDays >= 1)
-                fmt += span.TotalDays + "天";
+                fmt += span.Days + "天";
             if (span.TotalHours >= 1)
                 fmt += span.Hours + "小时";
             if (span.TotalMinutes >= 1)

@@ -151,11 +151,11 @@ namespace DorreTor.Game.FlipCard
 
         /// <summary>
         /// Waits a second so the matched pair stays visible before its cells and picture go back to
-        /// the pools.
+        /// the pools; a Reset within that second cancels it with the Add loop.
         /// </summary>
         private void Hide(params Card[] cards)
         {
-            Common.Delay(1000, () =>
+            Common.Delay(1000, _token.Token, () =>
             {                
                 foreach (var card in cards)
                 {

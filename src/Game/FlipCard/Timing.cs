@@ -36,7 +36,7 @@ namespace DorreTor.Game.FlipCard
 
         public Timing Pause()
         {
-            if (_last > 0L)
+            if (_last != 0L)
             {
                 // Adds the running span to the total so that Time stays correct across pauses.
                 _time += Environment.TickCount - _last;
@@ -53,7 +53,7 @@ namespace DorreTor.Game.FlipCard
 
         public long Time()
         {
-            if (_last > 0L)
+            if (_last != 0L)
             {
                 return _time + Environment.TickCount - _last;
             }
