@@ -67,7 +67,10 @@ namespace DorreTor
                     }
                 });
             }
-            catch { }
+            catch
+            {
+                MessageBox.Show("发送失败，请稍后重试.");
+            }
         }
 
         private void Close(object sender, RoutedEventArgs e)

@@ -12,8 +12,8 @@ namespace DorreTor
     public partial class Feedback : CustomPage
     {
         /// <summary>
-        /// Blocks a second send while one is pending. It is set before posting and cleared only in
-        /// the reply handler.
+        /// Blocks a second send while one is pending. It is set before posting and cleared in the
+        /// reply handler, or at once when building or posting the request throws.
         /// </summary>
         private bool feedbacking = false;
 
@@ -58,6 +58,8 @@ namespace DorreTor
                     }
                     catch
                     {
+                        feedbacking = false;
+                        MessageBox.Show("发送失败，请稍后重试.");
                     }
                 }
             }

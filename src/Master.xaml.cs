@@ -453,7 +453,16 @@ namespace DorreTor
             var file = new System.Windows.Forms.OpenFileDialog();
             if (file.ShowDialog() == System.Windows.Forms.DialogResult.OK)
             {
-                var im = new System.Drawing.Bitmap(file.FileName);
+                System.Drawing.Bitmap im;
+                try
+                {
+                    im = new System.Drawing.Bitmap(file.FileName);
+                }
+                // A file that is not an image is not imported.
+                catch (ArgumentException)
+                {
+                    return;
+                }
                 if (im.Width * im.Height > 0)
                 {
                     var incFile = Path.Combine(Module.Folder.ImageIncFolder, DateTime.Now.ToString("yyyyMMddHHmmss") + ".jpg");

@@ -119,15 +119,15 @@ namespace DorreTor {
 
         private void RefreshInfo() {
             // If no three-part area is stored, the area is looked up by IP. On success it is saved
-            // and the method retries; otherwise the settings dialog opens so the user can pick
-            // one.
+            // and the method retries; otherwise the settings dialog opens, unless it is already
+            // open, so the user can pick one.
             var city = RegistryHelper.WeatherArea.Split('|');
             if (city.Length != 3) {
                 Http.GetAsync(System.Configuration.ConfigurationManager.AppSettings["WeatherUrl"] + "?a=location&ip=",s => {
                                                                                    if ((s != null) && (s.Split('|').Length == 3)) {
                                                                                        RegistryHelper.WeatherArea = s;
                                                                                        this.RefreshInfo();
-                                                                                   } else {
+                                                                                   } else if (this.OwnedWindows.Count == 0) {
                                                                                        this.SettingsClick(null,null);
                                                                                    }
                                                                                });

@@ -54,6 +54,9 @@ namespace DorreTor.upload
 		void Parse(string[] files)
 		{
 			BackgroundWorker b = new BackgroundWorker();
+			// The worker fills only its own dictionaries. Images, which clear and next use on the UI
+			// thread, is changed in RunWorkerCompleted.
+			var names = new Dictionary<Size, string>();
 			b.DoWork += (s, a) => {
 				var result = new Dictionary<Size, BitmapImage>();
 				foreach (var filename in files)
@@ -76,7 +79,7 @@ namespace DorreTor.upload
 					if (ImageSupper.ContainsKey(size))
 					{
 						result[size] = image;
-						Images[size] = filename;
+						names[size] = filename;
 					}
 				}
 				a.Result = result;
@@ -87,6 +90,7 @@ namespace DorreTor.upload
 				foreach (var size in result.Keys)
 				{
 					ImageSupper[size].Source = result[size];
+					Images[size] = names[size];
 				}
 			};
 			b.RunWorkerAsync();

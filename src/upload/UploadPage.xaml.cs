@@ -159,8 +159,9 @@ namespace DorreTor.upload
 				};
 			Stream requestStream = new MemoryStream();
 			// CRLF, "--boundary", CRLF. These same bytes close the last tag part and follow every
-			// file.
+			// file but the last, which is followed by the closing "--boundary--".
 			byte[] boundarybytes = Encoding.ASCII.GetBytes("\r\n--" + boundary + "\r\n");
+			byte[] trailerbytes = Encoding.ASCII.GetBytes("\r\n--" + boundary + "--\r\n");
 
 			// Each tag part writes its own leading delimiter. Tag text is encoded as UTF-8.
 			string formdataTemplate = "\r\n--" + boundary + "\r\nContent-Disposition: form-data; name=\"{0}\";\r\n\r\n{1}";
@@ -171,10 +172,10 @@ namespace DorreTor.upload
 				requestStream.Write(formitembytes, 0, formitembytes.Length);
 			}
 			// This delimiter opens the first file part. The one written after each file opens the
-			// next part.
+			// next part, or closes the body after the last file.
 			requestStream.Write(boundarybytes, 0, boundarybytes.Length);
 
-			string headerTemplate = "Content-Disposition: form-data; name=\"{0}\"; filename=\"{1}\"\r\n Content-Type: application/octet-stream\r\n\r\n";
+			string headerTemplate = "Content-Disposition: form-data; name=\"{0}\"; filename=\"{1}\"\r\nContent-Type: application/octet-stream\r\n\r\n";
 			for (int i = 0; i < files.Length; i++)
 			{
 				// Every file goes under the field name image[] with its full local path as the
@@ -190,7 +191,8 @@ namespace DorreTor.upload
 				{
 					requestStream.Write(buffer, 0, bytesRead);
 				}
-				requestStream.Write(boundarybytes, 0, boundarybytes.Length);
+				byte[] endbytes = i < files.Length - 1 ? boundarybytes : trailerbytes;
+				requestStream.Write(endbytes, 0, endbytes.Length);
 				fileStream.Close();
 			}
 
