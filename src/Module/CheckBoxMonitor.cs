@@ -38,10 +38,11 @@ namespace DorreTor.Module
         private static void CheckChangedPropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {            
             CheckBox check = d as CheckBox;
-            // Every change of the property adds one more handler and none is ever removed, so
-            // setting it twice runs the command twice per tick. The cast assumes the property is
-            // only attached to a CheckBox.
-            check.Checked += new RoutedEventHandler(check_Checked);            
+            // Each change removes the handler and adds it again only for a command, so a tick runs
+            // the command once and a cleared command leaves no handler. The cast assumes the
+            // property is only attached to a CheckBox.
+            check.Checked -= new RoutedEventHandler(check_Checked);
+            if (e.NewValue != null) check.Checked += new RoutedEventHandler(check_Checked);            
         }
 
         /// <summary>
@@ -52,7 +53,7 @@ namespace DorreTor.Module
             CheckBox check = sender as CheckBox;
             ICommand checkCommand = GetCheckChanged(check);
             // The command reads the value stored when the event fires; clearing it to null
-            // afterwards leaves the handler attached.
+            // removes the handler.
             if (checkCommand.CanExecute(check.IsChecked))
             {
                 checkCommand.Execute(check.IsChecked);

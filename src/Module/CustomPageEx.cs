@@ -22,7 +22,8 @@ namespace DorreTor.Module
             Unloaded += CustomPageEx_Unloaded;
 
             // Subscribed per instance on the shared window; the handlers are removed on unload
-            // only when the page is not being kept for back navigation.
+            // only when the page is not being kept for back navigation, and added again on load
+            // when the page is shown again by going forward.
             App.NavigationWindow.Navigated += NavigationWindow_Navigated;
             App.NavigationWindow.Navigating += NavigationWindow_Navigating;
         }
@@ -48,6 +49,10 @@ namespace DorreTor.Module
         private void CustomPageEx_Loaded(
             object sender, RoutedEventArgs e)
         {
+            App.NavigationWindow.Navigated -= NavigationWindow_Navigated;
+            App.NavigationWindow.Navigated += NavigationWindow_Navigated;
+            App.NavigationWindow.Navigating -= NavigationWindow_Navigating;
+            App.NavigationWindow.Navigating += NavigationWindow_Navigating;
             // A view model is created only when none is set and the configured type derives from
             // ViewModel; the type needs a public parameterless constructor.
             if (DataContext == null &&

@@ -35,7 +35,7 @@ namespace DorreTor.Module
                 int major = version.Major;
                 int minor = version.Minor;
 
-                return major >= 6 && minor >= 1;
+                return major > 6 || major == 6 && minor >= 1;
             }
         }
 
@@ -74,9 +74,9 @@ namespace DorreTor.Module
                 int major = version.Major;
                 int minor = version.Minor;
 
-                // True for 6.x with a minor above 1, such as 6.2 and 6.3. False for 6.1 and for
-                // any major other than 6.
-                return major == 6 && minor > 1;
+                // True for 6.x with a minor above 1, such as 6.2 and 6.3, and for any major above 6,
+                // such as 10.0. False for 6.1 and earlier.
+                return major > 6 || major == 6 && minor > 1;
             }
         }
 

@@ -64,6 +64,13 @@ namespace DorreTor.Module
    CallingConvention = CallingConvention.StdCall)]
         public static extern bool  DeleteUrlCacheEntry(
      IntPtr  lpszUrlName);
+        [DllImport(@"wininet", 
+   SetLastError = true,
+   CharSet = CharSet.Auto,
+   EntryPoint = "FindCloseUrlCache",
+   CallingConvention = CallingConvention.StdCall)]
+        public static extern bool  FindCloseUrlCache(
+     IntPtr hFind);
         /// <summary>
         /// These offsets assume 4-byte pointers, as in a 32-bit process. dwReserved and
         /// dwExemptDelta share offset 76 as a union.
@@ -138,15 +145,15 @@ namespace DorreTor.Module
                     || ERROR_FILE_NOT_FOUND == Marshal.GetLastWin32Error()) break;
 
 
-                aa = DeleteUrlCacheGroup(lhGroupId, CACHEGROUP_FLAG_FLUSHURL_ONDELETE, IntPtr.Zero);
+                DeleteUrlCacheGroup(lhGroupId, CACHEGROUP_FLAG_FLUSHURL_ONDELETE, IntPtr.Zero);
 
 
-                // The loop moves to the next group only after a delete succeeds. Otherwise the
-                // loop condition decides from the last error.
-                if (aa)
-                    aa = FindNextUrlCacheGroup(hFind, ref lhGroupId, IntPtr.Zero);
+                // Whatever the delete gives, the loop moves to the next group, and it ends when
+                // there is no next group.
+                aa = FindNextUrlCacheGroup(hFind, ref lhGroupId, IntPtr.Zero);
 
-            } while (aa || 0x0000103 != Marshal.GetLastWin32Error() && ERROR_FILE_NOT_FOUND != Marshal.GetLastWin32Error());
+            } while (aa);
+            FindCloseUrlCache(hFind);
 
             // start enumerate
 
@@ -190,6 +197,7 @@ namespace DorreTor.Module
                     }
                 }
             }
+            FindCloseUrlCache(hFind);
             // ReAllocHGlobal may move the block, so hMem always holds the current address to free.
             Marshal.FreeHGlobal(hMem);
         }

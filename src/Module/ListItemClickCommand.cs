@@ -29,15 +29,16 @@ namespace DorreTor.Module
            DependencyProperty.RegisterAttached("ItemClickCommand", typeof(object), typeof(ListItemClickCommand), new PropertyMetadata(null, new PropertyChangedCallback(OnCommandPropertyChanged)));
 
         /// <summary>
-        /// Subscribes on every change of the property, so setting it twice on one selector adds the
-        /// handler twice and runs the command twice per click.
+        /// Each change of the property removes the handler and adds it again only for a command, so a
+        /// click runs the command once and a cleared command leaves the selection alone.
         /// </summary>
         private static void OnCommandPropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             var selector = d as Selector;
             if (selector != null)
             {
-                selector.SelectionChanged += OnItemClick;
+                selector.SelectionChanged -= OnItemClick;
+                if (e.NewValue != null) selector.SelectionChanged += OnItemClick;
             }
         }
 

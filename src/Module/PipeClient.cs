@@ -17,16 +17,18 @@ namespace DorreTor.Module
     {
       try
       {
-        NamedPipeClientStream pipeClient = new NamedPipeClientStream(".", service, PipeDirection.InOut, PipeOptions.None, TokenImpersonationLevel.Impersonation);
-        // Waits only 100 ms, so a busy or unstarted app counts as unreachable.
-        pipeClient.Connect(100);
-        StreamString ss = new StreamString(pipeClient);
-        var uri = new UriBuilder("pipe", service) { Path = command };
-        var _command = uri.ToString();
-        ss.WriteString(_command);
-        string result = ss.ReadString();
-        pipeClient.Close();
-        return result;
+        using (NamedPipeClientStream pipeClient = new NamedPipeClientStream(".", service, PipeDirection.InOut, PipeOptions.None, TokenImpersonationLevel.Impersonation))
+        {
+          // Waits only 100 ms, so a busy or unstarted app counts as unreachable.
+          pipeClient.Connect(100);
+          StreamString ss = new StreamString(pipeClient);
+          var uri = new UriBuilder("pipe", service) { Path = command };
+          var _command = uri.ToString();
+          ss.WriteString(_command);
+          string result = ss.ReadString();
+          pipeClient.Close();
+          return result;
+        }
       }catch { }
       return null;
     }

@@ -91,10 +91,9 @@ namespace DorreTor.Module.Auto
 
                         if (File.Exists(path))
                         {
-                            sw.Write(0);
-                            int monitor = -1;
-                            int.TryParse(monitorID, out monitor);
-                            Wallpaper.SetWallpaper(path, monitor);
+                            int monitor;
+                            if (!int.TryParse(monitorID, out monitor)) monitor = -1;
+                            if (Wallpaper.SetWallpaper(path, monitor)) sw.Write(0);
                         }
                         break;
                     case "/monitor":
