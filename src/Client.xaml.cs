@@ -21,8 +21,8 @@ namespace DorreTor
             get
             {
                 var version = Environment.OSVersion.Version;
-                // True for 6.2 and 6.3. Version 6.1 gives false because its Minor is 1.
-                return version.Major >= 6 && version.Minor >= 2;
+                // True for 6.2 and later. Version 6.1 gives false.
+                return version >= new Version(6, 2);
             }
         }
 

@@ -88,13 +88,15 @@ namespace DorreTor
             var web = Http.Create(true);
             web.DownloadDataCompleted += (s, args) =>
             {
-                // A page already left does not start the timer again.
-                if (args.Error == null && IsLoaded)
+                var filepath = Path.Combine(Folder.SettingsFolder, "film.jpg");
+                // A page already left does not start the timer again. A failed download (a
+                // timeout, a 404) leaves film.jpg as it was: the picture shown stays one turn more
+                // and the show goes on, unless there is no film.jpg to show yet.
+                if (IsLoaded && (args.Error == null || File.Exists(filepath)))
                 {
-                    var filepath = Path.Combine(Folder.SettingsFolder, "film.jpg");
                     // WebP data is stored as JPEG at quality 90, so the tick handler can decode
                     // film.jpg with BitmapImage.
-                    if (WebP.IsWebP(uri.AbsoluteUri))
+                    if (args.Error == null && WebP.IsWebP(uri.AbsoluteUri))
                     {
                         var bitmap = WebP.Get(args.Result);
                         var encoder = new JpegBitmapEncoder();
@@ -105,7 +107,7 @@ namespace DorreTor
                             encoder.Save(stream);
                         }
                     }
-                    else
+                    else if (args.Error == null)
                     {
                         using (var stream = new FileStream(filepath, FileMode.Create, FileAccess.Write))
                         {

@@ -141,7 +141,11 @@ namespace DorreTor
 		{
 			// Data.Data is the collection the ListBox binds to.
 			Data.Data.Clear();
-			Data.Request(App.CurrentApp.Api.imagehelp.api);
+			// As in the constructor, no list entry leaves the list empty.
+			if (App.CurrentApp.Api.imagehelp != null)
+			{
+				Data.Request(App.CurrentApp.Api.imagehelp.api);
+			}
 		}
 
 	}

@@ -65,15 +65,15 @@ namespace DorreTor {
                 this.txMessage.Text = this.tips[this.tipindex];
             }, TimeSpan.FromSeconds(waitSecond), false);
             // File names here have five comma-separated fields: [0] start and [1] end in seconds
-            // since 1970, [3] "w" for WebP, and [4] the number later passed to MainPage.
+            // since 1970 (UTC), [3] "w" for WebP, and [4] the number later passed to MainPage.
             DirectoryInfo di = new DirectoryInfo(System.IO.Path.Combine(Folder.SettingsFolder, "welcome"));
             if (di.Exists)
             {
                 bool nomal = true;
                 DateTime start = new DateTime(1970, 1, 1);
-                // Ticks are 100 ns, so dividing by 10,000,000 gives seconds. Local time is used,
-                // not UTC.
-                long now = (DateTime.Now.Ticks - start.Ticks) / 10000000;
+                // Ticks are 100 ns, so dividing by 10,000,000 gives seconds. The server's times
+                // are UTC, so UTC is used.
+                long now = (DateTime.UtcNow.Ticks - start.Ticks) / 10000000;
                 FileInfo[] files = di.GetFiles();
                 foreach (FileInfo fi in files) {
                     try {
@@ -160,12 +160,14 @@ namespace DorreTor {
             String manufacturer = "", brand = "", model = "";
             try
             {
-                ManagementClass mos = new ManagementClass("Win32_SystemEnclosure");
-                ManagementObjectCollection moc2 = mos.GetInstances();
-                foreach (ManagementObject mo in moc2)
+                using (ManagementClass mos = new ManagementClass("Win32_SystemEnclosure"))
+                using (ManagementObjectCollection moc2 = mos.GetInstances())
                 {
-                    // With several enclosures, the last one read wins.
-                    manufacturer = mo["Manufacturer"].ToString();
+                    foreach (ManagementObject mo in moc2)
+                    {
+                        // With several enclosures, the last one read wins.
+                        manufacturer = mo["Manufacturer"].ToString();
+                    }
                 }
             }
             catch { }

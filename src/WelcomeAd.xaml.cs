@@ -47,7 +47,7 @@ namespace DorreTor {
             ApiLoadImage selected = null;
             bool nomal = true;
             DateTime start = new DateTime(1970, 1, 1);
-            long now = (DateTime.Now.Ticks - start.Ticks) / 10000000;
+            long now = (DateTime.UtcNow.Ticks - start.Ticks) / 10000000;
             
             FileInfo[] files = di.GetFiles();
             foreach (FileInfo fi in files) {
@@ -56,10 +56,9 @@ namespace DorreTor {
                     if (fi.Length == 0) { fi.Delete(); continue; }
                     string[] names = fi.Name.Split(',');
                     // Names need four comma-separated fields: [0] start, [1] end in seconds since
-                    // 1970, [3] "w" for WebP.
-                    if(names.Length != 4) { fi.Delete(); continue; }
-                    long sTime = long.Parse(names[0]);
-                    long eTime = long.Parse(names[1]);
+                    // 1970 (UTC), [3] "w" for WebP.
+                    long sTime, eTime;
+                    if(names.Length != 4 || !long.TryParse(names[0], out sTime) || !long.TryParse(names[1], out eTime)) { fi.Delete(); continue; }
                     // The file's full name must also be a key in the saved ad settings; an active
                     // file without an entry is skipped.
                     if (nomal && now > sTime && now < eTime && set.ContainsKey(fi.Name)) {

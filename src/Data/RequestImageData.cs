@@ -42,7 +42,10 @@ namespace DorreTor.Data
                     if (result != null && result.state>0)
                     {
                         Data.Clear();
-                        Request(App.CurrentApp.Api.imagehelp.api);
+                        if (App.CurrentApp.Api.imagehelp != null)
+                        {
+                            Request(App.CurrentApp.Api.imagehelp.api);
+                        }
                     }
                 });
 

@@ -374,11 +374,11 @@ namespace DorreTor.StubServer
 
         /// <summary>
         /// Splash pictures and welcome ads: today's catalogue picture and tomorrow's (the first one
-        /// first days into the year), each shown for its day in the client's seconds since 1970.
+        /// first days into the year), each shown for its local day in Unix seconds (UTC).
         /// </summary>
         static List<object> Splash(Call c, int first)
         {
-            long today = (long)(DateTime.Today - DateTime.UnixEpoch).TotalSeconds;
+            long today = new DateTimeOffset(DateTime.Today).ToUnixTimeSeconds();
             return Enumerable.Range(0, 2).Select(day =>
             {
                 var item = Catalogue.Items[(DateTime.Today.DayOfYear + first + day) % Catalogue.Items.Count];
