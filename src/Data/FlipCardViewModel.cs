@@ -179,6 +179,13 @@ namespace DorreTor.Data {
                 if (FlipCard.GetFlipCardFiles().Length < FlipCard.Count) {
                     Message = "正在准备图片";
                     var list = JsonParser.ParseUrlSync<string[]>(App.CurrentApp.Api.game.flipcard.images);
+                    // Without the list there are no pictures to play with, so the game is not opened.
+                    if (list == null) {
+                        Message = string.Empty;
+                        Application.Current.Dispatcher.Invoke(DispatcherPriority.Normal, new Action(() => Busy = false));
+                        Toast.Show("请求数据失败，请稍候重试。");
+                        return;
+                    }
                     // Stops at whichever is shorter, the server list or FlipCard.Count.
                     for (var i = 0; i < list.Length && i < FlipCard.Count; i++) {
                         Progress = string.Format("{0}/{1}", i, FlipCard.Count);

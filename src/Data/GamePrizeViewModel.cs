@@ -147,6 +147,13 @@ namespace DorreTor.Data
         /// </summary>
         public void Refresh()
         {
+            // A refresh while a request or a puzzle is under way is turned away, as Request would
+            // be, so the boards are not emptied with nothing to fill them again.
+            if (Busy)
+            {
+                return;
+            }
+
             // Every element of Data is an Item with a data collection of a different T, so dynamic
             // is used to clear them all in one loop.
             foreach (dynamic obj in Data)
@@ -159,8 +166,7 @@ namespace DorreTor.Data
 
         private void Request()
         {
-            // Busy blocks overlapping requests. Because Refresh clears the collections first, a
-            // refresh that arrives while busy leaves the boards empty until the next one.
+            // Busy blocks overlapping requests.
             if (Busy || string.IsNullOrWhiteSpace(_url))
             {
                 return;

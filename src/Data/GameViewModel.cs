@@ -123,7 +123,10 @@ namespace DorreTor.Data
         private void Refresh()
         {
             // Every section is cleared before the reload because the callbacks only append.
-            // Skipping the clear would duplicate items on each refresh.
+            // Skipping the clear would duplicate items on each refresh. For the same reason a
+            // refresh while a chain or a puzzle is under way is turned away; GetMyPrize frees it.
+            if (Busy) return;
+            Busy = true;
             foreach (var item in Data)
                 item.data.Clear();
             Request();
@@ -230,7 +233,7 @@ namespace DorreTor.Data
                         if (item != null)
                         {
                             // Busy guards against starting a second puzzle while one is being
-                            // prepared. It is only reset in the Go callback.
+                            // prepared, or while the page loads. The Go callback resets it.
                             if (Busy) return;
                             Busy = true;
                             // item.puzzle is dereferenced here before the null check in the
@@ -350,6 +353,7 @@ namespace DorreTor.Data
         /// </summary>
         private void GetMyPrize(ApiGamePrizeMineItem[] data)
         {
+            Busy = false;
             ObservableCollection<ApiGamePrizeMineItem> prize = Data[4].data;
             if (data != null)
                 data.Each(prize.Add);

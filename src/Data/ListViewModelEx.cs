@@ -57,7 +57,9 @@ namespace DorreTor.Data
                         case "refresh":
                             {
                                 // Restarts paging from BaseUrl and empties the list, so a refresh
-                                // never keeps items from earlier pages.
+                                // never keeps items from earlier pages. A refresh while a page is
+                                // still loading is ignored, as Request would turn it away.
+                                if (Busy) return;
                                 MUrl = BaseUrl;
                                 Data.Clear();
                                 Request(MUrl);

@@ -64,7 +64,7 @@ namespace DorreTor.Data
 
                 JsonParser.ParseUrl<ApiList>(browse.api, (list) =>
                 {
-                    if (list != null)
+                    if (list != null && list.data != null)
                     {
                         // At most 11 pictures are shown. The trailing entry is the only one that
                         // is not an ApiItem, which ImageClickCommand relies on.

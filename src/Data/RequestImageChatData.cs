@@ -72,10 +72,11 @@ namespace DorreTor.Data
         }
         /// <summary>
         /// Empties the list and loads again from Url, the thread's first page, not from the stored
-        /// next link.
+        /// next link; while a call is under way it does nothing, as Request would.
         /// </summary>
         public void Reset()
         {
+            if (Busy) return;
             Data.Clear();
             Request(Url);
 

@@ -114,6 +114,14 @@ namespace DorreTor.Data
                 RequestTags2(keyword, b =>
                 {
                     Busy = false;
+                    // A search started meanwhile was turned away by Busy, so its query is asked now
+                    // in place of these results.
+                    if (keyword != Query)
+                    {
+                        Data.Clear();
+                        RequestTags(Query);
+                        return;
+                    }
                     if (b)
                     {
                         // The not-found message appears only when a list came back and both groups
@@ -140,7 +148,7 @@ namespace DorreTor.Data
         public void RequestTags2(string keyword, Action<bool> action = null)
         {
             // If the API config or its image2 template is missing, no request is made and the
-            // callback is never invoked.
+            // callback gets false.
             string url = string.Empty;
             if (App.CurrentApp.Api != null)
             {
@@ -154,6 +162,10 @@ namespace DorreTor.Data
                 var target = url.Replace("{kw}", Uri.EscapeDataString(keyword));
 
                 Request(keyword, target, action);
+            }
+            else if (action != null)
+            {
+                action(false);
             }
 
         }

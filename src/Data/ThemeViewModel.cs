@@ -81,18 +81,23 @@ namespace DorreTor.Data
                 {
                     ThemeCategorys.Add(Item);
                 }
-                CategoryIndex = 0;
+                if (ThemeCategorys.Count > 0) CategoryIndex = 0;
             }
         }
+        /// <summary>
+        /// The category last asked for; one asked for while another loads is loaded after it.
+        /// </summary>
+        private string themeUrl;
         public void RequestTheme(string url)
         {
             if (string.IsNullOrEmpty(url)) return;
+            themeUrl = url;
             if (Busy) return;
             Busy = true;
             Http.GetAsync(url, (json) =>
             {
                 var data = JsonParser.Parse<ApiTheme>(json);
-                if (data != null && data.data != null && data.data.Count > 0)
+                if (url == themeUrl && data != null && data.data != null && data.data.Count > 0)
                 {
                     ThemeData.Clear();
                     foreach (var Item in data.data)
@@ -101,6 +106,7 @@ namespace DorreTor.Data
                     }
                 }
                 Busy = false;
+                if (url != themeUrl) RequestTheme(themeUrl);
             });
         }
         public void DownloadTheme(string url, string taget = null)

@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using DorreTor.Api;
 using DorreTor.Data;
 using DorreTor.Module;
@@ -60,6 +62,27 @@ namespace DorreTor.Tests
 
             var result = JsonParser.Parse<ApiResult>(@"{""state"":0,""count"":5,""info"":""ok""}");
             Assert.True(result.state == 0 && result.count == 5);
+        }
+
+        [Fact]
+        public void RequestThreadRefreshWhileAPageLoadsKeepsTheThread()
+        {
+            // The listener takes the connection and never answers, so the next page stays loading.
+            var server = new TcpListener(IPAddress.Loopback, 0);
+            server.Start();
+            try
+            {
+                var url = "http://127.0.0.1:" + ((IPEndPoint)server.LocalEndpoint).Port + "/posts?id=1";
+                var thread = new RequestImageChatData { Url = url };
+                thread.Data.Add(new ApiRequestImage { content = "有" });
+                thread.Request(url + "&p=2");
+                thread.Reset();
+                Assert.Single(thread.Data);
+            }
+            finally
+            {
+                server.Stop();
+            }
         }
 
         [Fact]
