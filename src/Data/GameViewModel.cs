@@ -306,12 +306,11 @@ namespace DorreTor.Data
                 {
                     if (!string.IsNullOrWhiteSpace(data.notice.show_text))
                     {
-                        // start_time and end_time are read as Unix seconds and compared to local
-                        // DateTime.Now without a time-zone conversion. For example, 86400 becomes
-                        // 1970-01-02 00:00.
+                        // start_time and end_time are read as Unix seconds and compared to
+                        // DateTime.UtcNow. For example, 86400 becomes 1970-01-02 00:00 UTC.
                         var start = new DateTime(1970, 1, 1).AddSeconds(data.notice.start_time);
                         var end = new DateTime(1970, 1, 1).AddSeconds(data.notice.end_time);
-                        var now = DateTime.Now;
+                        var now = DateTime.UtcNow;
                         // The notice suffix is only added while now lies within [start, end].
                         // Outside that window the title goes back to the plain text. With an empty
                         // show_text the title is left as it was.

@@ -157,7 +157,16 @@ namespace DorreTor.Data
                                 var openFileDialog1 = new OpenFileDialog();
                                 if (openFileDialog1.ShowDialog() == DialogResult.OK)
                                 {
-                                    var src = new Bitmap(openFileDialog1.FileName);
+                                    Bitmap src;
+                                    try
+                                    {
+                                        src = new Bitmap(openFileDialog1.FileName);
+                                    }
+                                    // A file that is not an image is not imported.
+                                    catch (ArgumentException)
+                                    {
+                                        break;
+                                    }
                                     // A zero-size image is not saved.
                                     if (src.Width*src.Height > 0)
                                     {
