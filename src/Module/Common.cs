@@ -76,7 +76,8 @@ namespace DorreTor.Module
             double ret;
             double ret2;
             double ret3;
-            switch ((int)floor)
+            // Hue 360 is sector 6, the same as sector 0 (red).
+            switch ((int)floor % 6)
             {
                 case 0:
                     ret = v;
@@ -609,8 +610,11 @@ namespace DorreTor.Module
         public static string UserMd5(this string str, string format = "x2")
         {
             var result = new StringBuilder(32);
-            MD5 md5 = MD5.Create();
-            byte[] buffer = md5.ComputeHash(Encoding.UTF8.GetBytes(str));
+            byte[] buffer;
+            using (MD5 md5 = MD5.Create())
+            {
+                buffer = md5.ComputeHash(Encoding.UTF8.GetBytes(str));
+            }
             foreach (var b in buffer)
             {
                 result.Append(b.ToString(format));

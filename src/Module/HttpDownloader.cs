@@ -48,6 +48,7 @@ namespace DorreTor.Module
         {
             // Every Start writes to a fresh GUID-named temp file, so a restarted operation begins
             // from zero. Taget is written only after the download succeeds.
+            Failed = false;
             mTemp = Path.Combine(Folder.TempFolder, Guid.NewGuid().ToString());
             mClient = new WebClient();
             mClient.DownloadProgressChanged += new DownloadProgressChangedEventHandler(client_DownloadProgressChanged);
@@ -66,6 +67,11 @@ namespace DorreTor.Module
         private string mTemp;
         private WebClient mClient;
 
+        /// <summary>
+        /// The last download ended in an error; Create starts such an operation again.
+        /// </summary>
+        public bool Failed { get; private set; }
+
         void client_DownloadFileCompleted(object sender, AsyncCompletedEventArgs e)
         {
             // A cancelled download raises no Complate, so the operation stays in the downloader's
@@ -73,8 +79,9 @@ namespace DorreTor.Module
             if (e.Cancelled)
                 return;
 
-            // A failed download also raises no Complate and stays queued. Its temp file is not
-            // deleted here.
+            // A failed download also raises no Complate and stays queued until Create asks for its
+            // address again. Its temp file is not deleted here.
+            Failed = e.Error != null;
             if (e.Error == null)
             {
                 // The copy or JPEG conversion runs on a pool thread, off the thread that delivered
@@ -190,8 +197,8 @@ namespace DorreTor.Module
         /// <param name="file">目标文件</param>
         public HttpOperation Create(Uri uri, string file, HttpOperation.HttpOperationType type = HttpOperation.HttpOperationType.File)
         {
-            // For a Uri that is already queued, the existing operation is returned. The file and
-            // type passed in this call are ignored.
+            // For a Uri that is already queued, the existing operation is returned, started again if
+            // it failed. The file and type passed in this call are ignored.
             if (!mQueue.ContainsKey(uri))
             {
                 HttpOperation op = new HttpOperation(uri, file, type);
@@ -204,6 +211,10 @@ namespace DorreTor.Module
                 {
                     QueueChanged(this, new CEventArgs(op, CEventArgs.Mode.Add));
                 }
+            }
+            else if (mQueue[uri].Failed)
+            {
+                mQueue[uri].Start();
             }
             return mQueue[uri];
         }

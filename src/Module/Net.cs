@@ -132,12 +132,13 @@ namespace DorreTor.Module
 
             //构造数据
             Stream stream = new MemoryStream();
-            byte[] endbAute = Encoding.ASCII.GetBytes("\r\n--" + boundary + "\r\n");
+            // Each part opens with CRLF "--boundary"; the body closes with "--boundary--".
+            byte[] endbAute = Encoding.ASCII.GetBytes("\r\n--" + boundary + "--\r\n");
 
             string textparttem = "\r\n--" + boundary +
                     "\r\nContent-Disposition: form-data; name=\"{0}\";\r\n\r\n{1}";
             string fileparttem = "\r\n--" + boundary +
-                    "\r\nContent-Disposition: form-data; name=\"{0}\"; filename=\"{1}\"\r\n Content-Type: application/octet-stream\r\n\r\n";
+                    "\r\nContent-Disposition: form-data; name=\"{0}\"; filename=\"{1}\"\r\nContent-Type: application/octet-stream\r\n\r\n";
             
             
             // Strings become text parts and FileInfo values become file parts. Values of any other
@@ -170,7 +171,6 @@ namespace DorreTor.Module
                         stream.Write(bytes, 0, size);
                     }
 
-                    stream.Write(endbAute, 0, endbAute.Length);
                     fileStream.Close();
                 }
             }

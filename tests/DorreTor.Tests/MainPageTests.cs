@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Threading;
 using DorreTor.Api;
 using DorreTor.Data;
 using DorreTor.Module;
@@ -106,6 +107,43 @@ namespace DorreTor.Tests
             Assert.Empty(data.Data);
             HttpDownloader.Current.Cancel(added);
             HttpDownloader.Current.Cancel(after);
+        }
+
+        [Fact]
+        public void AFailedDownloadStartsAgainWhenItsAddressIsAskedForAgain()
+        {
+            // The detail page's download button asks again for a picture whose download failed.
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            var prefix = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port + "/";
+            probe.Stop();
+            var listener = new HttpListener();
+            listener.Prefixes.Add(prefix);
+            listener.Start();
+            Func<bool> answerNotFound = () =>
+            {
+                var pending = listener.BeginGetContext(null, null);
+                if (!pending.AsyncWaitHandle.WaitOne(10000)) return false;
+                var context = listener.EndGetContext(pending);
+                context.Response.StatusCode = 404;
+                context.Response.Close();
+                return true;
+            };
+            var uri = new Uri(prefix + Guid.NewGuid() + ".jpg");
+            var op = HttpDownloader.Current.Create(uri, Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".jpg"));
+            try
+            {
+                Assert.True(answerNotFound());
+                for (int i = 0; i < 100 && !op.Failed; i++) Thread.Sleep(100);
+
+                Assert.Same(op, HttpDownloader.Current.Create(uri, op.Taget));
+                Assert.True(answerNotFound());
+            }
+            finally
+            {
+                HttpDownloader.Current.Cancel(op);
+                listener.Close();
+            }
         }
 
         [Fact]
