@@ -242,10 +242,9 @@ namespace DorreTor.Module
             try
             {
                 Uri uri = new Uri(url);
-                // Signing happens only when the URL host ends with Host.Host. For
-                // "api.wallpaper.example" (21 chars) and "wallpaper.example" (17), LastIndexOf
-                // returns 4 = 21 - 17.
-                if (uri.Host.LastIndexOf(Host.Host) == uri.Host.Length - Host.Host.Length)
+                // Signing happens only when the URL host is Host.Host or one of its subdomains,
+                // such as "api.wallpaper.example" for "wallpaper.example".
+                if (uri.Host == Host.Host || uri.Host.EndsWith("." + Host.Host, StringComparison.Ordinal))
                 {
                     // This adds "sig" to the caller's dictionary, so data is changed by the call.
                     sigParams(data);
@@ -353,7 +352,7 @@ namespace DorreTor.Module
             {
                 Uri uri = new Uri(url);
                 // The host test and the in-place "sig" addition work the same as in PostSync.
-                if (uri.Host.LastIndexOf(Host.Host) == uri.Host.Length - Host.Host.Length)
+                if (uri.Host == Host.Host || uri.Host.EndsWith("." + Host.Host, StringComparison.Ordinal))
                 {
                     sigParams(data);
                 }
