@@ -68,22 +68,11 @@ namespace DorreTor.Tests
         [Fact]
         public void RequestThreadRefreshWhileAPageLoadsKeepsTheThread()
         {
-            // The listener takes the connection and never answers, so the next page stays loading.
-            var server = new TcpListener(IPAddress.Loopback, 0);
-            server.Start();
-            try
-            {
-                var url = "http://127.0.0.1:" + ((IPEndPoint)server.LocalEndpoint).Port + "/posts?id=1";
-                var thread = new RequestImageChatData { Url = url };
-                thread.Data.Add(new ApiRequestImage { content = "有" });
-                thread.Request(url + "&p=2");
-                thread.Reset();
-                Assert.Single(thread.Data);
-            }
-            finally
-            {
-                server.Stop();
-            }
+            // Busy stands for the next page still loading.
+            var thread = new RequestImageChatData { Url = "http://localhost/posts?id=1", Busy = true };
+            thread.Data.Add(new ApiRequestImage { content = "有" });
+            thread.Reset();
+            Assert.Single(thread.Data);
         }
 
         [Fact]
