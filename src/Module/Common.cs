@@ -60,10 +60,7 @@ namespace DorreTor.Module
             // which Math.Round turns into 128 for all three channels.
             if (s == 0)
             {
-                double uret = v;
-                double vret = v;
-                double wret = v;
-                return System.Windows.Media.Color.FromArgb(byte.MaxValue, (byte)Math.Round(uret * 255), (byte)Math.Round(vret * 255), (byte)Math.Round(wret * 255));
+                return System.Windows.Media.Color.FromArgb(byte.MaxValue, (byte)Math.Round(v * 255), (byte)Math.Round(v * 255), (byte)Math.Round(v * 255));
             }
             // The hue falls into one of six 60-degree sectors. For example, h = 30, s = 100, v =
             // 100 gives sector 0, f = 0.5, p = 0 and t = 0.5, so the colour is (255, 128, 0).
@@ -73,45 +70,45 @@ namespace DorreTor.Module
             double p = v * (1 - s);
             double q = v * (1 - s * f);
             double t = v * (1 - s * (1 - f));
-            double ret;
-            double ret2;
-            double ret3;
+            double red;
+            double green;
+            double blue;
             // Hue 360 is sector 6, the same as sector 0 (red).
             switch ((int)floor % 6)
             {
                 case 0:
-                    ret = v;
-                    ret2 = t;
-                    ret3 = p;
+                    red = v;
+                    green = t;
+                    blue = p;
                     break;
                 case 1:
-                    ret = q;
-                    ret2 = v;
-                    ret3 = p;
+                    red = q;
+                    green = v;
+                    blue = p;
                     break;
                 case 2:
-                    ret = p;
-                    ret2 = v;
-                    ret3 = t;
+                    red = p;
+                    green = v;
+                    blue = t;
                     break;
                 case 3:
-                    ret = p;
-                    ret2 = q;
-                    ret3 = v;
+                    red = p;
+                    green = q;
+                    blue = v;
                     break;
                 case 4:
-                    ret = t;
-                    ret2 = p;
-                    ret3 = v;
+                    red = t;
+                    green = p;
+                    blue = v;
                     break;
                 default:
-                    ret = v;
-                    ret2 = p;
-                    ret3 = q;
+                    red = v;
+                    green = p;
+                    blue = q;
                     break;
             }
 
-            return System.Windows.Media.Color.FromArgb(byte.MaxValue, (byte)Math.Round(ret * 255), (byte)Math.Round(ret2 * 255), (byte)Math.Round(ret3 * 255));
+            return System.Windows.Media.Color.FromArgb(byte.MaxValue, (byte)Math.Round(red * 255), (byte)Math.Round(green * 255), (byte)Math.Round(blue * 255));
         }
 
         #endregion hsv转换rgb
