@@ -136,7 +136,7 @@ namespace DorreTor.Module
             if (hFind != IntPtr.Zero && 0x0000103 == Marshal.GetLastWin32Error())
                 return;
 
-            bool aa = true;
+            bool hasNextGroup = true;
             do
             {
                 // GetLastWin32Error reports the last P/Invoke that set the error, so these checks
@@ -150,9 +150,9 @@ namespace DorreTor.Module
 
                 // Whatever the delete gives, the loop moves to the next group, and it ends when
                 // there is no next group.
-                aa = FindNextUrlCacheGroup(hFind, ref lhGroupId, IntPtr.Zero);
+                hasNextGroup = FindNextUrlCacheGroup(hFind, ref lhGroupId, IntPtr.Zero);
 
-            } while (aa);
+            } while (hasNextGroup);
             FindCloseUrlCache(hFind);
 
             // start enumerate
@@ -170,7 +170,7 @@ namespace DorreTor.Module
             IntPtr hMem = Marshal.AllocHGlobal(dwEntrySize);
             hFind = FindFirstUrlCacheEntry(null, hMem, ref dwEntrySize);
 
-            bool bb = false;
+            bool succeeded = false;
             while (true)
             {
                 structcache = (INTERNET_CACHE_ENTRY_INFOA)Marshal.PtrToStructure(hMem, typeof(INTERNET_CACHE_ENTRY_INFOA));
@@ -180,12 +180,12 @@ namespace DorreTor.Module
                 // FindNextUrlCacheEntry reads dwEntrySize as the buffer size and writes back the
                 // size it needs. It must be reset before each call.
                 dwEntrySize = dwSavedEntrySize;
-                bb = DeleteUrlCacheEntry(structcache.lpszSourceUrlName);
-                if (!bb)
-                    bb = FindNextUrlCacheEntry(hFind, hMem, ref dwEntrySize);
+                succeeded = DeleteUrlCacheEntry(structcache.lpszSourceUrlName);
+                if (!succeeded)
+                    succeeded = FindNextUrlCacheEntry(hFind, hMem, ref dwEntrySize);
 
-                if (!bb && 0x0000103 == Marshal.GetLastWin32Error()) break;
-                if (!bb)
+                if (!succeeded && 0x0000103 == Marshal.GetLastWin32Error()) break;
+                if (!succeeded)
                 {
                     // When the next entry does not fit, the buffer grows and the same call is
                     // retried. For example, 2048 saved and 3000 needed reallocates to 3000.
@@ -193,7 +193,7 @@ namespace DorreTor.Module
                     {
                         dwSavedEntrySize = dwEntrySize;
                         hMem = Marshal.ReAllocHGlobal(hMem, (System.IntPtr)dwSavedEntrySize);
-                        bb = FindNextUrlCacheEntry(hFind, hMem, ref dwEntrySize);
+                        succeeded = FindNextUrlCacheEntry(hFind, hMem, ref dwEntrySize);
                     }
                 }
             }
