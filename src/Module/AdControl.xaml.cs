@@ -23,7 +23,7 @@ namespace DorreTor.Module
         public IList<AdData> AdData { get; set; }
 
         private AdShowingDelegate adShowing;
-        private PropertyChangedEventHandler pce;
+        private PropertyChangedEventHandler propertyChanged;
 
         public AdControl()
         {
@@ -152,13 +152,13 @@ namespace DorreTor.Module
 
         public event PropertyChangedEventHandler PropertyChanged
         {
-            add { pce += value; }
-            remove { pce -= value; }
+            add { propertyChanged += value; }
+            remove { propertyChanged -= value; }
         }
 
         private void OnPropertyChanged(string propertyName)
         {
-            PropertyChangedEventHandler handler = this.pce;
+            PropertyChangedEventHandler handler = this.propertyChanged;
             if (handler != null)
             {
                 handler(this, new PropertyChangedEventArgs(propertyName));
