@@ -133,7 +133,7 @@ namespace DorreTor.Module
             //构造数据
             Stream stream = new MemoryStream();
             // Each part opens with CRLF "--boundary"; the body closes with "--boundary--".
-            byte[] endbAute = Encoding.ASCII.GetBytes("\r\n--" + boundary + "--\r\n");
+            byte[] endBoundary = Encoding.ASCII.GetBytes("\r\n--" + boundary + "--\r\n");
 
             string textparttem = "\r\n--" + boundary +
                     "\r\nContent-Disposition: form-data; name=\"{0}\";\r\n\r\n{1}";
@@ -175,7 +175,7 @@ namespace DorreTor.Module
                 }
             }
 
-            stream.Write(endbAute, 0, endbAute.Length);
+            stream.Write(endBoundary, 0, endBoundary.Length);
 
             stream.Position = 0;
             byte[] tempBuffer = new byte[stream.Length];
