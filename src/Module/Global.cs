@@ -58,9 +58,8 @@ namespace DorreTor.Module
                 }
 
                 mQueue[item.key] = item;
-                ApiItem _item = item;
 
-                Download(_item, (obj, args) =>
+                Download(item, (obj, args) =>
                 {
                     // The key is removed before the outcome is checked, so a failed item can be
                     // requested again.
@@ -97,7 +96,6 @@ namespace DorreTor.Module
         void Download(ApiItem item, Action<dynamic, dynamic> action, dynamic args = null)
         {
             string url = item.image.original;
-            string sign = item.key;
 
             WebClient client = Http.Create();
             client.CachePolicy = Cache;

@@ -83,10 +83,9 @@ namespace DorreTor.Module
         {
       try
       {
-        string targetUrl = url;
         // The callback runs whenever Http.GetAsync invokes it; the try above only covers starting
         // the request, not the action.
-        Http.GetAsync(targetUrl, (json) =>
+        Http.GetAsync(url, (json) =>
         {
           action(Parse<T>(json));
         });

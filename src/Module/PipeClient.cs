@@ -23,8 +23,7 @@ namespace DorreTor.Module
           pipeClient.Connect(100);
           StreamString ss = new StreamString(pipeClient);
           var uri = new UriBuilder("pipe", service) { Path = command };
-          var _command = uri.ToString();
-          ss.WriteString(_command);
+          ss.WriteString(uri.ToString());
           string result = ss.ReadString();
           pipeClient.Close();
           return result;
