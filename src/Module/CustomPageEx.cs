@@ -31,14 +31,14 @@ namespace DorreTor.Module
         private void CustomPageEx_Unloaded(
             object sender, RoutedEventArgs e)
         {
-            // Navigating runs before Unloaded, so _state already tells whether the page is left
+            // Navigating runs before Unloaded, so _isNewNavigation already tells whether the page is left
             // for a new page (false passed) or by going back or forward.
             if (DataContext is Data.ViewModel v)
             {
-                v.SaveState(!_state);
+                v.SaveState(!_isNewNavigation);
             }
 
-            if (!_state)
+            if (!_isNewNavigation)
             {
                 App.NavigationWindow.Navigated -=
                     NavigationWindow_Navigated;
@@ -65,14 +65,14 @@ namespace DorreTor.Module
             {
                 // The extra data passed to navigation may already be collected, so the view model
                 // can receive null.
-                v.LoadState(_weak.Target, _state);
+                v.LoadState(_extraData.Target, _isNewNavigation);
             }
         }
 
         private void NavigationWindow_Navigating(
             object sender, NavigatingCancelEventArgs e)
         {
-            _state = e.NavigationMode == NavigationMode.New;
+            _isNewNavigation = e.NavigationMode == NavigationMode.New;
         }
         private void NavigationWindow_Navigated(
             object sender, NavigationEventArgs e)
@@ -80,11 +80,11 @@ namespace DorreTor.Module
             if (Equals(e.Content, this))
             {
                 // Held weakly so the page does not keep the navigation's extra data alive.
-                _weak = new WeakReference(e.ExtraData);
+                _extraData = new WeakReference(e.ExtraData);
             }
         }
 
-        private WeakReference _weak;
-        private bool _state;
+        private WeakReference _extraData;
+        private bool _isNewNavigation;
     }
 }
