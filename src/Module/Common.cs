@@ -326,8 +326,8 @@ namespace DorreTor.Module
                 // When there are several enclosures, the last one's manufacturer wins. Any failure
                 // leaves it empty and the report is still sent.
                 ManagementClass management = new ManagementClass("Win32_SystemEnclosure");
-                ManagementObjectCollection baseboards = management.GetInstances();
-                foreach (ManagementObject mo in baseboards)
+                ManagementObjectCollection enclosures = management.GetInstances();
+                foreach (ManagementObject mo in enclosures)
                 {
                     manufacturer = mo["Manufacturer"].ToString();
                 }
@@ -635,10 +635,10 @@ namespace DorreTor.Module
                 }
 
                 ResourceManager rm = new ResourceManager(typeof(DorreTor.Properties.Resources));
-                byte[] bys = (byte[])rm.GetObject(tag);
+                byte[] bytes = (byte[])rm.GetObject(tag);
                 using (FileStream fs = new FileStream(path, FileMode.Create))
                 {
-                    fs.Write(bys, 0, bys.Length);
+                    fs.Write(bytes, 0, bytes.Length);
                 }
             }
             catch { }
