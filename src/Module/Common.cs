@@ -523,7 +523,7 @@ namespace DorreTor.Module
         /// <param name="m"></param>
         /// <param name="n"></param>
         /// <returns></returns>
-        public static int Divisor2(int m, int n)
+        public static int AspectRatioDivisor(int m, int n)
         {
             var result = Divisor(m, n);
             // An 8:5 result is halved so the ratio reads as 16:10: 1920 × 1200 gives 120 instead
