@@ -45,7 +45,7 @@ namespace DorreTor.Module
         
         Wallpaper wallpaper = new Wallpaper();
         
-        public void DownloadAndSetup(ApiItem item,int mid=-1)
+        public void DownloadAndSetup(ApiItem item,int monitor=-1)
         {
             if (!string.IsNullOrEmpty(item.image.original))
             {
@@ -66,7 +66,7 @@ namespace DorreTor.Module
                     mQueue.Remove(item.key);
 
                     // A download that is no picture fails in SetWallpaper.
-                    if (obj.succeeded && Wallpaper.SetWallpaper(obj.file,mid))
+                    if (obj.succeeded && Wallpaper.SetWallpaper(obj.file,monitor))
                     {
                         //Download完成后要做什么
                         History.Add(obj.item);
@@ -81,7 +81,7 @@ namespace DorreTor.Module
             else
             {
                 // With no original URL the small image (a local file) is used as is.
-                if (Wallpaper.SetWallpaper(item.image.small, mid))
+                if (Wallpaper.SetWallpaper(item.image.small, monitor))
                 {
                     History.Add(item.image.small);
                     Toast.Show("爱壁纸", "设置壁纸成功");
