@@ -259,13 +259,13 @@ namespace DorreTor
             if (!string.IsNullOrEmpty(number))
             {
                 this.mNumber = number;
-                this.Loaded += this.Master_Loaded;
+                this.Loaded += this.MainPage_Loaded;
             }
         }
 
-        private void Master_Loaded(object sender, RoutedEventArgs e)
+        private void MainPage_Loaded(object sender, RoutedEventArgs e)
         {
-            this.Loaded -= this.Master_Loaded;
+            this.Loaded -= this.MainPage_Loaded;
 
             try
             {
