@@ -236,7 +236,7 @@ namespace DorreTor
                 _notify.targetNotifyIcon.ContextMenu.MenuItems.Add(menuWeather);
 
                 var menuExit = new MenuItem("退出");
-                menuExit.Click += Auto_Click;
+                menuExit.Click += menuExit_Click;
                 _notify.targetNotifyIcon.ContextMenu.MenuItems.Add(menuExit);
                 var rm = new System.Resources.ResourceManager(typeof(Properties.Resources));
                 _notify.targetNotifyIcon.Icon = (System.Drawing.Icon)rm.GetObject("logo");
@@ -374,7 +374,7 @@ namespace DorreTor
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        private void Auto_Click(object sender, EventArgs e)
+        private void menuExit_Click(object sender, EventArgs e)
         {
             App.exit = true;
             App.CurrentApp.Shutdown();

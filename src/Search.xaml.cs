@@ -38,10 +38,10 @@ namespace DorreTor
             mUrl = url;
             Data.Title = title;
             this.Loaded += Search_Loaded;
-            this.Unloaded += Specials_Unloaded;
+            this.Unloaded += Search_Unloaded;
         }
 
-        private void Specials_Unloaded(object sender, RoutedEventArgs e)
+        private void Search_Unloaded(object sender, RoutedEventArgs e)
         {
             // AdPanel belongs to the root window, so this page's ad is removed on leaving to keep
             // ads from stacking.
