@@ -109,7 +109,7 @@ namespace DorreTor
         /// <summary>
         /// Results are appended, so calling this twice on the same instance lists each tag twice.
         /// </summary>
-        public void Request2(ApiItem item)
+        public void RequestTags(ApiItem item)
         {
             Http.GetAsync(item.user.addtag, (html) =>
             {
@@ -153,13 +153,13 @@ namespace DorreTor
                         item.group_id = d.group_id;
                         item.share = d.share;
 
-                        Request2(item);
+                        RequestTags(item);
                     }
                 });
                 return;
             }
 
-            Request2(item);
+            RequestTags(item);
         }
     }
 }
