@@ -92,7 +92,7 @@ namespace DorreTor {
             // The extended styles need the window handle, which exists only once the window is
             // loaded. TOOLWINDOW keeps it out of Alt+Tab and NOACTIVATE stops it taking focus when
             // clicked.
-            var exStyle = (int)(IntPtr)Win32Api.GetWindowLong(interop.Handle,(int)Win32Api.GetWindowLongFields.GWL_EXSTYLE);
+            var exStyle = (int)Win32Api.GetWindowLong(interop.Handle,(int)Win32Api.GetWindowLongFields.GWL_EXSTYLE);
             exStyle |= (int)Win32Api.ExtendedWindowStyles.WS_EX_TOOLWINDOW;
             exStyle |= (int)Win32Api.ExtendedWindowStyles.WS_EX_NOACTIVATE;
             Win32Api.SetWindowLong(interop.Handle,(int)Win32Api.GetWindowLongFields.GWL_EXSTYLE,(IntPtr)exStyle);
@@ -137,9 +137,8 @@ namespace DorreTor {
             // Only the third-level id is sent to the weather service.
             var code = city[2];
             if (!string.IsNullOrEmpty(uri) && !string.IsNullOrEmpty(code)) {
-                var mediaPathUri = uri;
                 var body = "code=" + code;
-                Http.Post(mediaPathUri,body,result => {
+                Http.Post(uri,body,result => {
                                                var weather = JsonParser.Parse<ApiWeather>(result);
                                                if (weather == null)
                                                    return;
