@@ -67,7 +67,7 @@ namespace DorreTor
         /// </summary>
         private void Next(bool wait = true)
         {
-            var cruTime = DateTime.Now;
+            var startTime = DateTime.Now;
             var uri = new Uri(mList[index].image.big ?? mList[index].image.small);
             if (uri.Scheme.Equals("file", StringComparison.OrdinalIgnoreCase))
             {
@@ -78,7 +78,7 @@ namespace DorreTor
 
                 // Time spent copying or downloading counts against Sleep. With Sleep 5 and a 2 s
                 // download, the timer fires after 3 s. A negative remainder becomes 0.
-                var ticks = (cruTime.AddSeconds(Sleep) - DateTime.Now).Ticks;
+                var ticks = (startTime.AddSeconds(Sleep) - DateTime.Now).Ticks;
                 if (ticks < 0 || !wait) ticks = 0;
                 timer.Stop();
                 timer.Interval = TimeSpan.FromTicks(ticks);
@@ -115,7 +115,7 @@ namespace DorreTor
                         }
                     }
 
-                    var ticks = (cruTime.AddSeconds(Sleep) - DateTime.Now).Ticks;
+                    var ticks = (startTime.AddSeconds(Sleep) - DateTime.Now).Ticks;
                     if (ticks < 0 || !wait) ticks = 0;
                     timer.Stop();
                     timer.Interval = TimeSpan.FromTicks(ticks);
@@ -181,8 +181,7 @@ namespace DorreTor
             // next link, or null when there is none, which stops further loads.
             if (index >= mList.Count - 3 && !string.IsNullOrEmpty(mUrl))
             {
-                var url = mUrl;
-                JsonParser.ParseUrl<ApiList>(url, (list) =>
+                JsonParser.ParseUrl<ApiList>(mUrl, (list) =>
                 {
                     if (list == null) return;
                     if (list.data != null)
