@@ -69,7 +69,7 @@ namespace DorreTor {
             DirectoryInfo di = new DirectoryInfo(System.IO.Path.Combine(Folder.SettingsFolder, "welcome"));
             if (di.Exists)
             {
-                bool nomal = true;
+                bool noSplash = true;
                 DateTime start = new DateTime(1970, 1, 1);
                 // Ticks are 100 ns, so dividing by 10,000,000 gives seconds. The server's times
                 // are UTC, so UTC is used.
@@ -87,8 +87,8 @@ namespace DorreTor {
                         long sTime = long.Parse(names[0]);
                         long eTime = long.Parse(names[1]);
                         // Only the first file in the window is shown; both bounds are exclusive.
-                        // If decoding fails, nomal stays true and the next file is tried.
-                        if (nomal && now > sTime && now < eTime) {
+                        // If decoding fails, noSplash stays true and the next file is tried.
+                        if (noSplash && now > sTime && now < eTime) {
                             using (FileStream fs = new FileStream(fi.FullName, FileMode.Open)) {
                                 try {
                                     BitmapSource source = null;
@@ -114,7 +114,7 @@ namespace DorreTor {
                                     ImageBrush b = new ImageBrush(source);
                                     b.Stretch = Stretch.UniformToFill;
                                     this.root.Background = b;
-                                    nomal = false;
+                                    noSplash = false;
                                     mNumber = names[4];
                                 }
                                 catch (Exception) { }
@@ -125,7 +125,7 @@ namespace DorreTor {
                         if (now > eTime) fi.Delete();
                     } catch { }
                 }
-                if (!nomal) {
+                if (!noSplash) {
                     mCustomBackgroundTime = DateTime.Now.Ticks;
                     // The logo is hidden only when a splash image was applied.
                     this.logo.Visibility = Visibility.Hidden;
@@ -152,7 +152,7 @@ namespace DorreTor {
             else { return default(T); }
         }
         void RequestInit() {
-            StringBuilder again = new StringBuilder(App.Api_initparam);
+            StringBuilder initUrl = new StringBuilder(App.Api_initparam);
             int w = (int)this.disp.Width,
                 h = (int)this.disp.Height;
             // brand and model are always sent empty. Manufacturer stays empty if the WMI query
@@ -160,10 +160,10 @@ namespace DorreTor {
             String manufacturer = "", brand = "", model = "";
             try
             {
-                using (ManagementClass mos = new ManagementClass("Win32_SystemEnclosure"))
-                using (ManagementObjectCollection moc2 = mos.GetInstances())
+                using (ManagementClass enclosureClass = new ManagementClass("Win32_SystemEnclosure"))
+                using (ManagementObjectCollection enclosures = enclosureClass.GetInstances())
                 {
-                    foreach (ManagementObject mo in moc2)
+                    foreach (ManagementObject mo in enclosures)
                     {
                         // With several enclosures, the last one read wins.
                         manufacturer = mo["Manufacturer"].ToString();
@@ -174,28 +174,28 @@ namespace DorreTor {
             
             // Append with & if the configured URL already has a query string, otherwise start one
             // with ?.
-            if (App.Api_initparam.IndexOf("?") >= 0) again.Append("&"); else again.Append("?");
-            again.Append("os=").Append(Uri.EscapeDataString("windows"));
-            again.Append("&os_version=").Append(Uri.EscapeDataString(Environment.OSVersion.ToString()));
-            again.Append("&screen_width=").Append(w);
-            again.Append("&screen_height=").Append(h);
-            again.Append("&bizhi_width=").Append(w);
-            again.Append("&bizhi_height=").Append(h);
-            again.Append("&uuid=").Append(this.UUID);
-            again.Append("&channel=").Append(this.channel);
-            again.Append("&user_id=").Append(0);
-            again.Append("&version=").Append(App.version);
-            again.Append("&version_code=").Append(33);
-            again.Append("&client_id=").Append("1004");
-            again.Append("&platform=").Append(Uri.EscapeDataString("windows"));
-            again.Append("&brand=").Append(Uri.EscapeDataString(brand));
-            again.Append("&model=").Append(Uri.EscapeDataString(model));
-            again.Append("&manufacturer=").Append(Uri.EscapeDataString(manufacturer));
-            again.Append("&os_apilevel=0");
-            again.Append("&imei=");
-            again.Append("&device_id=").Append(App.DeviceId);
+            if (App.Api_initparam.IndexOf("?") >= 0) initUrl.Append("&"); else initUrl.Append("?");
+            initUrl.Append("os=").Append(Uri.EscapeDataString("windows"));
+            initUrl.Append("&os_version=").Append(Uri.EscapeDataString(Environment.OSVersion.ToString()));
+            initUrl.Append("&screen_width=").Append(w);
+            initUrl.Append("&screen_height=").Append(h);
+            initUrl.Append("&bizhi_width=").Append(w);
+            initUrl.Append("&bizhi_height=").Append(h);
+            initUrl.Append("&uuid=").Append(this.UUID);
+            initUrl.Append("&channel=").Append(this.channel);
+            initUrl.Append("&user_id=").Append(0);
+            initUrl.Append("&version=").Append(App.version);
+            initUrl.Append("&version_code=").Append(33);
+            initUrl.Append("&client_id=").Append("1004");
+            initUrl.Append("&platform=").Append(Uri.EscapeDataString("windows"));
+            initUrl.Append("&brand=").Append(Uri.EscapeDataString(brand));
+            initUrl.Append("&model=").Append(Uri.EscapeDataString(model));
+            initUrl.Append("&manufacturer=").Append(Uri.EscapeDataString(manufacturer));
+            initUrl.Append("&os_apilevel=0");
+            initUrl.Append("&imei=");
+            initUrl.Append("&device_id=").Append(App.DeviceId);
             
-            Http.GetAsync(again.ToString(), this.HttpComplate, KInit);
+            Http.GetAsync(initUrl.ToString(), this.HttpComplate, KInit);
         }
         /// <summary>
         /// UI changes here go through the Dispatcher, as do the dialogs in Retry.
@@ -212,26 +212,26 @@ namespace DorreTor {
                         // The device id is stored before the index URL is built, so that request
                         // carries the server-assigned id.
                         App.DeviceId = App.CurrentApp.ApiInit.device_id;
-                        StringBuilder path = new StringBuilder(App.Api_index);
-                        if (App.Api_index.IndexOf("?") >= 0) path.Append("&"); else path.Append("?");
-                        path.Append("model_id=").Append(App.CurrentApp.ApiInit.model_id);
-                        path.Append("&width=").Append(w);
-                        path.Append("&height=").Append(h);
-                        path.Append("&client_id=").Append("1004");
-                        path.Append("&channel=").Append(this.channel);
-                        path.Append("&uuid=").Append(this.UUID);
-                        path.Append("&screen_width=").Append(w);
-                        path.Append("&screen_height=").Append(h);
+                        StringBuilder indexUrl = new StringBuilder(App.Api_index);
+                        if (App.Api_index.IndexOf("?") >= 0) indexUrl.Append("&"); else indexUrl.Append("?");
+                        indexUrl.Append("model_id=").Append(App.CurrentApp.ApiInit.model_id);
+                        indexUrl.Append("&width=").Append(w);
+                        indexUrl.Append("&height=").Append(h);
+                        indexUrl.Append("&client_id=").Append("1004");
+                        indexUrl.Append("&channel=").Append(this.channel);
+                        indexUrl.Append("&uuid=").Append(this.UUID);
+                        indexUrl.Append("&screen_width=").Append(w);
+                        indexUrl.Append("&screen_height=").Append(h);
                         // Wallpaper size comes from the init response, while the screen size is
                         // the local display.
-                        path.Append("&bizhi_width=").Append(App.CurrentApp.ApiInit.bizhi_width);
-                        path.Append("&bizhi_height=").Append(App.CurrentApp.ApiInit.bizhi_height);
-                        path.Append("&language=").Append(CultureInfo.CurrentUICulture.Name);
-                        path.Append("&version_code=").Append(33);
-                        path.Append("&runtime_version=").Append(Uri.EscapeUriString(Environment.Version.ToString()));
-                        path.Append("&os_version=").Append(Uri.EscapeUriString(Environment.OSVersion.Version.ToString()));
-                        path.Append("&device_id=").Append(App.DeviceId);
-                        Http.GetAsync(path.ToString(), this.HttpComplate, KRoot);
+                        indexUrl.Append("&bizhi_width=").Append(App.CurrentApp.ApiInit.bizhi_width);
+                        indexUrl.Append("&bizhi_height=").Append(App.CurrentApp.ApiInit.bizhi_height);
+                        indexUrl.Append("&language=").Append(CultureInfo.CurrentUICulture.Name);
+                        indexUrl.Append("&version_code=").Append(33);
+                        indexUrl.Append("&runtime_version=").Append(Uri.EscapeUriString(Environment.Version.ToString()));
+                        indexUrl.Append("&os_version=").Append(Uri.EscapeUriString(Environment.OSVersion.Version.ToString()));
+                        indexUrl.Append("&device_id=").Append(App.DeviceId);
+                        Http.GetAsync(indexUrl.ToString(), this.HttpComplate, KRoot);
                     }
                     else
                     {

@@ -45,7 +45,7 @@ namespace DorreTor {
             var set = Settings.Get<Dictionary<string, ApiLoadImage>>("ad.welcome", null);
             if (set == null) return null;
             ApiLoadImage selected = null;
-            bool nomal = true;
+            bool noneSelected = true;
             DateTime start = new DateTime(1970, 1, 1);
             long now = (DateTime.UtcNow.Ticks - start.Ticks) / 10000000;
             
@@ -61,9 +61,9 @@ namespace DorreTor {
                     if(names.Length != 4 || !long.TryParse(names[0], out sTime) || !long.TryParse(names[1], out eTime)) { fi.Delete(); continue; }
                     // The file's full name must also be a key in the saved ad settings; an active
                     // file without an entry is skipped.
-                    if (nomal && now > sTime && now < eTime && set.ContainsKey(fi.Name)) {
+                    if (noneSelected && now > sTime && now < eTime && set.ContainsKey(fi.Name)) {
                         selected = set[fi.Name];
-                        nomal = false;
+                        noneSelected = false;
                         if (root != null) {
                             // The view is reported before decoding, so it counts even if the image
                             // fails to load. The response is ignored.
