@@ -85,18 +85,18 @@ namespace DorreTor
                     {
                         try
                         {
-                            var docs = file.Name.Split(',');
-                            if (docs.Length != 5)
+                            var fields = file.Name.Split(',');
+                            if (fields.Length != 5)
                             {
                                 file.Delete();
                                 continue;
                             }
 
-                            var currentLi = li.FirstOrDefault(o => o.stime.ToString() == docs[0] && o.etime.ToString() == docs[1]);
+                            var currentLi = li.FirstOrDefault(o => o.stime.ToString() == fields[0] && o.etime.ToString() == fields[1]);
                             if (currentLi != null)
                             {
-                                var disWebP = WebP.IsWebP(currentLi.heng.url) ? "w" : "j";
-                                if (currentLi.heng.size.ToString() == docs[2] && disWebP == docs[3] && currentLi.number == docs[4])
+                                var webpMark = WebP.IsWebP(currentLi.heng.url) ? "w" : "j";
+                                if (currentLi.heng.size.ToString() == fields[2] && webpMark == fields[3] && currentLi.number == fields[4])
                                 {
                                     li.Remove(currentLi);
                                 }
@@ -145,18 +145,18 @@ namespace DorreTor
                     {
                         try
                         {
-                            var docs = file.Name.Split(',');
-                            if (docs.Length != 4)
+                            var fields = file.Name.Split(',');
+                            if (fields.Length != 4)
                             {
                                 file.Delete();
                                 continue;
                             }
 
-                            var currentLi = li.FirstOrDefault(o => o.stime.ToString() == docs[0] && o.etime.ToString() == docs[1]);
+                            var currentLi = li.FirstOrDefault(o => o.stime.ToString() == fields[0] && o.etime.ToString() == fields[1]);
                             if (currentLi != null)
                             {
-                                var disWebP = WebP.IsWebP(currentLi.heng.url) ? "w" : "j";
-                                if (currentLi.heng.size.ToString() == docs[2] && disWebP == docs[3])
+                                var webpMark = WebP.IsWebP(currentLi.heng.url) ? "w" : "j";
+                                if (currentLi.heng.size.ToString() == fields[2] && webpMark == fields[3])
                                 {
                                     li.Remove(currentLi);
                                 }
@@ -190,8 +190,8 @@ namespace DorreTor
                         dic = new Dictionary<string, ApiLoadImage>();
                     }
 
-                    var remkeys = dic.Keys.Except(downFiles.Select(o => o.Name)).ToArray();
-                    foreach(var k in remkeys)
+                    var staleKeys = dic.Keys.Except(downFiles.Select(o => o.Name)).ToArray();
+                    foreach(var k in staleKeys)
                     {
                         dic.Remove(k);
                     }
@@ -221,9 +221,9 @@ namespace DorreTor
 
                     var downFiles = folder.GetFiles();
 
-                    DateTime exdata = DateTime.Now.AddMonths(-1);
-                    FileInfo[] backupFiles = downFiles.Where(o => exdata > o.CreationTime || o.Length == 0).ToArray();
-                    foreach (var file in backupFiles)
+                    DateTime cutoff = DateTime.Now.AddMonths(-1);
+                    FileInfo[] staleFiles = downFiles.Where(o => cutoff > o.CreationTime || o.Length == 0).ToArray();
+                    foreach (var file in staleFiles)
                     {
                         file.Delete();
                     }
@@ -298,7 +298,7 @@ namespace DorreTor
         {
             if (loadImages.Count > 0)
             {
-                string[] val = loadImages[loadImages.Count - 1];
+                string[] job = loadImages[loadImages.Count - 1];
                 loadImages.RemoveAt(loadImages.Count - 1);
 
                 var web = Http.Create(true);
@@ -306,7 +306,7 @@ namespace DorreTor
                 {
                     this.startGetLoadImages(loadImages);
                 };
-                web.DownloadFileAsync(new Uri(val[0]), val[1]);
+                web.DownloadFileAsync(new Uri(job[0]), job[1]);
             }
         }
 
@@ -733,7 +733,7 @@ namespace DorreTor
 
         private void CustomPage_Loaded_1(object sender, RoutedEventArgs e)
         {
-            var tag = (string)((TabItem)((TabControl)this.TabCtrl).SelectedItem).Tag;
+            var tag = (string)((TabItem)this.TabCtrl.SelectedItem).Tag;
             if (string.Compare("manager", tag) == 0)
             {
                 this.Data.RequestLocal();
