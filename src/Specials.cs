@@ -16,7 +16,7 @@ namespace DorreTor {
 
         private AdControl AdCtrl;
 
-        private bool flag;
+        private bool downloadStarted;
 
         private Data.SpecialsData Data { get; set; }
 
@@ -101,7 +101,7 @@ namespace DorreTor {
 
         private void Download(object sender, RoutedEventArgs e)
         {
-            if (!this.flag)
+            if (!this.downloadStarted)
             {
                 if (!Auth.Current.IsVip)
                 {
@@ -112,7 +112,7 @@ namespace DorreTor {
                     MessageBoxResult result = MessageBox.Show("将专题批量下载到本地文件夹", "批量下载", MessageBoxButton.YesNo);
                     if (result == MessageBoxResult.Yes)
                     {
-                        this.flag = true;
+                        this.downloadStarted = true;
                         this.Download(this.mUrl);
                     }
                 }
