@@ -61,12 +61,12 @@ namespace DorreTor
                         {
                             using (var stream = Common.ConvertStreamToMemory(fs))
                             {
-                                var boti = new BitmapImage();
-                                boti.BeginInit();
-                                boti.CacheOption = BitmapCacheOption.OnLoad;
-                                boti.StreamSource = stream;
-                                boti.EndInit();
-                                b = boti;
+                                var bitmap = new BitmapImage();
+                                bitmap.BeginInit();
+                                bitmap.CacheOption = BitmapCacheOption.OnLoad;
+                                bitmap.StreamSource = stream;
+                                bitmap.EndInit();
+                                b = bitmap;
                             }
                         }
                         b.Freeze();
