@@ -13,22 +13,22 @@ namespace DorreTor.upload
 	public partial class ReadyPage
 	{
 		Dictionary<Size, string> Images;
-		Dictionary<Size, Image> ImageSupper;
+		Dictionary<Size, Image> ImageSlots;
 
 		public ReadyPage()
 		{
 			InitializeComponent();
-			ImageSupper = new Dictionary<Size, Image>();
-			ImageSupper[s2048x2048] = img1;
-			ImageSupper[s2048x1536] = img2;
-			ImageSupper[s2560x1440] = img3;
-			ImageSupper[s2560x1600] = img4;
+			ImageSlots = new Dictionary<Size, Image>();
+			ImageSlots[s2048x2048] = img1;
+			ImageSlots[s2048x1536] = img2;
+			ImageSlots[s2560x1440] = img3;
+			ImageSlots[s2560x1600] = img4;
 			// 2560x1600 and 2880x1800 share the img4 slot, so eight accepted sizes fill seven
 			// previews.
-			ImageSupper[s2880x1800] = img4;
-			ImageSupper[s1920x1600] = img5;
-			ImageSupper[s1280x1920] = img6;
-			ImageSupper[s1152x1920] = img7;
+			ImageSlots[s2880x1800] = img4;
+			ImageSlots[s1920x1600] = img5;
+			ImageSlots[s1280x1920] = img6;
+			ImageSlots[s1152x1920] = img7;
 			Images = new Dictionary<Size, string>();
 			Loaded += new RoutedEventHandler(ReadyPage_Loaded);
 		}
@@ -76,7 +76,7 @@ namespace DorreTor.upload
 					Size size = new Size(image.PixelWidth, image.PixelHeight);
 					// Files whose pixel size matches no slot are skipped without notice. A later
 					// file of the same size replaces an earlier one.
-					if (ImageSupper.ContainsKey(size))
+					if (ImageSlots.ContainsKey(size))
 					{
 						result[size] = image;
 						names[size] = filename;
@@ -89,7 +89,7 @@ namespace DorreTor.upload
 				var result = a.Result as Dictionary<Size, BitmapImage>;
 				foreach (var size in result.Keys)
 				{
-					ImageSupper[size].Source = result[size];
+					ImageSlots[size].Source = result[size];
 					Images[size] = names[size];
 				}
 			};
@@ -98,7 +98,7 @@ namespace DorreTor.upload
 
 		void ClearAll(object sender, RoutedEventArgs e)
 		{
-			foreach (var item in ImageSupper.Values)
+			foreach (var item in ImageSlots.Values)
 			{
 				item.Source = new BitmapImage(new Uri("/image/upload.png", UriKind.Relative));
 			}
@@ -113,9 +113,9 @@ namespace DorreTor.upload
 			var image = ((Grid)((Button)sender).Parent).Children[0] as Image;
 			image.Source = new BitmapImage(new Uri("/image/upload.png", UriKind.Relative));
 			// For img4 both shared sizes are removed, since both keys point to that Image.
-			foreach (var size in ImageSupper.Keys)
+			foreach (var size in ImageSlots.Keys)
 			{
-				if (ImageSupper[size] == image) Images.Remove(size);
+				if (ImageSlots[size] == image) Images.Remove(size);
 			}
 		}
 

@@ -17,22 +17,22 @@ namespace DorreTor.upload
 	public partial class UploadPage
 	{
 		Dictionary<Size, string> Images;
-		Dictionary<Size, Image> ImageSupper;
+		Dictionary<Size, Image> ImageSlots;
 		public IList<string> Tags { get; set; }
 
 		public UploadPage(Dictionary<Size, string> imgs)
 		{
 			InitializeComponent();
 			Images = imgs;
-			ImageSupper = new Dictionary<Size, Image>();
-			ImageSupper[s2048x2048] = img1;
-			ImageSupper[s2048x1536] = img2;
-			ImageSupper[s2560x1440] = img3;
-			ImageSupper[s2560x1600] = img4;
-			ImageSupper[s2880x1800] = img4;
-			ImageSupper[s1920x1600] = img5;
-			ImageSupper[s1280x1920] = img6;
-			ImageSupper[s1152x1920] = img7;
+			ImageSlots = new Dictionary<Size, Image>();
+			ImageSlots[s2048x2048] = img1;
+			ImageSlots[s2048x1536] = img2;
+			ImageSlots[s2560x1440] = img3;
+			ImageSlots[s2560x1600] = img4;
+			ImageSlots[s2880x1800] = img4;
+			ImageSlots[s1920x1600] = img5;
+			ImageSlots[s1280x1920] = img6;
+			ImageSlots[s1152x1920] = img7;
 			BackgroundWorker b = new BackgroundWorker();
 			b.DoWork += (s, a) =>
 			{
@@ -45,7 +45,7 @@ namespace DorreTor.upload
 					image.EndInit();
 					image.Freeze();
 					Size size = new Size(image.PixelWidth, image.PixelHeight);
-					if (ImageSupper.ContainsKey(size))
+					if (ImageSlots.ContainsKey(size))
 					{
 						result[size] = image;
 					}
@@ -57,7 +57,7 @@ namespace DorreTor.upload
 				var result = a.Result as Dictionary<Size, BitmapImage>;
 				foreach (var size in result.Keys)
 				{
-					ImageSupper[size].Source = result[size];
+					ImageSlots[size].Source = result[size];
 				}
 			};
 			b.RunWorkerAsync();
@@ -103,7 +103,7 @@ namespace DorreTor.upload
 			}
 		}
 
-		public void UploadFilesToRemoteUrl(string url, string[] files, List<string[]> nvc)
+		public void UploadFilesToRemoteUrl(string url, string[] files, List<string[]> fields)
 		{
 			// The hex tick count makes the boundary differ per upload, so it is unlikely to appear
 			// inside tag text or file bytes.
@@ -165,9 +165,9 @@ namespace DorreTor.upload
 
 			// Each tag part writes its own leading delimiter. Tag text is encoded as UTF-8.
 			string formdataTemplate = "\r\n--" + boundary + "\r\nContent-Disposition: form-data; name=\"{0}\";\r\n\r\n{1}";
-			foreach (string[] key in nvc)
+			foreach (string[] field in fields)
 			{
-				string formitem = string.Format(formdataTemplate, key[0], key[1]);
+				string formitem = string.Format(formdataTemplate, field[0], field[1]);
 				byte[] formitembytes = Encoding.UTF8.GetBytes(formitem);
 				requestStream.Write(formitembytes, 0, formitembytes.Length);
 			}
