@@ -47,7 +47,7 @@ namespace DorreTor.upload
             // Read the item before clearing the selection, because the reset re-enters this
             // handler with -1.
             ApiArtist artist = listBox.SelectedItem as ApiArtist;
-            ((ListBox)sender).SelectedIndex = -1;
+            listBox.SelectedIndex = -1;
             if (string.IsNullOrEmpty(artist.number))
             {
                 return;
