@@ -150,7 +150,6 @@ namespace DorreTor {
         /// </summary>
         private ApiSources GetSettings() 
         {
-            ApiSources result;
             ApiSources source = new ApiSources();
             try
             {
@@ -161,7 +160,7 @@ namespace DorreTor {
                 // user never opened does not clear the selection.
                 if (this.Data.Categories.Count > 0)
                 {
-                    source.category.data = (from o in ((IEnumerable<ApiCategory>)this.Data.Categories)
+                    source.category.data = (from o in this.Data.Categories
                         where o.selected
                         select o.tid).ToArray<int>();
                 }
@@ -169,15 +168,13 @@ namespace DorreTor {
                 {
                     source.category.data = this.Data.MSource.category.data;
                 }
-                result = source;
             }
             catch
             {
                 // On an exception, the fields already assigned are kept and the partly filled
                 // object is returned.
-                result = source;
             }
-            return result;
+            return source;
         }
 
         /// <summary>
@@ -348,14 +345,14 @@ namespace DorreTor {
         {
             try
             {
-                DirectoryInfo tp = new DirectoryInfo(Module.Folder.TempFolder);
-                if (tp.Exists)
+                DirectoryInfo tempFolder = new DirectoryInfo(Module.Folder.TempFolder);
+                if (tempFolder.Exists)
                 {
-                    foreach (FileInfo f in tp.GetFiles())
+                    foreach (FileInfo f in tempFolder.GetFiles())
                     {
                         f.Delete();
                     }
-                    foreach (DirectoryInfo d in tp.GetDirectories())
+                    foreach (DirectoryInfo d in tempFolder.GetDirectories())
                     {
                         d.Delete(true);
                     }
