@@ -384,12 +384,12 @@ namespace DorreTor
 
         private void btnMore_Click(object sender, RoutedEventArgs e)
         {
-            var cm = sender as Button;
-            if (cm != null)
+            var button = sender as Button;
+            if (button != null)
             {
-                cm.ContextMenu.PlacementTarget = cm;
-                cm.ContextMenu.Placement = System.Windows.Controls.Primitives.PlacementMode.Top;
-                cm.ContextMenu.IsOpen = true;
+                button.ContextMenu.PlacementTarget = button;
+                button.ContextMenu.Placement = System.Windows.Controls.Primitives.PlacementMode.Top;
+                button.ContextMenu.IsOpen = true;
             }
         }
     }
