@@ -205,29 +205,25 @@ namespace DorreTor {
         /// </summary>
         private void Download(object sender, RoutedEventArgs e) 
         {
-            Action<ApiSources> act = null;
             if (OAuth.Auth.Current.Available)
             {
                 string url = App.CurrentApp.Api.user.auto_wallpaper_options;
-                if (act == null)
-                {
-                    act = delegate(ApiSources source) {
-                        if (source != null)
+                Action<ApiSources> act = delegate(ApiSources source) {
+                    if (source != null)
+                    {
+                        this.Data.IsLocal = source.local.open;
+                        this.Data.IsFav = source.loved.open;
+                        this.Data.IsCategories = source.category.open;
+                        foreach (ApiCategory d in this.Data.Categories)
                         {
-                            this.Data.IsLocal = source.local.open;
-                            this.Data.IsFav = source.loved.open;
-                            this.Data.IsCategories = source.category.open;
-                            foreach (ApiCategory d in this.Data.Categories)
-                            {
-                                d.selected = source.category.data.Contains<int>(d.tid);
-                                // Each item is notified on its own so its bound checkbox
-                                // refreshes.
-                                d.Notify();
-                            }
-                            MessageBox.Show("下载完毕。");
+                            d.selected = source.category.data.Contains<int>(d.tid);
+                            // Each item is notified on its own so its bound checkbox
+                            // refreshes.
+                            d.Notify();
                         }
-                    };
-                }
+                        MessageBox.Show("下载完毕。");
+                    }
+                };
                 Module.JsonParser.ParseUrl<ApiSources>(url, act);
             }
             else
