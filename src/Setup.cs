@@ -241,20 +241,20 @@ namespace DorreTor {
         private void CustomPage_Unloaded(object sender, RoutedEventArgs e) 
         {
             ApiSources settings = this.GetSettings();
-            bool modify = false;
+            bool hasSource = false;
             if (settings.local.open)
             {
-                modify = true;
+                hasSource = true;
             }
             if (settings.loved.open)
             {
-                modify = true;
+                hasSource = true;
             }
             if (settings.category.open && (settings.category.data.Length > 0))
             {
-                modify = true;
+                hasSource = true;
             }
-            if (modify)
+            if (hasSource)
             {
                 Module.Settings.Set<string>("autochange.category.list", string.Empty);
                 Module.Settings.Set<ApiSources>("autochange.source", settings);
@@ -268,20 +268,20 @@ namespace DorreTor {
         public override bool OnBack()
         {
             ApiSources settings = this.GetSettings();
-            bool modify = false;
+            bool hasSource = false;
             if (settings.local.open)
             {
-                modify = true;
+                hasSource = true;
             }
             if (settings.loved.open)
             {
-                modify = true;
+                hasSource = true;
             }
             if (settings.category.open && (settings.category.data.Length > 0))
             {
-                modify = true;
+                hasSource = true;
             }
-            if (!modify)
+            if (!hasSource)
             {
                 Module.Toast.Show("壁纸来源至少要选择一项。");
                 return true;
@@ -308,20 +308,20 @@ namespace DorreTor {
         private void CbChanged(object sender, RoutedEventArgs e)
         {
             ApiSources settings = this.GetSettings();
-            bool modify = false;
+            bool hasSource = false;
             if (settings.local.open)
             {
-                modify = true;
+                hasSource = true;
             }
             if (settings.loved.open)
             {
-                modify = true;
+                hasSource = true;
             }
             if (settings.category.open && (settings.category.data.Length > 0))
             {
-                modify = true;
+                hasSource = true;
             }
-            if (modify)
+            if (hasSource)
             {
                 Module.Settings.Set<string>("autochange.category.list", string.Empty);
                 Module.Settings.Set<ApiSources>("autochange.source", settings);
