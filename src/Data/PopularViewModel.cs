@@ -73,7 +73,7 @@ namespace DorreTor.Data
                             OCI.Add(i);
                         });
 
-                        OCI.Add(new bq<string, OCI>("查看更多", OCI));
+                        OCI.Add(new MoreItem<string, OCI>("查看更多", OCI));
                     }
                 });
             }
