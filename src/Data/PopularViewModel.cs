@@ -16,14 +16,14 @@ namespace DorreTor.Data
         /// <summary>
         /// 最热
         /// </summary>
-        public class OC : ObservableCollection<OCI>
+        public class RankingGroups : ObservableCollection<RankingGroup>
         {
 
         }
         /// <summary>
         /// 最热
         /// </summary>
-        public class OCI : ObservableCollection<object>
+        public class RankingGroup : ObservableCollection<object>
         {
             /// <summary>
             /// 类型名称
@@ -39,11 +39,11 @@ namespace DorreTor.Data
         /// <summary>
         /// 发现数据集合
         /// </summary>
-        public OC Data { get; set; }
+        public RankingGroups Data { get; set; }
 
         public PopularViewModel()
         {
-            Data = new OC();
+            Data = new RankingGroups();
             Request();
         }
 
@@ -52,7 +52,7 @@ namespace DorreTor.Data
             // A ranking missing from the API config yields null, and its group is left out.
             if (browse != null)
             {
-                var OCI = new OCI()
+                var group = new RankingGroup()
                 {
                     id = browse.id,
                     api = browse.api,
@@ -60,7 +60,7 @@ namespace DorreTor.Data
                 };
                 // The group is added before its items arrive, so groups keep the order of the
                 // Request calls, not the order of the responses.
-                Data.Add(OCI);
+                Data.Add(group);
 
                 JsonParser.ParseUrl<ApiList>(browse.api, (list) =>
                 {
@@ -70,10 +70,10 @@ namespace DorreTor.Data
                         // is not an ApiItem, which ImageClickCommand relies on.
                         list.data.Take(11).Each(i =>
                         {
-                            OCI.Add(i);
+                            group.Add(i);
                         });
 
-                        OCI.Add(new MoreItem<string, OCI>("查看更多", OCI));
+                        group.Add(new MoreItem<string, RankingGroup>("查看更多", group));
                     }
                 });
             }
@@ -89,11 +89,11 @@ namespace DorreTor.Data
         /// <summary>
         /// 点击标题
         /// </summary>
-        public RelayCommand<OCI> HeaderClickCommand
+        public RelayCommand<RankingGroup> HeaderClickCommand
         {
             get
             {
-                return new RelayCommand<OCI>(i =>
+                return new RelayCommand<RankingGroup>(i =>
                 {
                     App.NavigationWindow.Navigate(new Search(i.api, i.name));
                 });
