@@ -18,13 +18,13 @@ namespace DorreTor.Data
         /// </summary>
         private string Query;
 
-        public class SOC : ObservableCollection<object>
+        public class ResultGroup : ObservableCollection<object>
         {
-            public SOC()
+            public ResultGroup()
             {
             }
 
-            public SOC(IEnumerable<object> collection)
+            public ResultGroup(IEnumerable<object> collection)
                 : base(collection)
             { }
 
@@ -32,21 +32,21 @@ namespace DorreTor.Data
         }
 
 
-        public class OC : ObservableCollection<SearchViewModel.SOC>
+        public class ResultGroups : ObservableCollection<SearchViewModel.ResultGroup>
         {
         }
 
-        public OC Data { get; set; }
+        public ResultGroups Data { get; set; }
 
         private string _Message = string.Empty;
 
         public SearchViewModel()
         {
-            Data = new OC();
+            Data = new ResultGroups();
             // These sample groups are for the designer only. At runtime Data starts empty.
             if (IsInDesignMode)
             {
-                Data.Add(new SOC()
+                Data.Add(new ResultGroup()
                 {
                     type = "image",
                 });
@@ -62,7 +62,7 @@ namespace DorreTor.Data
                 }
 
 
-                Data.Add(new SOC()
+                Data.Add(new ResultGroup()
                 {
                     type = "tag",
                 });
@@ -183,7 +183,7 @@ namespace DorreTor.Data
                         // Example: 8 results give 5 pictures plus the more text. Exactly 5 results
                         // give no more entry.
                         int max = 5;
-                        var item = new SOC(list.data.Take(max))
+                        var item = new ResultGroup(list.data.Take(max))
                         {
                             type = "image",
                         };
@@ -201,7 +201,7 @@ namespace DorreTor.Data
 
                     if (list.tags != null)
                     {
-                        Data.Add(new SOC(list.tags)
+                        Data.Add(new ResultGroup(list.tags)
                         {
                             type = "tag",
                         });
