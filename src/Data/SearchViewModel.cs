@@ -111,7 +111,7 @@ namespace DorreTor.Data
             Busy = true;
             try
             {
-                RequestTags2(keyword, b =>
+                RequestKeyword(keyword, b =>
                 {
                     Busy = false;
                     // A search started meanwhile was turned away by Busy, so its query is asked now
@@ -145,7 +145,7 @@ namespace DorreTor.Data
         /// <summary>
         /// 请求数据。
         /// </summary>
-        public void RequestTags2(string keyword, Action<bool> action = null)
+        public void RequestKeyword(string keyword, Action<bool> action = null)
         {
             // If the API config or its image2 template is missing, no request is made and the
             // callback gets false.
