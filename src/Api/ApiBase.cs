@@ -11,7 +11,7 @@ namespace DorreTor.Api
         /// <value>
         /// The echo_message.
         /// </value>
-        public Api2Echo echo_message { get; set; }
+        public ApiEcho echo_message { get; set; }
     }
 
 }

@@ -3,7 +3,7 @@ using System.Runtime.Serialization;
 
 namespace DorreTor.Api
 {
-    public class Api2Echo
+    public class ApiEcho
     {
         /// <summary>
         /// Named values for the type property.
