@@ -19,7 +19,7 @@ namespace DorreTor.Api
         /// <value>
         /// The apps.
         /// </value>
-        public Api2ClicktoApp apps { get; set; }
+        public ApiClicktoApp apps { get; set; }
 
         /// <summary>
         /// Gets or sets the urls.
@@ -33,7 +33,7 @@ namespace DorreTor.Api
     /// <summary>
     /// Store and desktop entries for the target app, as named by the service.
     /// </summary>
-    public class Api2ClicktoApp
+    public class ApiClicktoApp
     {
         /// <summary>
         /// Gets or sets the name.
