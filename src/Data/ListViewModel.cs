@@ -8,7 +8,7 @@ namespace DorreTor.Data {
 	public class ListViewModel : NotifyBaseClass {
 
 		protected string BaseUrl;
-		protected string MUrl;
+		protected string NextUrl;
 		public ObservableCollection<object> Data { get; set; }
 
 		public ListViewModel() {
@@ -19,17 +19,17 @@ namespace DorreTor.Data {
 
 		public ListViewModel(string url,string name=null) : this() {
 			BaseUrl=url;
-			MUrl=url;
+			NextUrl=url;
 			Title=name??"爱壁纸";
 			if(IsInDesignMode) return;
-			Request(MUrl);
+			Request(NextUrl);
 		}
 
 		public ListViewModel(ApiList list) : this() {
 			if(list.link!=null) {
 				BaseUrl=list.link.self;
 				// The list's items are already filled, so paging continues from its next link.
-				MUrl=list.link.next;
+				NextUrl=list.link.next;
 			}
 			Title=list.name??"爱壁纸";
 			if(!IsInDesignMode) Fill(list);
@@ -44,9 +44,9 @@ namespace DorreTor.Data {
 				Busy=false;
 				if(list==null) return;
 				Fill(list);
-				// A null result leaves MUrl unchanged, so the next call retries the same page; a
+				// A null result leaves NextUrl unchanged, so the next call retries the same page; a
 				// missing link ends paging.
-				MUrl=list.link!=null?list.link.next:null;
+				NextUrl=list.link!=null?list.link.next:null;
 			});
 		}
 
@@ -56,7 +56,7 @@ namespace DorreTor.Data {
 
 
 		public RelayCommand LoadingMoreCommand => new RelayCommand(() => {
-			Request(MUrl);
+			Request(NextUrl);
 		});
 
 		public RelayCommand<object> ItemClickCommand => new RelayCommand<object>(i => {

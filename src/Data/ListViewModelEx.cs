@@ -60,9 +60,9 @@ namespace DorreTor.Data
                                 // never keeps items from earlier pages. A refresh while a page is
                                 // still loading is ignored, as Request would turn it away.
                                 if (Busy) return;
-                                MUrl = BaseUrl;
+                                NextUrl = BaseUrl;
                                 Data.Clear();
-                                Request(MUrl);
+                                Request(NextUrl);
                             }
                             break;
                     }

@@ -11,7 +11,7 @@ namespace DorreTor.OAuth
         public new void Request(string url)
         {
             this.BaseUrl = url;
-            this.MUrl = url;
+            this.NextUrl = url;
             base.Request(url);
         }
 
