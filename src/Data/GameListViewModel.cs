@@ -53,17 +53,17 @@ namespace DorreTor.Data {
                 if (list != null) {
                     list.data.Each(Data.Add);
                     // 暂存加载状态
-                    MUrl = list.link != null ? list.link.next : null;
+                    nextUrl = list.link != null ? list.link.next : null;
                 }
             });
         }
 
-        private string MUrl;
+        private string nextUrl;
         /// <summary>
         /// 正在加载
         /// </summary>
         public RelayCommand LoadingMoreCommand {
-            get { return new RelayCommand(() => RequestAsync(MUrl)); }
+            get { return new RelayCommand(() => RequestAsync(nextUrl)); }
         }
 
         /// <summary>
