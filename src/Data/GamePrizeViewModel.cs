@@ -181,28 +181,24 @@ namespace DorreTor.Data
                     // Data is indexed by position: 0 holds the event detail, 1 to 3 the swap,
                     // magic and road boards, matching the order built in the constructor.
                     // Reordering the constructor list breaks this callback and the click commands.
-                    dynamic obj = Data[0];
-                    ObservableCollection<ApiGamePrizeItem> one = obj.data;
-                    one.Add(data);
+                    ObservableCollection<ApiGamePrizeItem> detail = ((dynamic)Data[0]).data;
+                    detail.Add(data);
 
-                    dynamic obj_0 = Data[1];
-                    ObservableCollection<ApiGamePrizeItem.Ranking.Record> two = obj_0.data;
+                    ObservableCollection<ApiGamePrizeItem.Ranking.Record> swap = ((dynamic)Data[1]).data;
                     // Real records are added before Recorder runs, so the status or prompt record
                     // always ends up last in each board.
-                    data.ranking.swap.Each(two.Add);
+                    data.ranking.swap.Each(swap.Add);
                     // The type numbers 1, 2 and 3 travel on the placeholder record and become
                     // PuzzleInfo.Type when that record is clicked.
-                    Recorder(two, data.ranking.swap, "交换", 1, data.expired);
+                    Recorder(swap, data.ranking.swap, "交换", 1, data.expired);
 
-                    dynamic obj_1 = Data[2];
-                    ObservableCollection<ApiGamePrizeItem.Ranking.Record> three = obj_1.data;
-                    data.ranking.magic.Each(three.Add);
-                    Recorder(three, data.ranking.magic, "魔方", 2, data.expired);
+                    ObservableCollection<ApiGamePrizeItem.Ranking.Record> magic = ((dynamic)Data[2]).data;
+                    data.ranking.magic.Each(magic.Add);
+                    Recorder(magic, data.ranking.magic, "魔方", 2, data.expired);
 
-                    dynamic obj_2 = Data[3];
-                    ObservableCollection<ApiGamePrizeItem.Ranking.Record> four = obj_2.data;
-                    data.ranking.road.Each(four.Add);
-                    Recorder(four, data.ranking.road, "华容道", 3, data.expired);
+                    ObservableCollection<ApiGamePrizeItem.Ranking.Record> road = ((dynamic)Data[3]).data;
+                    data.ranking.road.Each(road.Add);
+                    Recorder(road, data.ranking.road, "华容道", 3, data.expired);
                 }
 
                 // Busy is cleared even when parsing yields null, so a failed request does not
