@@ -327,12 +327,12 @@ namespace DorreTor.Data
             if (data != null)
             {   
                 //交换式
-                ObservableCollection<ApiItem> recommended = Data[1].data;               
-                data.swap.Each(recommended.Add);
+                ObservableCollection<ApiItem> popularSwap = Data[1].data;               
+                data.swap.Each(popularSwap.Add);
               
                 // A trailing "more" entry with no puzzle set. ItemClickCommand opens it as a list
                 // page through dlview, so it must stay last and keep puzzle null.
-                recommended.Add(new ApiItem { detail = "更多交换式", key = "交换式", dlview = data.urls.swap });
+                popularSwap.Add(new ApiItem { detail = "更多交换式", key = "交换式", dlview = data.urls.swap });
 
                 //魔方式
                 ObservableCollection<ApiItem> popularMagic = Data[2].data;              
