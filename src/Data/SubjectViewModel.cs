@@ -68,10 +68,10 @@ namespace DorreTor.Data
                         }
                     }
                     if (it.urls != null) {
-                        foreach (var it2 in it.urls)
+                        foreach (var url in it.urls)
                         {
                             // Each url entry keeps the parent item's Analyze value.
-                            Ad.Add(new AdData() { Name = it2.name, Analyze = it.analyze, Key = it2.key, Link = it2.link });
+                            Ad.Add(new AdData() { Name = url.name, Analyze = it.analyze, Key = url.key, Link = url.link });
                         }
                     }
                 }
