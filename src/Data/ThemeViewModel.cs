@@ -109,12 +109,12 @@ namespace DorreTor.Data
                 if (url != themeUrl) RequestTheme(themeUrl);
             });
         }
-        public void DownloadTheme(string url, string taget = null)
+        public void DownloadTheme(string url, string target = null)
         {
             if (string.IsNullOrEmpty(url)) return;
             Download(url, "正在下载主题，请稍候...", (s, e) =>
                 {
-                    if (string.IsNullOrEmpty(taget))
+                    if (string.IsNullOrEmpty(target))
                     {
                         if (MessageBox.Show("下载完成，要应用这个主题吗？", "下载完成", MessageBoxButton.YesNo) == MessageBoxResult.Yes)
                         {
@@ -127,8 +127,8 @@ namespace DorreTor.Data
                     }
                     else
                     {
-                        File.Copy((string)e.Result, taget, true);
-                        Process.Start("explorer", "/select,\"" + taget.Replace("\"", string.Empty) + "\"");
+                        File.Copy((string)e.Result, target, true);
+                        Process.Start("explorer", "/select,\"" + target.Replace("\"", string.Empty) + "\"");
                     }
                 });
         }
