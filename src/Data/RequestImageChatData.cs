@@ -15,7 +15,7 @@ namespace DorreTor.Data
         public ObservableCollection<ApiRequestImage> Data { get; set; }
         public DelegateCommand ScrollCommand { get; set; }
         public string Url { get; set; }
-        public string baseUrl = string.Empty;
+        public string nextUrl = string.Empty;
         public string postUrl = string.Empty;
         public RequestImageChatData()
         {
@@ -85,11 +85,11 @@ namespace DorreTor.Data
         public void Request(string url = null)
         {
             if (Busy) return;
-            baseUrl = url ?? baseUrl;
-            if (string.IsNullOrEmpty(baseUrl)) return;
+            nextUrl = url ?? nextUrl;
+            if (string.IsNullOrEmpty(nextUrl)) return;
             Busy = true;
             JsonParser.ParseUrl<ApiRequestImageChat>(
-                baseUrl,
+                nextUrl,
                 images =>
                 {
                     if (images != null)
@@ -118,10 +118,10 @@ namespace DorreTor.Data
                             }
                         }
 
-                        baseUrl = null;
+                        nextUrl = null;
                         if (images.link != null)
                         {
-                            baseUrl = images.link.next;
+                            nextUrl = images.link.next;
                         }
 
                     }

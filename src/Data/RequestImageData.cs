@@ -13,7 +13,7 @@ namespace DorreTor.Data
     {
         public ObservableCollection<ApiRequestImage> Data { get; set; }
         public DelegateCommand ScrollCommand { get; set; }
-        public string baseUrl = string.Empty;
+        public string nextUrl = string.Empty;
 
         public RequestImageData()
         {
@@ -57,11 +57,11 @@ namespace DorreTor.Data
             if (Busy) return;
             // A null argument keeps the stored next-page link, so scroll-driven calls continue
             // from where the last page ended.
-            baseUrl = url ?? baseUrl;
-            if (string.IsNullOrEmpty(baseUrl)) return;
+            nextUrl = url ?? nextUrl;
+            if (string.IsNullOrEmpty(nextUrl)) return;
             Busy = true;
             JsonParser.ParseUrl<ApiRequestImages>(
-                baseUrl,
+                nextUrl,
                 images =>
                 {
                     if (images != null)
@@ -77,10 +77,10 @@ namespace DorreTor.Data
                         
                         // Cleared before reading the next link, so a last page without one makes
                         // later scrolls return early at the empty check.
-                        baseUrl = null;
+                        nextUrl = null;
                         if (images.link != null)
                         {
-                            baseUrl = images.link.next;
+                            nextUrl = images.link.next;
                         }
 
                     }
