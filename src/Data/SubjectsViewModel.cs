@@ -18,16 +18,16 @@ namespace DorreTor.Data
             Data = new ObservableCollection<object>();
             var browse = App.CurrentApp.Api.GetBrowse("special");
             Title = browse.name;
-            // _baseUrl starts at the first page and later holds the next page URL. A null value
+            // _nextUrl starts at the first page and later holds the next page URL. A null value
             // after the last page makes Load a no-op.
-            _baseUrl = browse.api;
-            Load(_baseUrl);
+            _nextUrl = browse.api;
+            Load(_nextUrl);
         }
 
         /// <summary>
         /// 下一个页面的 Url
         /// </summary>
-        string _baseUrl = null;
+        string _nextUrl = null;
 
         /// <summary>
         /// 执行加载
@@ -49,10 +49,10 @@ namespace DorreTor.Data
                     }
 
                     // A response without link ends paging.
-                    _baseUrl = root.link != null ? root.link.next : null;
+                    _nextUrl = root.link != null ? root.link.next : null;
                 }
 
-                // If parsing failed, _baseUrl is unchanged, so the next load-more retries the same
+                // If parsing failed, _nextUrl is unchanged, so the next load-more retries the same
                 // page.
                 Busy = false;
             });
@@ -81,7 +81,7 @@ namespace DorreTor.Data
             {
                 return new RelayCommand(() =>
                 {
-                    Load(_baseUrl);
+                    Load(_nextUrl);
                 });
             }
         }
