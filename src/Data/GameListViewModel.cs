@@ -96,13 +96,13 @@ namespace DorreTor.Data {
                             }
                             Busy = true;
 
-                            var detail = new PuzzleInfo(item.key, item.image.big) {
+                            var puzzleInfo = new PuzzleInfo(item.key, item.image.big) {
                                 Type = item.puzzle.type
                             };
 
                             // Busy is cleared by the callback and again just below, so it may
                             // already be false before Go finishes.
-                            detail.Go(() => Busy = false);
+                            puzzleInfo.Go(() => Busy = false);
 
                             Busy = false;
                         }
