@@ -113,13 +113,13 @@ namespace DorreTor.Data
                     {
                         // The clicked item is matched against each group to find which ranking it
                         // came from. An item in no group does nothing.
-                        var t = Data.FirstOrDefault(o =>
+                        var group = Data.FirstOrDefault(o =>
                         {
                             return o.Contains(i);
                         });
 
-                        if (t != null)
-                            GoPreview(t.api, i as ApiItem);
+                        if (group != null)
+                            GoPreview(group.api, i as ApiItem);
                     }
                     else
                     {
@@ -148,12 +148,12 @@ namespace DorreTor.Data
 
                 if (list != null && list.data != null)
                 {
-                    var next = list.data.FirstOrDefault(o =>
+                    var found = list.data.FirstOrDefault(o =>
                     {
                         return o.key.Equals(item.key);
                     });
 
-                    App.NavigationWindow.Navigate(new Detail(list.data, next));
+                    App.NavigationWindow.Navigate(new Detail(list.data, found));
                 }
             });
         }

@@ -226,7 +226,7 @@ namespace DorreTor.Data
             Busy = true;
 
             // Previews use the tag.image template, not the image2 template used for the search, so
-            // the detail list is fetched separately. next is null if the item is not found in it.
+            // the detail list is fetched separately. found is null if the item is not in it.
             var url = App.CurrentApp.Api.tag.image.Replace("{kw}", Uri.EscapeDataString(Query));
             JsonParser.ParseUrl<ApiList>(url, list =>
             {
@@ -234,12 +234,12 @@ namespace DorreTor.Data
 
                 if (list != null && list.data != null)
                 {
-                    var next = list.data.FirstOrDefault(o =>
+                    var found = list.data.FirstOrDefault(o =>
                     {
                         return o.key.Equals(item.key);
                     });
 
-                    App.NavigationWindow.Navigate(new Detail(list.data, next));
+                    App.NavigationWindow.Navigate(new Detail(list.data, found));
                 }
             });
         }
