@@ -154,13 +154,13 @@ namespace DorreTor.Data
                     {
                         case "include":
                             {
-                                var openFileDialog1 = new OpenFileDialog();
-                                if (openFileDialog1.ShowDialog() == DialogResult.OK)
+                                var dialog = new OpenFileDialog();
+                                if (dialog.ShowDialog() == DialogResult.OK)
                                 {
                                     Bitmap src;
                                     try
                                     {
-                                        src = new Bitmap(openFileDialog1.FileName);
+                                        src = new Bitmap(dialog.FileName);
                                     }
                                     // A file that is not an image is not imported.
                                     catch (ArgumentException)
