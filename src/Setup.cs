@@ -166,7 +166,7 @@ namespace DorreTor {
                 }
                 else
                 {
-                    source.category.data = this.Data.MSource.category.data;
+                    source.category.data = this.Data.Sources.category.data;
                 }
             }
             catch

@@ -20,7 +20,7 @@ namespace DorreTor.Data
         /// The sources saved by the page, or the defaults (local pictures only) before the first
         /// save.
         /// </summary>
-        public ApiSources MSource { get; set; }
+        public ApiSources Sources { get; set; }
 
         public ObservableCollection<ApiCategory> Categories { get; set; }
 
@@ -28,11 +28,11 @@ namespace DorreTor.Data
         {
             this.Title = "设置";
             this.Categories = new ObservableCollection<ApiCategory>();
-            this.MSource = Settings.Get<ApiSources>("autochange.source", new ApiSources());
+            this.Sources = Settings.Get<ApiSources>("autochange.source", new ApiSources());
             this.path = Folder.ImageFolder;
-            this.isLocal = this.MSource.local.open;
-            this.isFav = this.MSource.loved.open;
-            this.isCategories = this.MSource.category.open;
+            this.isLocal = this.Sources.local.open;
+            this.isFav = this.Sources.loved.open;
+            this.isCategories = this.Sources.category.open;
         }
 
         private string path;
@@ -110,7 +110,7 @@ namespace DorreTor.Data
                 {
                     return;
                 }
-                var ids = this.MSource.category.data ?? new int[0];
+                var ids = this.Sources.category.data ?? new int[0];
                 foreach (var o in list)
                 {
                     o.selected = ids.Contains(o.tid);
