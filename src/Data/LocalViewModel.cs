@@ -61,14 +61,14 @@ namespace DorreTor.Data
         /// </summary>
         private Regex regex = new Regex(@"\d{5,9}[,-]\d{3}");
 
-        private Queue<FileInfo> pendding;
+        private Queue<FileInfo> pending;
 
         public void RequestLocal()
         {
             // The scan and timer run once per instance. Later calls do nothing.
-            if (pendding == null)
+            if (pending == null)
             {
-                pendding = new Queue<FileInfo>();
+                pending = new Queue<FileInfo>();
                 var folders = new[] { Folder.ImageFolder, Folder.ImageIncFolder };
                 foreach (var folder in folders)
                 {
@@ -82,7 +82,7 @@ namespace DorreTor.Data
                         var files = di.GetFiles("*.jpg", SearchOption.TopDirectoryOnly).OrderByDescending(o => o.LastWriteTime);
                         foreach (var info in files)
                         {
-                            pendding.Enqueue(info);
+                            pending.Enqueue(info);
                         }
                     }
                     catch
@@ -102,7 +102,7 @@ namespace DorreTor.Data
 
         void timer_Tick(object sender, EventArgs e)
         {
-            if (pendding.Count == 0)
+            if (pending.Count == 0)
             {
                 var t = sender as System.Windows.Threading.DispatcherTimer;
                 t.Stop();
@@ -110,9 +110,9 @@ namespace DorreTor.Data
             }
 
             var i = 0;
-            while (i++ < 4 && pendding.Count > 0)
+            while (i++ < 4 && pending.Count > 0)
             {
-                var info = pendding.Dequeue();
+                var info = pending.Dequeue();
                 string detailUrl = null;
                 // detail stays null unless the Api is loaded and the file name holds a key.
                 if (App.CurrentApp.Api != null)
