@@ -1,5 +1,5 @@
 /*
- * Stand-in for the puzzle engine (WebPLibrary) that Game/Chessnerd.cs calls through P/Invoke.
+ * Stand-in for the puzzle engine (WebPLibrary) that Game/Puzzle.cs calls through P/Invoke.
  * The maker's native library is not available; this small replacement keeps one game at a time
  * for real: the 4x4 board, the moves, the playing time and whether the picture is solved.
  *
