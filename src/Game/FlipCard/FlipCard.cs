@@ -18,7 +18,7 @@ namespace DorreTor.Game.FlipCard
         /// the same shuffle.
         /// </summary>
         protected readonly Random Random = new Random((int) DateTime.Now.Ticks);
-        protected readonly List<Card> Cars;
+        protected readonly List<Card> Cards;
         protected readonly Storyboard Story;
         private Timing _timing;
         private CancellationTokenSource _timingToken;
@@ -26,7 +26,7 @@ namespace DorreTor.Game.FlipCard
         protected FlipCard()
         {
             _timingToken = new CancellationTokenSource();
-            Cars = new List<Card>();
+            Cards = new List<Card>();
             Story = new Storyboard();
             Loaded += FlipCard_Loaded;
         }
@@ -162,7 +162,7 @@ namespace DorreTor.Game.FlipCard
             var index = row*Column + column;
             // Returns null when the cell holds no card, which includes cards that have been hidden
             // with index -1.
-            return Cars.FirstOrDefault(o => o.Index() == index);
+            return Cards.FirstOrDefault(o => o.Index() == index);
         }
 
         private void Update()

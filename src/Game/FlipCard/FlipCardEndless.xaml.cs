@@ -38,7 +38,7 @@ namespace DorreTor.Game.FlipCard
 
         public override void Reset()
         {
-            Cars.Clear();
+            Cards.Clear();
             Story.Stop();
             Story.Children.Clear();
             GameCanvas.Children.Clear();
@@ -77,13 +77,13 @@ namespace DorreTor.Game.FlipCard
                 _pools.Add(i);
             }
             _last = null;
-            Cars.Clear();
+            Cards.Clear();
             // Cancels the pending Add loop from a previous game before Add starts a new one.
             _token.Cancel();
             for (var i = 0; i < Sum; i++)
             {
                 var no = pool[i];
-                Cars.Add(Card.Create<CardEndless>(template, ItemWidth, ItemHeight).In(GameCanvas).In(Story).No(no).Hide().Bitmap(bitmaps[no]));
+                Cards.Add(Card.Create<CardEndless>(template, ItemWidth, ItemHeight).In(GameCanvas).In(Story).No(no).Hide().Bitmap(bitmaps[no]));
             }
             Create();
             Start();
@@ -126,7 +126,7 @@ namespace DorreTor.Game.FlipCard
                 var no = _pools[0];
                 _pools.RemoveAt(0);
                 pair.Clear();
-                pair.AddRange(Cars.Where(card => card.No() == no));
+                pair.AddRange(Cards.Where(card => card.No() == no));
                 // Stops when the picture number does not match exactly two cards.
                 if (pair.Count != 2)
                 {
@@ -186,12 +186,12 @@ namespace DorreTor.Game.FlipCard
             // the pending first pick.
             if (target.Succeeded())
             {
-                Cars.Where(item => item.Index() >= 0).Each(o => o.Cover(true));
+                Cards.Where(item => item.Index() >= 0).Each(o => o.Cover(true));
                 _last = null;
                 return;
             }
             // Covers every board card except the pending first pick before revealing the new one.
-            Cars.Where(o => o != _last && o.Index() >= 0).Each(o => o.Cover(true));
+            Cards.Where(o => o != _last && o.Index() >= 0).Each(o => o.Cover(true));
             if (_last != null && _last != target)
             {
                 target.Cover(false);
@@ -199,7 +199,7 @@ namespace DorreTor.Game.FlipCard
                 {
                     _last.Succeeded(true);
                     target.Succeeded(true);
-                    if (Cars.All(o => o.Succeeded()))
+                    if (Cards.All(o => o.Succeeded()))
                     {
                         Succeeded();
                     }
@@ -240,7 +240,7 @@ namespace DorreTor.Game.FlipCard
                 }
                 Common.Delay(2000, _closeToken.Token, () =>
                 {
-                    Cars.Where(o => o.Index() >= 0).Each(o => o.Cover(true));
+                    Cards.Where(o => o.Index() >= 0).Each(o => o.Cover(true));
                     _last = null;
                     Story.Begin();                    
                 });                
