@@ -53,10 +53,10 @@ namespace DorreTor.Game.FlipCard
         /// T needs a public constructor taking a FrameworkElement, or CreateInstance throws. The
         /// cover is applied only when Cover is a Rectangle filled with an ImageBrush.
         /// </summary>
-        public static T Create<T>(string templete, double w, double h, BitmapImage cover = null) where T : Card
+        public static T Create<T>(string template, double w, double h, BitmapImage cover = null) where T : Card
         {
             FrameworkElement root;
-            using (var xaml = new MemoryStream(Encoding.UTF8.GetBytes(templete)))
+            using (var xaml = new MemoryStream(Encoding.UTF8.GetBytes(template)))
             {
                 root = (FrameworkElement)XamlReader.Load(xaml);
                 root.Width = w;

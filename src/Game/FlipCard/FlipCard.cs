@@ -122,7 +122,7 @@ namespace DorreTor.Game.FlipCard
         /// Caches the template in a static field, so every page instance shares the first non-blank
         /// value read.
         /// </summary>
-        protected string GetTemplateAsync()
+        protected string GetTemplate()
         {
             if (string.IsNullOrWhiteSpace(_template))
             {

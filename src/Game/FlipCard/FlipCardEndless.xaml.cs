@@ -44,7 +44,7 @@ namespace DorreTor.Game.FlipCard
             GameCanvas.Children.Clear();
 
 
-            var template = GetTemplateAsync();
+            var template = GetTemplate();
             var files = GetFlipCardFiles();
             // Needs at least 20 files in the folder, otherwise indexing list[i] below throws.
             var list = files.OrderBy(o => Random.Next(files.Length)).Take(Count).ToList();
