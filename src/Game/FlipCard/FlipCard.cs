@@ -155,7 +155,7 @@ namespace DorreTor.Game.FlipCard
         /// Maps a click point to a cell index in row-major order. At 100 px cells, (250, 130) gives
         /// column 2, row 1, index 10.
         /// </summary>
-        protected Card GetImageFromPosition(double x, double y)
+        protected Card GetCardFromPosition(double x, double y)
         {
             var column = (int) (x/ItemWidth);
             var row = (int) (y/ItemHeight);

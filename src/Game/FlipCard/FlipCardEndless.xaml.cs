@@ -177,7 +177,7 @@ namespace DorreTor.Game.FlipCard
 
         public override void Click(double x, double y)
         {
-            var target = GetImageFromPosition(x, y);
+            var target = GetCardFromPosition(x, y);
             if (target == null)
             {
                 return;
