@@ -24,7 +24,7 @@ namespace DorreTor.Game.FlipCard
         /// -1 means no index has been set.
         /// </summary>
         private int _index = -1;
-        private readonly DoubleAnimation _animI, _animC;
+        private readonly DoubleAnimation _animAngle, _animCover;
 
         public Card(FrameworkElement root)
         {
@@ -36,17 +36,17 @@ namespace DorreTor.Game.FlipCard
 
             var ease = new SineEase();
             var duration = new Duration(System.TimeSpan.FromMilliseconds(500));
-            _animI = new DoubleAnimation { Duration = duration, EasingFunction = ease };
-            _animC = new DoubleAnimation { Duration = duration, EasingFunction = ease };
+            _animAngle = new DoubleAnimation { Duration = duration, EasingFunction = ease };
+            _animCover = new DoubleAnimation { Duration = duration, EasingFunction = ease };
 
             // The template's RenderTransform must be a TransformGroup whose second child is a
             // RotateTransform.
-            Storyboard.SetTarget(_animI, Root);
-            Storyboard.SetTargetProperty(_animI,
+            Storyboard.SetTarget(_animAngle, Root);
+            Storyboard.SetTargetProperty(_animAngle,
                 new PropertyPath("(Grid.RenderTransform).(TransformGroup.Children)[1].(RotateTransform.Angle)"));
 
-            Storyboard.SetTarget(_animC, cover);
-            Storyboard.SetTargetProperty(_animC, new PropertyPath("Opacity"));
+            Storyboard.SetTarget(_animCover, cover);
+            Storyboard.SetTargetProperty(_animCover, new PropertyPath("Opacity"));
         }
 
         /// <summary>
@@ -96,8 +96,8 @@ namespace DorreTor.Game.FlipCard
         /// </summary>
         public virtual Card In(Storyboard story)
         {
-            story.Children.Add(_animI);
-            story.Children.Add(_animC);
+            story.Children.Add(_animAngle);
+            story.Children.Add(_animCover);
             return this;
         }
 
@@ -140,8 +140,8 @@ namespace DorreTor.Game.FlipCard
         /// </summary>
         public Card Cover(bool cover)
         {
-            _animI.To = !_succeeded && cover ? 0 : 360;
-            _animC.To = !_succeeded && cover ? 1 : 0;
+            _animAngle.To = !_succeeded && cover ? 0 : 360;
+            _animCover.To = !_succeeded && cover ? 1 : 0;
             return this;
         }
 
