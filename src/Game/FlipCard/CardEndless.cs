@@ -17,8 +17,8 @@ namespace DorreTor.Game.FlipCard
             // dynamic lets the first transform of the group be reached without a cast; it fails at
             // run time if RenderTransform is not a TransformGroup whose first child is a
             // ScaleTransform.
-            dynamic root2 = Root;
-            root2.RenderTransform.Children[0].ScaleX = 0;
+            dynamic dynamicRoot = Root;
+            dynamicRoot.RenderTransform.Children[0].ScaleX = 0;
             //缩放X
             _animSx = new DoubleAnimation
             {
@@ -26,7 +26,7 @@ namespace DorreTor.Game.FlipCard
                 EasingFunction = new SineEase()
             };
 
-            root2.RenderTransform.Children[0].ScaleY = 0;
+            dynamicRoot.RenderTransform.Children[0].ScaleY = 0;
             //缩放Y
             _animSy = new DoubleAnimation
             {
