@@ -71,20 +71,20 @@ namespace DorreTor.Game.FlipCard
         /// </summary>
         public string Second()
         {            
-            var ts = new[] {60, 60, 24, 30, 12};
-            var cs = new[] {"秒", "分", "小时", "天", "月", "年"};
+            var sizes = new[] {60, 60, 24, 30, 12};
+            var units = new[] {"秒", "分", "小时", "天", "月", "年"};
             var second = Time()/1000L;
             if (second == 0L)
             {
-                return $"{second}{cs[0]}";
+                return $"{second}{units[0]}";
             }
             var text = "";
-            for (var i = 0; i < ts.Length; i++)
+            for (var i = 0; i < sizes.Length; i++)
             {
-                var t = ts[i];
+                var t = sizes[i];
                 if ((second%t) != 0L)
                 {
-                    text = $"{second%t}{cs[i]}{text}";
+                    text = $"{second%t}{units[i]}{text}";
                 }
                 second /= t;
                 if (second == 0L)
@@ -95,7 +95,7 @@ namespace DorreTor.Game.FlipCard
             // Whatever remains after dividing through months is shown as years.
             if (second > 0L)
             {
-                text = $"{second}{cs[cs.Length - 1]}{text}";
+                text = $"{second}{units[units.Length - 1]}{text}";
             }
             return text;
         }
