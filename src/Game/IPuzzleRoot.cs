@@ -25,7 +25,7 @@ namespace DorreTor.Game
         /// <summary>
         /// 把图块动画到各自 Index 的位置
         /// </summary>
-        void StartAnmi();
+        void StartAnim();
 
         void PlaySound(Sound.SoundType type);
     }

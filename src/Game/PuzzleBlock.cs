@@ -64,7 +64,7 @@ namespace DorreTor.Game
             puzzle1.MoveWithAnim(y);
             puzzle2.MoveWithAnim(x);
 
-            this.Root.StartAnmi();
+            this.Root.StartAnim();
         }
 
         public override void ManipulationCompleted(Point e)

@@ -41,7 +41,7 @@ namespace DorreTor.Game
                     puzzle.MoveWithAnim((row + dy + Mode) % Mode * Mode + column);
             }
 
-            this.Root.StartAnmi();
+            this.Root.StartAnim();
         }
 
         public override void ManipulationStarted(Point e)

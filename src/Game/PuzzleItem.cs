@@ -8,7 +8,7 @@ namespace DorreTor.Game
 {
     /// <summary>
     /// 一个图块：Canvas 只露出整张图片中编号 no 的那一格，Index 是它现在所在的格子。
-    /// AnimX/AnimY 由宿主放进同一个 Storyboard，StartAnmi 时移动到 Index 的位置。
+    /// AnimX/AnimY 由宿主放进同一个 Storyboard，StartAnim 时移动到 Index 的位置。
     /// </summary>
     public class PuzzleItem
     {
@@ -62,7 +62,7 @@ namespace DorreTor.Game
         public Image Image { get; private set; }
 
         /// <summary>
-        /// 按拼图区域的宽高重新排版，位置的变化由下一次 StartAnmi 动画完成
+        /// 按拼图区域的宽高重新排版，位置的变化由下一次 StartAnim 动画完成
         /// </summary>
         public void Reset(double w, double h)
         {
@@ -82,7 +82,7 @@ namespace DorreTor.Game
         }
 
         /// <summary>
-        /// 移到序号 index 的格子（StartAnmi 时动画）
+        /// 移到序号 index 的格子（StartAnim 时动画）
         /// </summary>
         public void MoveWithAnim(int index)
         {

@@ -44,7 +44,7 @@ namespace DorreTor.Game
             Puzzles = new List<PuzzleItem>(16);
             _story = new Storyboard();
             _story.Completed += StoryCompleted;
-            // Every tile's X and Y animation lives in one storyboard, so StartAnmi moves all tiles
+            // Every tile's X and Y animation lives in one storyboard, so StartAnim moves all tiles
             // together and Completed fires once for the whole set.
             for (var i = 0; i < 16; i++)
             {
@@ -264,7 +264,7 @@ namespace DorreTor.Game
             // counts match the screen.
             DorreTor.Game.Puzzle.create(_info.Key, _info.Type, values);
 
-            StartAnmi();
+            StartAnim();
             HttpPuzzleScroe();
 
             IsCountDown = true;
@@ -311,7 +311,7 @@ namespace DorreTor.Game
                 puzzle.Reset(e.NewSize.Width, e.NewSize.Height);
             }
             // Tiles are laid out again for the new size and animated into place.
-            StartAnmi();
+            StartAnim();
         }
 
         /// <summary>
@@ -397,7 +397,7 @@ namespace DorreTor.Game
             DorreTor.Game.Puzzle.record(x, y);
         }
 
-        public void StartAnmi()
+        public void StartAnim()
         {
             _story.Begin();
         }

@@ -33,7 +33,7 @@ namespace DorreTor.Game
             puzzle2.MoveWithAnim(index);
 
             puzzle1.IsSelected = false;
-            this.Root.StartAnmi();
+            this.Root.StartAnim();
         }
 
         public override void ManipulationCompleted(Point e)
