@@ -39,7 +39,7 @@ namespace DorreTor.Game
             _timer = new DispatcherTimer { Interval = TimeSpan.FromMilliseconds(500) };
             _timer.Tick += _timer_Tick;
 
-            // Sixteen tiles, indexed 0..15, to match ErraLen(0, 16) and the "/16" shown in the
+            // Sixteen tiles, indexed 0..15, to match Shuffle(0, 16) and the "/16" shown in the
             // progress text.
             Puzzles = new List<PuzzleItem>(16);
             _story = new Storyboard();
@@ -184,7 +184,7 @@ namespace DorreTor.Game
         /// <summary>
         /// 乱数交换
         /// </summary>
-        public int[] ErraLen(int min, int max)
+        public int[] Shuffle(int min, int max)
         {
             // Slots below min keep their own index; slots min..max-1 get a random order of the
             // values min..max-1.
@@ -220,7 +220,7 @@ namespace DorreTor.Game
                     continue;
                 }
                 // A value left in its own slot is swapped with a neighbour, which leaves neither
-                // slot holding its own index; for ErraLen(0, 16) no tile starts where it belongs.
+                // slot holding its own index; for Shuffle(0, 16) no tile starts where it belongs.
                 if (i == result[i])
                 {
                     if (i == result.Length - 1)
@@ -243,7 +243,7 @@ namespace DorreTor.Game
         void Reset()
         {
             // In a replay this shuffle is discarded and the recorded start layout is used instead.
-            var values = ErraLen(0, 16);
+            var values = Shuffle(0, 16);
             if (_puzzle.BlockMode) PuzzleBlock.MakeSolvable(values);
             
             _finished = false;
