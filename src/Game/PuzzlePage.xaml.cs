@@ -265,7 +265,7 @@ namespace DorreTor.Game
             DorreTor.Game.Puzzle.create(_info.Key, _info.Type, values);
 
             StartAnim();
-            HttpPuzzleScroe();
+            HttpPuzzleScore();
 
             IsCountDown = true;
             CountDownSound();
@@ -582,7 +582,7 @@ namespace DorreTor.Game
                 PropertyChanged(this, new PropertyChangedEventArgs(propertyName));
         }
 
-        private void HttpPuzzleScroe()
+        private void HttpPuzzleScore()
         {
             // Images without a key have no server record, so no best result is requested.
             if (string.IsNullOrWhiteSpace(_info.Key)) return;
