@@ -9,13 +9,13 @@ namespace DorreTor.Game
     /// </summary>
     public partial class PuzzleReady
     {
-        private readonly PuzzleInfo _puzzleKey;
+        private readonly PuzzleInfo _info;
 
         public PuzzleReady(PuzzleInfo info)
         {
             InitializeComponent();
             // Kept before the image check so the buttons still work when no picture exists.
-            _puzzleKey = info;
+            _info = info;
 
             //应该有图片吧？@_@ good！
 
@@ -37,19 +37,19 @@ namespace DorreTor.Game
             // NavigationService is null when the page is not hosted in a navigation frame, so the
             // click does nothing.
             if (NavigationService == null) return;
-            NavigationService.Navigate(new PuzzlePage(_puzzleKey.PType(PuzzleType.Swap)));
+            NavigationService.Navigate(new PuzzlePage(_info.PType(PuzzleType.Swap)));
         }
 
         void PlayCube(object sender, RoutedEventArgs e)
         {
             if (NavigationService == null) return;
-            NavigationService.Navigate(new PuzzlePage(_puzzleKey.PType(PuzzleType.Cube)));
+            NavigationService.Navigate(new PuzzlePage(_info.PType(PuzzleType.Cube)));
         }
 
         void PlayBlock(object sender, RoutedEventArgs e)
         {
             if (NavigationService == null) return;
-            NavigationService.Navigate(new PuzzlePage(_puzzleKey.PType(PuzzleType.Block)));
+            NavigationService.Navigate(new PuzzlePage(_info.PType(PuzzleType.Block)));
         }
 
         void Help(object sender, RoutedEventArgs e)
