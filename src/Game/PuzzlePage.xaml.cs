@@ -118,9 +118,9 @@ namespace DorreTor.Game
 
         void PuzzlePage_Unloaded(object sender, RoutedEventArgs e)
         {
-            // With the token cleared, the next Replay call returns at once, so the chain of
+            // With _replaying cleared, the next Replay call returns at once, so the chain of
             // delayed moves ends after this page leaves.
-            _replay_token = false;
+            _replaying = false;
             _timer.Stop();
             DorreTor.Game.Puzzle.destroy();
 
@@ -167,7 +167,7 @@ namespace DorreTor.Game
                 if (IsReplay)
                 {
                     _replayIndex = 0;
-                    _replay_token = true;
+                    _replaying = true;
                     Replay();
                 }
             }
@@ -178,7 +178,7 @@ namespace DorreTor.Game
         #region 算法
 
         int _replayIndex;
-        bool _replay_token;
+        bool _replaying;
         bool _finished;
 
         /// <summary>
@@ -276,7 +276,7 @@ namespace DorreTor.Game
         {
             try
             {
-                if (!_replay_token) return;
+                if (!_replaying) return;
 
                 if (_replayIndex >= _replay.P.Length)
                 {
