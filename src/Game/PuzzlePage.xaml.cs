@@ -55,9 +55,9 @@ namespace DorreTor.Game
                 Puzzles.Add(puzzle);
             }
             
-            PuzzleRoot.MouseDown += RootPanel_MouseDown;
-            PuzzleRoot.MouseMove += RootPanel_MouseMove;
-            PuzzleRoot.MouseUp += RootPanel_MouseUp;
+            PuzzleRoot.MouseDown += PuzzleRoot_MouseDown;
+            PuzzleRoot.MouseMove += PuzzleRoot_MouseMove;
+            PuzzleRoot.MouseUp += PuzzleRoot_MouseUp;
             PuzzleRoot.SizeChanged += PuzzleRoot_SizeChanged;
 
             DataContext = this;
@@ -339,7 +339,7 @@ namespace DorreTor.Game
         private readonly PuzzleInfo _info;
         private readonly PuzzleReplay _replay;
         private readonly DispatcherTimer _longPressTimer;
-        void RootPanel_MouseUp(object sender, MouseButtonEventArgs e)
+        void PuzzleRoot_MouseUp(object sender, MouseButtonEventArgs e)
         {
             _longPressTimer.Stop();
             // After a long press the tiles are hidden, and that release does not finish a move.
@@ -352,7 +352,7 @@ namespace DorreTor.Game
         }
 
         private Point _point;
-        void RootPanel_MouseMove(object sender, MouseEventArgs e)
+        void PuzzleRoot_MouseMove(object sender, MouseEventArgs e)
         {
             if (e.LeftButton == MouseButtonState.Pressed)
             {
@@ -367,7 +367,7 @@ namespace DorreTor.Game
             }
         }
 
-        void RootPanel_MouseDown(object sender, MouseButtonEventArgs e)
+        void PuzzleRoot_MouseDown(object sender, MouseButtonEventArgs e)
         {
             Point point = e.GetPosition(PuzzleRoot);
             _point.X = point.X;
