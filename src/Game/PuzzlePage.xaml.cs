@@ -597,29 +597,29 @@ namespace DorreTor.Game
 
                 if (game == null) return;
 
-                var ss = new List<string> { "最好成绩" };
+                var lines = new List<string> { "最好成绩" };
 
                 if (!string.IsNullOrWhiteSpace(game.nickname))
                 {
-                    ss.Add(string.Format("最棒玩家：{0}", game.nickname));
+                    lines.Add(string.Format("最棒玩家：{0}", game.nickname));
                 }
                 if (!string.IsNullOrWhiteSpace(game.best_step))
                 {
-                    ss.Add(string.Format("使用步数：{0}步", game.best_step));
+                    lines.Add(string.Format("使用步数：{0}步", game.best_step));
                 }
                 if (!string.IsNullOrWhiteSpace(game.best_time))
                 {
-                    ss.Add(string.Format("最短时间：{0}秒", game.best_time));
+                    lines.Add(string.Format("最短时间：{0}秒", game.best_time));
                 }
                 if (!string.IsNullOrWhiteSpace(game.error))
                 {
-                    ss.Add(game.error);
+                    lines.Add(game.error);
                 }
 
                 // Only the heading was added, meaning the server had no best result to show.
-                if (ss.Count == 1) ss.Add("请你来完成！");
+                if (lines.Count == 1) lines.Add("请你来完成！");
 
-                TextRank.Text = string.Join("\n", ss);
+                TextRank.Text = string.Join("\n", lines);
             });
         }
 
