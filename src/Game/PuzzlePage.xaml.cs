@@ -91,7 +91,7 @@ namespace DorreTor.Game
                 // In block mode the last tile is plain black instead of part of the picture.
                 if (i == Puzzles.Count - 1 && _puzzle.BlockMode)
                 {
-                    puzzle.BackBorder.Background = new SolidColorBrush(Color.FromArgb(255, 0,0,0));
+                    puzzle.BackBorder.Background = new SolidColorBrush(Colors.Black);
                 }
                 else puzzle.Image.Source = backend;
 
