@@ -46,11 +46,11 @@ namespace DorreTor.Game
                 return;
 
             PuzzleItem source = null;
-            foreach (var _puzzle in this.Root.Puzzles)
+            foreach (var puzzle in this.Root.Puzzles)
             {
-                _puzzle.CanvasZIndex(0);
-                if (_puzzle.IsSelected)
-                    source = _puzzle;
+                puzzle.CanvasZIndex(0);
+                if (puzzle.IsSelected)
+                    source = puzzle;
             }
             // Tapping the selected tile again only deselects it, so no step is recorded.
             if (destination == source)
