@@ -35,18 +35,18 @@ namespace DorreTor.Game
         /// </summary>
         static string Load(string name)
         {
-            var fi = Path.Combine(Folder.SettingsFolder, "puzzle_" + name + ".mp3");
-            if (File.Exists(fi)) return fi;
+            var file = Path.Combine(Folder.SettingsFolder, "puzzle_" + name + ".mp3");
+            if (File.Exists(file)) return file;
 
             var resourceManager = new ResourceManager(typeof (Resources));
             var data = (byte[])resourceManager.GetObject(name);
             // The path is returned even when no resource was found and no file exists.
-            if (data == null) return fi;
+            if (data == null) return file;
 
             // FileMode.Create replaces any partial file left at that path.
-            using (var fs = new FileStream(fi, FileMode.Create))
+            using (var fs = new FileStream(file, FileMode.Create))
                 fs.Write(data, 0, data.Length);
-            return fi;
+            return file;
         }
 
         public void Play(SoundType type)
