@@ -108,8 +108,7 @@ namespace DorreTor.Game.FlipCard
                 }
                 // The player chooses Yes to play again and No to navigate back.
                 text += "\n重来选择是，退出选择否。";                
-                var result = MessageBox.Show(text, "翻牌游戏", MessageBoxButton.YesNo);
-                if (result == MessageBoxResult.Yes)
+                if (MessageBox.Show(text, "翻牌游戏", MessageBoxButton.YesNo) == MessageBoxResult.Yes)
                 {
                     Reset();
                     return;
