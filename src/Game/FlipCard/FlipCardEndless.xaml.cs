@@ -159,8 +159,7 @@ namespace DorreTor.Game.FlipCard
             {                
                 foreach (var card in cards)
                 {
-                    var index = card.Index();
-                    _positions.Add(index);
+                    _positions.Add(card.Index());
                     // Both cards of a pair share one number, so it is returned to the pool only
                     // once.
                     if (!_pools.Contains(card.No()))
