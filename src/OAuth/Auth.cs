@@ -36,18 +36,18 @@ namespace DorreTor.OAuth
             }
         }
 
-        private LoginDelegate pv;
+        private LoginDelegate loginHandlers;
         public event LoginDelegate OnLogin
         {
             add
             {
                 LoginDelegate OldHandler;
-                LoginDelegate CurrentHandler = pv;
+                LoginDelegate CurrentHandler = loginHandlers;
                 do
                 {
                     OldHandler = CurrentHandler;
                     LoginDelegate NewHandler = (LoginDelegate)Delegate.Combine(OldHandler, value);
-                    CurrentHandler = System.Threading.Interlocked.CompareExchange(ref pv, NewHandler, OldHandler);
+                    CurrentHandler = System.Threading.Interlocked.CompareExchange(ref loginHandlers, NewHandler, OldHandler);
                 } while (CurrentHandler != OldHandler);
 
             }
@@ -55,12 +55,12 @@ namespace DorreTor.OAuth
             remove
             {
                 LoginDelegate OldHandler;
-                LoginDelegate CurrentHandler = pv;
+                LoginDelegate CurrentHandler = loginHandlers;
                 do
                 {
                     OldHandler = CurrentHandler;
                     LoginDelegate NewHandler = (LoginDelegate)Delegate.Remove(OldHandler, value);
-                    CurrentHandler = System.Threading.Interlocked.CompareExchange(ref pv, NewHandler, OldHandler);
+                    CurrentHandler = System.Threading.Interlocked.CompareExchange(ref loginHandlers, NewHandler, OldHandler);
                 } while (CurrentHandler != OldHandler);
 
             }
@@ -133,9 +133,9 @@ namespace DorreTor.OAuth
 
                     updateMethod();
 
-                    if (pv != null)
+                    if (loginHandlers != null)
                     {
-                        pv(this, new LoginEventArgs { Status = LoginEventArgs.LoginStatus.Login });
+                        loginHandlers(this, new LoginEventArgs { Status = LoginEventArgs.LoginStatus.Login });
                     }
 
                     Settings.Set<string>("config.oauth", JsonParser.Encode<UserData>(data));
@@ -266,9 +266,9 @@ namespace DorreTor.OAuth
                 o.Value.setOAuth(null);
             }
 
-            if (pv != null)
+            if (loginHandlers != null)
             {
-                pv(this, new LoginEventArgs());
+                loginHandlers(this, new LoginEventArgs());
             }
 
             try
