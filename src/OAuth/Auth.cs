@@ -69,7 +69,7 @@ namespace DorreTor.OAuth
         private static Auth mCurrent;
 
         public UserData oAuth { get; set; }
-        public Dictionary<string, ISend> Reflection = new Dictionary<string, ISend>();
+        public Dictionary<string, ISend> Providers = new Dictionary<string, ISend>();
 
         private Dictionary<string, SendMethod> methods = new Dictionary<string, SendMethod>();
 
@@ -84,8 +84,8 @@ namespace DorreTor.OAuth
             CookieJar = new CookieContainer();
             CookieJar.Add(Http.Host, new Cookie("lwc", string.Empty));
 
-            Reflection.Add("tencent", new QQ());
-            Reflection.Add("weibo", new Sina());
+            Providers.Add("tencent", new QQ());
+            Providers.Add("weibo", new Sina());
 
             LoadFromFile();
         }
@@ -126,7 +126,7 @@ namespace DorreTor.OAuth
                     oAuth = data;
 
                     makeCookieStore(oAuth);
-                    foreach (var o in Reflection)
+                    foreach (var o in Providers)
                     {
                         o.Value.setOAuth(null);
                     }
@@ -183,11 +183,11 @@ namespace DorreTor.OAuth
 
                     foreach (var o in oAuth.oauth)
                     {
-                        if (Reflection.ContainsKey(o.source))
+                        if (Providers.ContainsKey(o.source))
                         {
                             try
                             {
-                                ISend i = Reflection[o.source];
+                                ISend i = Providers[o.source];
                                 i.setOAuth(o);
 
                                 foreach (var p in o.share)
@@ -261,7 +261,7 @@ namespace DorreTor.OAuth
             oAuth = null;
             clearCookies();
 
-            foreach (var o in Reflection)
+            foreach (var o in Providers)
             {
                 o.Value.setOAuth(null);
             }

@@ -19,7 +19,7 @@ namespace DorreTor.OAuth
     }
 
     /// <summary>
-    /// One bound share provider: source is the key of Auth.Reflection ("tencent", "weibo").
+    /// One bound share provider: source is the key of Auth.Providers ("tencent", "weibo").
     /// </summary>
     public class UserOAuth
     {
