@@ -199,7 +199,7 @@ namespace DorreTor.OAuth
                                         method = method,
                                         id = p.id,
                                         name = p.name,
-                                        token = o.oauth_url,
+                                        oauthUrl = o.oauth_url,
                                     };
                                     methods.Add(string.Format("{0}-{1}", o.source, p.call), m);
                                 }

@@ -128,7 +128,7 @@ namespace DorreTor.OAuth
 								});
 							}else if(result.isTokenExpire()){
 								// Current_Login calls Share again once this login succeeds.
-								Auth.Current.Login(method.token);
+								Auth.Current.Login(method.oauthUrl);
 							}
 							else
 							{
@@ -145,7 +145,7 @@ namespace DorreTor.OAuth
 			}
 			else
 			{
-				Auth.Current.Login(method.token);
+				Auth.Current.Login(method.oauthUrl);
 			}
 		}
 
