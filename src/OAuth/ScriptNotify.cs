@@ -115,8 +115,7 @@ namespace DorreTor.OAuth
             var size = Common.GetDisplaySize();
 
             var obj = new ScreenSize(size.Width, size.Height);
-            string ret = JsonParser.Encode<ScreenSize>(obj);
-            return ret;
+            return JsonParser.Encode<ScreenSize>(obj);
         }
 
         public string get_client_id()

@@ -56,8 +56,7 @@ namespace DorreTor.OAuth
 				// before the length limit and image can be set.
 				if (item.user == null)
 				{
-					var json = item.detail;
-					Http.GetAsync(json, html =>
+					Http.GetAsync(item.detail, html =>
 					{
 						var data = JsonParser.Parse<Api.ApiDetail>(html);
 						if (data != null)
