@@ -72,17 +72,17 @@ namespace DorreTor.OAuth
 
         private void ListBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            var item = sender as ListBox;
-            if (item.SelectedIndex == -1)
+            var listBox = sender as ListBox;
+            if (listBox.SelectedIndex == -1)
             {
                 return;
             }
 
-            var data = item.SelectedItem as ApiItem;
+            var data = listBox.SelectedItem as ApiItem;
 
             App.NavigationWindow.Navigate(new Detail(Data.Data.OfType<ApiItem>(), data));
 
-            item.SelectedIndex = -1;
+            listBox.SelectedIndex = -1;
         }
         private void Sync(object sender, RoutedEventArgs e)
         {
