@@ -430,10 +430,10 @@ namespace DorreTor.OAuth
 
         public CookieContainer GetCookieContainer(string url)
         {
-            Uri t = new Uri(url);
-            if (t.Host == Http.Host.Host || t.Host.EndsWith("." + Http.Host.Host, StringComparison.Ordinal))
+            Uri uri = new Uri(url);
+            if (uri.Host == Http.Host.Host || uri.Host.EndsWith("." + Http.Host.Host, StringComparison.Ordinal))
             {
-                CookieJar.SetCookies(new Uri(string.Format("{0}://{1}", t.Scheme, t.Host)), string.Format("lwc={0}", Cookie));
+                CookieJar.SetCookies(new Uri(string.Format("{0}://{1}", uri.Scheme, uri.Host)), string.Format("lwc={0}", Cookie));
             }
             return CookieJar;
         }
@@ -457,8 +457,8 @@ namespace DorreTor.OAuth
             {
                 return url;
             }
-            UriBuilder t = new UriBuilder(url);
-            string query = t.Query;
+            UriBuilder builder = new UriBuilder(url);
+            string query = builder.Query;
 
             if (!string.IsNullOrEmpty(query))
             {
@@ -472,9 +472,9 @@ namespace DorreTor.OAuth
 
             var map = dic.Select(o => string.Format("{0}={1}", o.Key, o.Value));
 
-            t.Query = string.Join("&", map.ToArray());
+            builder.Query = string.Join("&", map.ToArray());
 
-            return t.ToString();
+            return builder.ToString();
         }
     }
 }
