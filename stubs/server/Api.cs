@@ -1,5 +1,5 @@
 // Stand-in for the DorreTor server: the JSON answers of <script>.php?a=<action>, in the shapes
-// the client's Api models read (see shared/server-api.md), and the weather feed's bing.php.
+// the client's Api models read, and the weather feed's bing.php.
 using System.Text;
 using System.Text.Json;
 
