@@ -658,11 +658,11 @@ namespace DorreTor.Module
                 {
                     if (!string.IsNullOrEmpty(api.echo_message.data))
                     {
-                        if (api.echo_message.type == 2)
+                        if (api.echo_message.type == ApiEcho.TYPE_TOAST)
                         {
                             App.Root.Toast("爱壁纸", api.echo_message.data);
                         }
-                        else if (api.echo_message.type == 1)
+                        else if (api.echo_message.type == ApiEcho.TYPE_ALERT)
                         {
                             MessageBox.Show(api.echo_message.data, "爱壁纸");
                         }

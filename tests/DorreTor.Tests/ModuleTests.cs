@@ -19,7 +19,7 @@ namespace DorreTor.Tests
         [Fact]
         public void SettingsKeepTheSplashAdsAndFallBackToTheDefault()
         {
-            // Master writes "ad.welcome", WelcomeAd reads it back next start.
+            // MainPage writes "ad.welcome", WelcomeAd reads it back next start.
             var key = "test." + Guid.NewGuid().ToString("N");
             Settings.Set(key, new Dictionary<string, ApiLoadImage> { { "1,2,3,w", new ApiLoadImage { link = "http://s/l", heng = new LoadImage { size = 3 } } } });
             var ad = Settings.Get<Dictionary<string, ApiLoadImage>>(key, null)["1,2,3,w"];
