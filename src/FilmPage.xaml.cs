@@ -14,9 +14,9 @@ namespace DorreTor
     /// <summary>
     /// FilmPage.xaml 的交互逻辑
     /// </summary>
-    public partial class FilmPage : Page, St.WH
+    public partial class FilmPage : Page, RandomMotion.ISize
     {
-        public St S { get; set; }
+        public RandomMotion S { get; set; }
         private DispatcherTimer timer;
         private int Sleep = 5;
         private bool IsLoop = true;
@@ -26,7 +26,7 @@ namespace DorreTor
         public FilmPage(IList<ApiItem> list, ApiItem item, string url = null)
         {
             InitializeComponent();
-            S = new St(this);
+            S = new RandomMotion(this);
             DataContext = S;
             Sleep = (int)RegistryHelper.Get("FilmSleep", Sleep);
             IsLoop = (bool)RegistryHelper.Get("FilmLoop", IsLoop);
@@ -217,7 +217,7 @@ namespace DorreTor
         }
 
         /// <summary>
-        /// Size of the root grid, given through St.WH. It is 0 until layout has run.
+        /// Size of the root grid, given through RandomMotion.ISize. It is 0 until layout has run.
         /// </summary>
         public double W()
         {

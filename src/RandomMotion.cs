@@ -7,19 +7,19 @@ namespace DorreTor
     /// Every read of X, Y or an angle yields a new random value. Rand raises change for all five so
     /// bound animations re-read fresh offsets.
     /// </summary>
-    public class St : INotifyPropertyChanged
+    public class RandomMotion : INotifyPropertyChanged
     {
-        public interface WH
+        public interface ISize
         {
             double W();
             double H();
         }
 
-        public WH wh;
+        public ISize size;
 
-        public St(WH wh)
+        public RandomMotion(ISize size)
         {
-            this.wh = wh;
+            this.size = size;
         }
 
         Random rand = new Random((int)DateTime.Now.Ticks);
@@ -42,12 +42,12 @@ namespace DorreTor
         public double X
         {
             // Range is (-2W, 2W). With W = 100 and seed 0.5, X is 100.
-            get { return Seed * wh.W() * 2; }
+            get { return Seed * size.W() * 2; }
         }
 
         public double Y
         {
-            get { return Seed * wh.H() * 2; }
+            get { return Seed * size.H() * 2; }
         }
 
         public double Angle
