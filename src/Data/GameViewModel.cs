@@ -262,7 +262,7 @@ namespace DorreTor.Data
                                 if (result == null) return;
                                 // A false result from the shared API check ends the flow with no
                                 // dialog shown.
-                                if (!Common.HandleApiReuslt(result))
+                                if (!Common.HandleApiResult(result))
                                 {
                                     return;
                                 }

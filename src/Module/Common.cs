@@ -707,7 +707,7 @@ namespace DorreTor.Module
         /// <param name="src">来源</param>
         /// <param name="dst">目标</param>
         /// <returns>是否成功</returns>
-        public static bool ConvertImageToJepg(string src, string dst)
+        public static bool ConvertImageToJpeg(string src, string dst)
         {
             try
             {
@@ -912,7 +912,7 @@ namespace DorreTor.Module
         }
         #endregion
 
-        #region HandleApiReuslt
+        #region HandleApiResult
 
         /// <summary>
         /// 统一处理结果
@@ -921,7 +921,7 @@ namespace DorreTor.Module
         /// <param name="succeed">成功时进行轻提示</param>
         /// <param name="failed">失败时进行轻提示</param>
         /// <returns></returns>
-        public static bool HandleApiReuslt(ApiResult result, string succeed = null, string failed = null)
+        public static bool HandleApiResult(ApiResult result, string succeed = null, string failed = null)
         {
             if (result != null)
             {
@@ -957,7 +957,7 @@ namespace DorreTor.Module
             return false;
         }
 
-        #endregion HandleApiReuslt
+        #endregion HandleApiResult
 
         #region Delay
         /// <summary>

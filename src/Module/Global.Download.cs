@@ -56,7 +56,7 @@ namespace DorreTor.Module
                     File.Delete(old);
                 }
                 string lockfile = Path.Combine(Folder.SettingsFolder, string.Format("lockscreen{0}.jpg", DateTime.Now.Ticks));
-                if (!Common.ConvertImageToJepg(file, lockfile))
+                if (!Common.ConvertImageToJpeg(file, lockfile))
                 {
                     return false;
                 }

@@ -95,7 +95,7 @@ namespace DorreTor.Module
                             File.Copy(mTemp, Taget, true);
                             break;
                         case HttpOperationType.Wallpaper:
-                            Common.ConvertImageToJepg(mTemp, Taget);
+                            Common.ConvertImageToJpeg(mTemp, Taget);
                             break;
                         default:
                             break;

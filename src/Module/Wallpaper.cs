@@ -42,7 +42,7 @@ namespace DorreTor.Module
                     File.Delete(old);
                 }
                 string target = Path.Combine(Folder.SettingsFolder, string.Format("{0}{1}.jpg", one ? prefix : "wallpaper_", DateTime.Now.Ticks));
-                if (!Common.ConvertImageToJepg(file, target))
+                if (!Common.ConvertImageToJpeg(file, target))
                 {
                     return false;
                 }

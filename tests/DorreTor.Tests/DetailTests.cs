@@ -61,7 +61,7 @@ namespace DorreTor.Tests
         [Fact]
         public void DownloadsWithoutExtensionAreToldByTheirFirstBytes()
         {
-            // ConvertImageToJepg copies a JPEG and re-encodes the rest; an unreadable file is null.
+            // ConvertImageToJpeg copies a JPEG and re-encodes the rest; an unreadable file is null.
             var file = Path.GetTempFileName();
             try
             {
